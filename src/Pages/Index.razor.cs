@@ -3,7 +3,6 @@ using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Helper;
 using BrideNex.Commons.Client.Shared.Dropdown;
 using BrideNex.Commons.Client.Shared.Misc;
-using BrideNex.Program.Manager.Client.Features.Projects;
 using BrideNex.Program.Manager.Client.Pages.Projects;
 using BrideNex.Program.Manager.Client.Shared;
 using BrideNex.Shared.Model;
@@ -15,9 +14,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MudBlazor;
-using NorviVik.Projects;
-using BrideNex.Program.Manager.Client.Pages.Guide;
-using static BrideNex.Commons.Client.Helper.GeneralDetails;
+using Zaldetor.Model.Projects;
 
 namespace BrideNex.Program.Manager.Client.Pages
 {
@@ -33,7 +30,7 @@ namespace BrideNex.Program.Manager.Client.Pages
         [Inject]
         private IMediator Mediatr { get; set; } = null!;
         [CascadingParameter]
-        protected NorviVik.Users.User UserProfile { get; private set; } = new();
+        protected Zaldetor.Model.Users.User UserProfile { get; private set; } = new();
         private List<Project> projects = new List<Project>();
         private MudTable<Project> _table = new();
         private ProjectFilterModel projectFilterModel = new ProjectFilterModel();
@@ -76,7 +73,7 @@ namespace BrideNex.Program.Manager.Client.Pages
         /// MudTable calls this for every page change and after ReloadServerData. A filter change
         /// therefore means updating projectFilterModel and then reloading the table.
         /// </summary>
-        public async Task<TableData<Project>> LoadProjects(TableState state)
+        public async Task<TableData<Project>> LoadProjects(TableState state, CancellationToken token)
         {
             try
             {
