@@ -33,5 +33,3 @@ app.MapPost("/api/{command}", (string command, JsonObject body, Store store) =>
     }
 });
 app.Run();
-
-public partial class Program;
