@@ -48,6 +48,16 @@ public class Store
         var full = Path.GetFullPath(Path.Combine(BlobDir, path.TrimStart('/')));
         return full.StartsWith(Path.GetFullPath(BlobDir)) ? full : throw new ArgumentException($"Invalid path {path}");
     }
+
+    /// <summary>
+    /// Stores a file the app sent ({name, contentType, content}) at a path.
+    /// </summary>
+    public void WriteBlob(string path, JsonNode file)
+    {
+        var full = BlobPath(path);
+        Directory.CreateDirectory(Path.GetDirectoryName(full)!);
+        File.WriteAllBytes(full, Convert.FromBase64String(file.Str("content")));
+    }
 }
 
 public static class JsonExtensions

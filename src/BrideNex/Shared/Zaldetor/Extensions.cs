@@ -29,3 +29,8 @@ public static class ModelExtensions
 
     public static string ToDateString(this DateTime date) => date.ToString("MM/dd/yyyy");
 }
+
+public static class DateExtensions
+{
+    public static long ToUnixTimestamp(this DateTime date) => new DateTimeOffset(date.ToUniversalTime()).ToUnixTimeSeconds();
+}

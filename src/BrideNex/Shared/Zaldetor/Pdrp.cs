@@ -1,11 +1,12 @@
 namespace Zaldetor.Model.Projects.PDRP;
 
-public class ProjectDesignReviewPlan
+public partial class ProjectDesignReviewPlan
 {
     public string Id { get; set; } = string.Empty;
     public string ProjectPeriodId { get; set; } = string.Empty;
     public string ProjectId { get; set; } = string.Empty;
     public string ProjectOwnerId { get; set; } = string.Empty;
     public string Status { get; set; } = string.Empty;
+    public int MinorVersion { get; set; }
     public DateTime UpdatedAt { get; set; }
 }

@@ -1,6 +1,6 @@
 namespace Zaldetor.Model.Projects.PIN;
 
-public class ProjectInterestNote
+public partial class ProjectInterestNote
 {
     public string Id { get; set; } = string.Empty;
     public string ProjectId { get; set; } = string.Empty;

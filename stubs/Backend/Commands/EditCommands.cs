@@ -1,0 +1,75 @@
+// Part of the backend stand-in: section edits of PINs, PDRPs and projects, and the plans' change records.
+using System.Text.Json.Nodes;
+
+namespace Backend;
+
+public static partial class Commands
+{
+    public static JsonObject EditPinRequestCommand(JsonObject c, Store s) => Edit(s, "pins", c);
+
+    public static JsonObject EditPdrpRequestCommand(JsonObject c, Store s) => Edit(s, "pdrps", c);
+
+    public static JsonObject EditProjectRequestCommand(JsonObject c, Store s)
+    {
+        var projects = s["projects"];
+        var index = projects.IndexOf(s.Find("projects", p => p.Str("id") == c["project"].Str("id")));
+        if (index < 0)
+        {
+            return Fail("Project not found.");
+        }
+
+        projects[index] = c["project"]!.DeepClone();
+        return Ok();
+    }
+
+    public static JsonObject CreatePDRPChangeRecordRequestCommand(JsonObject c, Store s)
+    {
+        var record = c["changeRecord"]!.DeepClone();
+        record["id"] = Guid.NewGuid().ToString();
+        s["pdrpChangeRecords"].Add(record);
+        return Ok();
+    }
+
+    /// <summary>
+    /// Sets the command's Data.Value at its Section, a "/"-path of camelCase names into the document, or at
+    /// position Index of the list there.
+    /// </summary>
+    private static JsonObject Edit(Store s, string collection, JsonObject c)
+    {
+        var document = s.Find(collection, d => d.Str("id") == c.Str("id"));
+        if (document == null)
+        {
+            return Fail("Document not found.");
+        }
+
+        SetPath(document, c.Str("section"), c["data"]?["value"]?.DeepClone(), c["index"]?.GetValue<int?>());
+        document["updatedAt"] = DateTime.UtcNow.ToString("O");
+        return Ok();
+    }
+
+    public static void SetPath(JsonObject document, string path, JsonNode value, int? index = null)
+    {
+        var names = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+        var node = document;
+        foreach (var name in names[..^1])
+        {
+            node = node[name] as JsonObject ?? (JsonObject)(node[name] = new JsonObject());
+        }
+
+        if (index is not int position)
+        {
+            node[names[^1]] = value;
+            return;
+        }
+
+        var list = node[names[^1]] as JsonArray ?? (JsonArray)(node[names[^1]] = new JsonArray());
+        if (position < list.Count)
+        {
+            list[position] = value;
+        }
+        else
+        {
+            list.Add(value);
+        }
+    }
+}
