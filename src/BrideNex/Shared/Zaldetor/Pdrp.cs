@@ -7,6 +7,7 @@ public partial class ProjectDesignReviewPlan
     public string ProjectId { get; set; } = string.Empty;
     public string ProjectOwnerId { get; set; } = string.Empty;
     public string Status { get; set; } = string.Empty;
+    public int MajorVersion { get; set; }
     public int MinorVersion { get; set; }
     public DateTime UpdatedAt { get; set; }
 }
