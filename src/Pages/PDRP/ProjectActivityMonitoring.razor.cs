@@ -8,8 +8,6 @@ using BrideNex.Commons.Client.Input;
 using BrideNex.Commons.Client.Services;
 using BrideNex.Commons.Client.Shared.Misc;
 using BrideNex.Commons.Client.Shared.Projects;
-using BrideNex.Program.Manager.Client.Common;
-using BrideNex.Shared.Requests.Base;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -72,7 +72,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
 
                 // This must run before the section is overwritten below, because it compares the
                 // edited model with the stored entity.
-                List<Model.Projects.PDRP.PDRPChangedProperty> properties = ProjectBaselineGhgSsrFormModel.GetChangerHistory("BaselineGhgSsr", projectBaselineGhgSsr, ProjectDesignReviewPlan.BaselineGhgSsr);
+                List<Zaldetor.Model.Projects.PDRP.PDRPChangedProperty> properties = ProjectBaselineGhgSsrFormModel.GetChangerHistory("BaselineGhgSsr", projectBaselineGhgSsr, ProjectDesignReviewPlan.BaselineGhgSsr);
 
                 // The version is raised locally first, so the second request writes the new
                 // number, e.g. 3 becomes 4 and 4 is sent.
