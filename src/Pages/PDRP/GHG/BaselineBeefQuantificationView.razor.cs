@@ -3,7 +3,6 @@ using Zaldetor.Model.CFT.Misc;
 using Zaldetor.Model.Projects;
 using Zaldetor.Model.Projects.PDRP;
 using Zaldetor.Model.Projects.PDRP.GHG;
-using Zaldetor.Model.ProjectStats;
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Forms.Projects.ChangeHistory;
 using BrideNex.Commons.Client.Helper;
@@ -32,11 +31,11 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
     [Parameter]
     public string GhgId { get; set; } = string.Empty;
 
-    private Model.Projects.PDRP.GHG.BaselineBeefQuantification baselineBeefQuantification = new BaselineBeefQuantification();
+    private BaselineBeefQuantification baselineBeefQuantification = new BaselineBeefQuantification();
     private Commons.Client.CFT.GHG.Beef.BeefGhgDrawer BeefViewEdit = new Commons.Client.CFT.GHG.Beef.BeefGhgDrawer();
     private string year = "Year 1";
 
-    private List<Model.CFT.Beefs.BeefGhg> beefGhg { get; set; } = new List<Model.CFT.Beefs.BeefGhg>();
+    private List<BeefGhg> beefGhg { get; set; } = new List<BeefGhg>();
     private List<GhgField> ghgSelectedField = new List<GhgField>();
     private string quantification = string.Empty;
     private bool isEditable = false;

@@ -86,7 +86,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                     itemBuilder.AddAttribute(15, "id", "use_average_for_3_baseline_years_check");
                     itemBuilder.AddAttribute(16, "Class", "zaldetor-mud-checkbox");
                     itemBuilder.AddAttribute(17, "ReadOnly", true);
-                    itemBuilder.AddAttribute(18, "Checked", baselineCropQuantification.UseAverage);
+                    itemBuilder.AddAttribute(18, "Value", baselineCropQuantification.UseAverage);
                     itemBuilder.AddAttribute(19, "Color", Color.Primary);
                     itemBuilder.AddAttribute(20, "ChildContent", (RenderFragment)(checkBuilder =>
                     {

@@ -78,7 +78,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                     item.OpenComponent<MudCheckBox<bool>>(14);
                     item.AddAttribute(15, "Class", "zaldetor-mud-checkbox");
                     item.AddAttribute(16, "ReadOnly", true);
-                    item.AddAttribute(17, "Checked", baselineDairyQuantification.UseAverage);
+                    item.AddAttribute(17, "Value", baselineDairyQuantification.UseAverage);
                     item.AddAttribute(18, "Color", Color.Primary);
                     item.AddAttribute(19, "ChildContent", (RenderFragment)(label =>
                         label.AddMarkupContent(20, "Use average for 3 baseline years")));

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zaldetor.Model.CFT.Misc;
 using Zaldetor.Model.CFT.OtherLivestock;
-using Zaldetor.Model.Interfaces.Projects;
 using Zaldetor.Model.Projects.PDRP;
 using Zaldetor.Model.Projects.PDRP.GHG;
 using BrideNex.Commons.Client.Commands;
@@ -88,7 +87,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
                 item.OpenComponent<MudCheckBox<bool>>(14);
                 item.AddAttribute(15, "Class", "zaldetor-mud-checkbox");
                 item.AddAttribute(16, "ReadOnly", true);
-                item.AddAttribute(17, "Checked", baselineLivestockQuantification.UseAverage);
+                item.AddAttribute(17, "Value", baselineLivestockQuantification.UseAverage);
                 item.AddAttribute(18, "Color", Color.Primary);
                 item.AddAttribute(19, "ChildContent", (RenderFragment)(label =>
                 {

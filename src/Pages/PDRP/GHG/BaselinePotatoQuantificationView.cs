@@ -1,23 +1,18 @@
 namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG;
 
-using Zaldetor.Model.ApiResponses;
 using Zaldetor.Model.CFT.Misc;
 using Zaldetor.Model.CFT.Potatos;
-using Zaldetor.Model.Forms.CFT.GHG.Reducible;
 using Zaldetor.Model.Projects.PDRP;
 using Zaldetor.Model.Projects.PDRP.GHG;
-using Zaldetor.Model.Requests.Projects;
 using BrideNex.Commons.Client.CFT.GHG;
 using BrideNex.Commons.Client.CFT.GHG.Potato;
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Forms.Projects.ChangeHistory;
 using BrideNex.Commons.Client.Helper;
-using BrideNex.Commons.Client.Queries;
 using BrideNex.Commons.Client.Services;
 using BrideNex.Commons.Client.Shared.Misc;
 using BrideNex.Commons.Client.Shared.Projects;
 using BrideNex.Shared.Responses.Base;
-using BrideNexCommonsClient.Extensions;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -85,7 +80,7 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
                 itemBuilder.OpenComponent<MudCheckBox<bool>>(13);
                 itemBuilder.AddAttribute(14, "Class", "zaldetor-mud-checkbox");
                 itemBuilder.AddAttribute(15, "ReadOnly", true);
-                itemBuilder.AddAttribute(16, "Checked", baselinePotatoQuantification.UseAverage);
+                itemBuilder.AddAttribute(16, "Value", baselinePotatoQuantification.UseAverage);
                 itemBuilder.AddAttribute(17, "Color", Color.Primary);
                 itemBuilder.AddAttribute(18, "ChildContent", (RenderFragment)(checkBuilder =>
                 {

@@ -12,7 +12,6 @@ using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Forms.Projects.ChangeHistory;
 using BrideNex.Commons.Client.Helper;
 using BrideNex.Commons.Client.Services;
-using BrideNex.Shared.Requests.Base;
 using BrideNex.Shared.Responses.Base;
 using MediatR;
 using Microsoft.AspNetCore.Components;
@@ -76,7 +75,7 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
                 item.OpenComponent<MudCheckBox<bool>>(14);
                 item.AddAttribute(15, "Class", "zaldetor-mud-checkbox");
                 item.AddAttribute(16, "ReadOnly", true);
-                item.AddAttribute(17, "Checked", baselineRiceQuantification.UseAverage);
+                item.AddAttribute(17, "Value", baselineRiceQuantification.UseAverage);
                 item.AddAttribute(18, "Color", Color.Primary);
                 item.AddAttribute(19, "ChildContent", (RenderFragment)(label => label.AddContent(20, "Use average for 3 baseline years")));
                 item.CloseComponent();

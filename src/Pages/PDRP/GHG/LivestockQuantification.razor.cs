@@ -61,7 +61,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         public bool IsEditable { get; set; } = true;
 
         [Parameter]
-        public List<Model.CFT.Misc.GhgField> GhgSelectedField { get; set; } = new();
+        public List<Zaldetor.Model.CFT.Misc.GhgField> GhgSelectedField { get; set; } = new();
 
         private Commons.Client.CFT.GHG.Livestock.LivestockGhgDrawer OtherLivestockViewEdit = new ();
 

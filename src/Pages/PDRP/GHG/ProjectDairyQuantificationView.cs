@@ -23,40 +23,24 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
     using Microsoft.JSInterop;
     using Newtonsoft.Json;
     using global::BlazorDownloadFile;
-    using global::Zaldetor.Model.CFT.Commons;
-    using global::Zaldetor.Model.CFT.Location;
     using global::Zaldetor.Model.CFT.Misc;
-    using global::Zaldetor.Model.Entities;
-    using global::Zaldetor.Model.Forms.PyrForm;
     using global::Zaldetor.Model.Projects;
     using global::Zaldetor.Model.Projects.PDRP;
     using global::Zaldetor.Model.Users;
-    using global::MelleZo.Client;
-    using global::MelleZo.Client.Pages.PDRP;
-    using global::MelleZo.Client.Shared.PDRP;
-    using global::MelleZo.Client.Shared.PDRP.Sections;
-    using global::BrideNexShared.Dtos;
-    using global::BrideNexShared.Dtos.Interceptions.Entity;
-    using global::BrideNexShared.Dtos.Interceptions.Forms;
-    using global::BrideNexShared.Dtos.Projects.Entity;
-    using global::Microsoft.Azure.Cosmos;
+    using global::BrideNex.Program.Manager.Client;
+    using global::BrideNex.Program.Manager.Client.Pages.PDRP;
     using global::MudBlazor;
-    using global::OneOf;
     using Zaldetor.Model.Projects.PDRP.GHG;
     using MediatR;
     using BrideNex.Commons.Client.Commands;
-    using BrideNex.Commons.Client.Queries;
-    using global::Zaldetor.Model.Users.Pmp;
-    using Zaldetor.Model.AMP.Finance;
-    using global::BrideNexShared.Dtos.Projects.Objectives;
     using System.Runtime.CompilerServices;
     using Model = global::Zaldetor.Model;
     using Zaldetor.Model.CFT.Dairys;
     using BrideNex.Commons.Client.CFT.GHG.Dairy;
     using BrideNex.Commons.Client.Shared.Projects;
-    using BrideNex.Commons.Client.PDRP.Components.Summary;
     using BrideNex.Commons.Client.CFT.GHG;
     using BrideNex.Commons.Client.Forms.Projects;
+    using ChangeHistory = BrideNex.Commons.Client.Forms.Projects.ChangeHistory;
 
 
 

@@ -1,5 +1,6 @@
 using Zaldetor.Model.CFT.Misc;
 using Zaldetor.Model.CFT.OtherLivestock;
+using Zaldetor.Model.Projects.PDRP;
 using Zaldetor.Model.Projects.PDRP.GHG;
 using BrideNex.Commons.Client.CFT.GHG.Livestock;
 using BrideNex.Commons.Client.Commands;

@@ -6,7 +6,6 @@ using Zaldetor.Model.CFT.Potatos;
 using Zaldetor.Model.Projects.PDRP;
 using Zaldetor.Model.Projects.PDRP.GHG;
 using Zaldetor.Model.CFT.Misc;
-using BrideNex.Shared.Requests.Base;
 using BrideNex.Commons.Client.Forms.Projects.ChangeHistory;
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.CFT.GHG.Potato;

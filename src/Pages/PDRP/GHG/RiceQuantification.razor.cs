@@ -6,8 +6,6 @@ using BrideNex.Commons.Client.CFT.GHG.Rice;
 using BrideNex.Commons.Client.CFT.GHG.Shared;
 using BrideNex.Commons.Client.Shared.Misc;
 using BrideNex.Commons.Client.Units;
-using BrideNex.Commons.Client.ViewModels;
-using BrideNex.Program.Manager.Client.Pages.BNLD;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

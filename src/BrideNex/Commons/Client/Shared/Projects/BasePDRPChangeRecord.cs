@@ -10,7 +10,7 @@ namespace BrideNex.Commons.Client.Shared.Projects;
 /// <summary>
 /// Base of the PDRP's section pages: the plan and project the layout hands on, and the record of what a save changed.
 /// </summary>
-public class BasePDRPChangeRecord : ComponentBase
+public partial class BasePDRPChangeRecord : ComponentBase
 {
     [Parameter]
     public ProjectDesignReviewPlan ProjectDesignReviewPlan { get; set; } = new();
