@@ -15,12 +15,15 @@ public class Project
     public DateTime UpdatedAt { get; set; }
     public ProjectOwner ProjectOwner { get; set; } = new();
     public TitleComponents TitleComponents { get; set; } = new();
+    public Address Address { get; set; } = new();
 }
 
 public class ProjectOwner
 {
     public string Id { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
+    public string Email { get; set; } = string.Empty;
+    public string Phone { get; set; } = string.Empty;
 }
 
 public class TitleComponents
