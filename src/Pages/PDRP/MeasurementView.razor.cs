@@ -2,6 +2,7 @@ using BlazorDownloadFile;
 using Zaldetor.Model.Measurements;
 using Zaldetor.Model.Projects;
 using Zaldetor.Model.Projects.PDRP;
+using Zaldetor.CosmosDB.Extensions;
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Input;
 using BrideNex.Commons.Client.Shared.Misc;
@@ -47,7 +48,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                 grid.AddAttribute(5, "ChildContent", (RenderFragment)(item =>
                 {
                     item.OpenComponent<LastUpdatedTime>(6);
-                    item.AddAttribute(7, "UpdatedAt", ProjectDesignReviewPlan.UpdatedAt);
+                    item.AddAttribute(7, "UpdatedAt", ProjectDesignReviewPlan.UpdatedAt.ToUnixTimestamp());
                     item.CloseComponent();
                 }));
                 grid.CloseComponent();

@@ -135,8 +135,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
         }
 
         /// <summary>
-        /// A false argument means the drawer is closing, and only then are zone and excluded
-        /// polygons detached and their lists reset. Polylines and markers are not touched here.
+        /// A false argument means the drawer is closing, and only then are the zone and excluded
+        /// polygons, scan paths and sample points detached and their lists reset.
         /// </summary>
         protected virtual async Task OnCloseDrawer(bool close)
         {
@@ -152,8 +152,20 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                     await excludedPolygon.SetMap(null);
                 }
 
+                foreach (GoogleMapsComponents.Maps.Polyline polyline in partPolylines)
+                {
+                    await polyline.SetMap(null);
+                }
+
+                foreach (GoogleMapsComponents.Maps.Marker marker in partMarker)
+                {
+                    await marker.SetMap(null);
+                }
+
                 partPolygons = new List<GoogleMapsComponents.Maps.Polygon>();
                 excludedPartPolygons = new List<GoogleMapsComponents.Maps.Polygon>();
+                partPolylines = new List<GoogleMapsComponents.Maps.Polyline>();
+                partMarker = new List<GoogleMapsComponents.Maps.Marker>();
             }
             Open = close;
             // OpenChanged reports the new state to the parent, so two-way binding on Open stays in
