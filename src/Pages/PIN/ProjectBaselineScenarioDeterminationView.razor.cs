@@ -17,6 +17,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
 	using global::Microsoft.JSInterop;
 	using global::MudBlazor;
 	using Zaldetor.CosmosDB.Extensions;
+	using Severity = global::MudBlazor.Severity;
 
 	public partial class ProjectBaselineScenarioDeterminationView : ComponentBase
 	{

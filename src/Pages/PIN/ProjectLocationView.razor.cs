@@ -4,6 +4,7 @@ using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using MudBlazor;
+using Severity = MudBlazor.Severity;
 using Zaldetor.CosmosDB.Extensions;
 using Zaldetor.Model.Projects;
 using Zaldetor.Model.Projects.PIN;

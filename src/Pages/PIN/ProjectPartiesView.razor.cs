@@ -10,9 +10,7 @@ using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using MudBlazor;
-using BrideNex.Commons.Client.Pages.ProjectsConfidentialInfo.Views;
 using BrideNex.Commons.Client.Services;
-using BrideNex.Shared.Requests;
 using BrideNex.Shared;
 using Zaldetor.CosmosDB.Extensions;
 

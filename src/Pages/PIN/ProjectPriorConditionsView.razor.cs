@@ -5,6 +5,7 @@ using Zaldetor.CosmosDB.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using MudBlazor;
+using Severity = MudBlazor.Severity;
 using Zaldetor.Model.Projects;
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Forms.Projects.PIN.Model;

@@ -7,8 +7,6 @@ using Zaldetor.CosmosDB.Extensions;
 using Zaldetor.Model.Projects;
 using Zaldetor.Model.Projects.PIN;
 using BrideNex.Commons.Client.Commands;
-using BrideNex.Commons.Client.Enums;
-using BrideNex.Commons.Client.Forms.Projects.Casp.Model;
 using BrideNex.Commons.Client.Forms.Projects.PIN;
 using BrideNex.Commons.Client.Forms.Projects.PIN.Model;
 using BrideNex.Commons.Client.Services;

@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using MudBlazor;
+using Severity = MudBlazor.Severity;
 
 namespace BrideNex.Program.Manager.Client.Pages.PIN;
 
@@ -36,6 +37,7 @@ public class ProjectTimelineImplementationView : ComponentBase
     private ProjectTimelineFormModel projectTimeline = new();
     
     private bool isEditable;
+    private MudForm formApplicant = new();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -65,8 +67,14 @@ public class ProjectTimelineImplementationView : ComponentBase
             formContent.AddAttribute(15, "IsEditable", isEditable);
             formContent.CloseComponent();
         }));
+        builder.AddComponentReferenceCapture(26, component => formApplicant = (MudForm)component);
         builder.CloseComponent();
         builder.AddMarkupContent(16, "\r\n\r\n");
+
+        if (!isEditable)
+        {
+            return;
+        }
 
         builder.OpenElement(17, "div");
         builder.AddAttribute(18, "class", "mt-10");
@@ -98,6 +106,12 @@ public class ProjectTimelineImplementationView : ComponentBase
     
     private async Task OnApprove()
     {
+        await formApplicant.Validate();
+        if (!formApplicant.IsValid)
+        {
+            return;
+        }
+
         await JsRuntime.InvokeVoidAsync("ScrollToTop");
         
         // The note is changed in place before the request is sent, so on failure the parent's copy

@@ -2,10 +2,8 @@ using Zaldetor.CosmosDB.Extensions;
 using Zaldetor.Model.Projects.PIN;
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Forms.Projects.PIN.Model;
-using BrideNex.Commons.Client.Forms.Projects.PIN.Model.Validators;
 using BrideNex.Commons.Client.Services;
 using BrideNex.Commons.Client.Shared.Misc;
-using BrideNex.Shared.Requests.Base;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -72,7 +70,7 @@ public partial class ProjectTimelineMonitoringView : ComponentBase
             ProjectInterestNote.ProjectTimeline.UpdatedAt = DateTime.UtcNow.ToUnixTimestamp();
             try
             {
-                var tasks = new List<Task<Shared.Responses.Base.DataCommandClientResponse<Shared.Responses.Base.ApiResponseDto>>>();
+                var tasks = new List<Task<BrideNex.Shared.Responses.Base.DataCommandClientResponse<BrideNex.Shared.Responses.Base.ApiResponseDto>>>();
                 // Only this first request sets IsResetProjectContract; the other fields are sent
                 // without it.
                 tasks.Add(Mediatr.Send(new EditPinRequestCommand

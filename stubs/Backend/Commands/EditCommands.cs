@@ -43,6 +43,15 @@ public static partial class Commands
         }
 
         SetPath(document, c.Str("section"), c["data"]?["value"]?.DeepClone(), c["index"]?.GetValue<int?>());
+        if (c["isResetProjectContract"]?.GetValue<bool>() == true && document["mrvContract"] is JsonObject contract)
+        {
+            // The signed PIN no longer shows what the PIN says: the owner signs it again before it can be approved.
+            contract["pin"] = string.Empty;
+            contract["pinStatus"] = string.Empty;
+            contract["pinUploadedAt"] = 0;
+            contract["status"] = string.Empty;
+        }
+
         document["updatedAt"] = DateTime.UtcNow.ToString("O");
         return Ok();
     }

@@ -22,7 +22,7 @@ public partial class ProjectInterestNote
         new[]
         {
             ProjectDescription.Status, ProjectTimeline.ImplementationStatus, ProjectTimeline.MonitoringStatus, ProjectOwner.Status,
-            PropertyOwner.Status, ProjectManager.Status, ProjectParties.Status, ProjectLocation.Status,
+            PropertyOwner.Status, ProjectManager.Status, ProjectParties.Status, ProjectLocation.Status, ProjectArea.OwnershipStatus, ProjectArea.BoundariesStatus,
             ProjectPriorConditions.Status, ProjectSdg.Status, ProjectRegulation.Status,
         }.All(status => status == "approved");
 }
