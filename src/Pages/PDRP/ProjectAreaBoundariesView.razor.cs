@@ -500,23 +500,6 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
             {
                 if (boundaries.SourceFile != null)
                 {
-                    // The field is looked up by position, so index must match between the form
-                    // list and the stored list. A field at an index past the stored list is new
-                    // and has no old blobs to delete.
-                    var fieldExcluded = ProjectDesignReviewPlan.ProjectArea.Fields.ElementAtOrDefault(index);
-
-                    if (fieldExcluded != null && fieldExcluded.Boundaries.Count > 0)
-                    {
-                        // All stored boundary blobs of this field are deleted before uploading,
-                        // not just the one being replaced. This runs once for each boundary with a
-                        // new file, so with two new files the second pass deletes the same old
-                        // sources again.
-                        await Mediatr.Send(new DeleteBlobsRequestCommand()
-                        {
-                            Blobs = fieldExcluded.Boundaries.Select(x => x.Source).ToList()
-                        });
-                    }
-
                     // The index goes into the blob path, so reordering or deleting fields shifts
                     // which path later uploads for a field use.
                     var filePath = FilePathConstructor.GetPdrpProjectAreaBoundariesPath(ProjectDesignReviewPlan.ProjectId,
@@ -557,18 +540,6 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
             {
                 if (boundaries.SourceFile != null)
                 {
-                    // Same lookup as for boundaries, but only the stored excluded files are
-                    // deleted here.
-                    var fieldExcluded = ProjectDesignReviewPlan.ProjectArea.Fields.ElementAtOrDefault(index);
-
-                    if (fieldExcluded != null && fieldExcluded.Excluded.Count > 0)
-                    {
-                        await Mediatr.Send(new DeleteBlobsRequestCommand()
-                        {
-                            Blobs = fieldExcluded.Excluded.Select(x => x.Source).ToList()
-                        });
-                    }
-
                     var filePath = FilePathConstructor.GetPdrpProjectAreaExcludedBoundariesPath(ProjectDesignReviewPlan.ProjectId,
                         ProjectDesignReviewPlan.ProjectPeriodId,
                         ProjectDesignReviewPlan.Id,

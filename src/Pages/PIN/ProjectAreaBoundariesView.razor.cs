@@ -11,8 +11,6 @@ using BrideNex.Shared.Constants;
 using BlazorDownloadFile;
 using BrideNex.Shared;
 using Microsoft.AspNetCore.Components.Rendering;
-using BrideNex.Shared.Requests.Base;
-using BrideNex.Commons.Client.Commands.Base;
 using BrideNex.Commons.Client.Services;
 using BrideNex.Shared.Responses;
 using BrideNex.Commons.Client.Forms.Projects.PIN;
@@ -510,19 +508,6 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 {
                     if (boundaries.SourceFile != null)
                     {
-                        // Each new boundary upload first deletes every blob the saved field
-                        // already lists for this kind of file, not just one. When a field has
-                        // several new uploads, the second pass deletes the blob the first pass
-                        // just listed, if the stored field was already updated.
-                        var existing = ProjectInterestNote.ProjectArea.Fields.ElementAtOrDefault(index);
-                        if (existing != null)
-                        {
-                            if (existing.Boundaries.Count > 0) 
-                            {
-                                await Mediatr.Send(new DeleteBlobsRequestCommand { Blobs = existing.Boundaries.Select(x => x.Source).ToList() });
-                            }
-                        }
-
                         // The path is built from the form field's Id at the same index. It assumes
                         // projectArea.Fields and the field passed in refer to the same position.
                         string filePath = FilePathConstructor.GetProjectAreaBoundariesPath(ProjectInterestNote.ProjectId, ProjectInterestNote.Id, projectArea.Fields[index].Id, boundaries.SourceFile.Name);
@@ -555,15 +540,6 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 {
                     if (boundaries.SourceFile != null)
                     {
-                        var existing = ProjectInterestNote.ProjectArea.Fields.ElementAtOrDefault(index);
-                        if (existing != null)
-                        {
-                            if (existing.Excluded.Count > 0)
-                            {
-                                await Mediatr.Send(new DeleteBlobsRequestCommand { Blobs = existing.Excluded.Select(x => x.Source).ToList() });
-                            }
-                        }
-
                         string filePath = FilePathConstructor.GetProjectAreaExcludedBoundariesPath(ProjectInterestNote.ProjectId, ProjectInterestNote.Id, projectArea.Fields[index].Id, boundaries.SourceFile.Name);
                         var response = await Mediatr.Send(new SaveWithSnapshotRequestCommand { File = boundaries.SourceFile, Path = filePath });
                         

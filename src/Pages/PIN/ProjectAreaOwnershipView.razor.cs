@@ -5,7 +5,6 @@ using System.Linq;
 using Zaldetor.CosmosDB.Extensions;
 using Zaldetor.Model.Projects.PIN;
 using Zaldetor.Model.Projects;
-using BrideNex.Commons.Client.Camunda.Tasks.PIN;
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Forms.Projects.PIN;
 using BrideNex.Commons.Client.Forms.Projects.PIN.Model;
@@ -15,7 +14,6 @@ using BlazorDownloadFile;
 using BrideNex.Shared;
 using BrideNex.Shared.Model;
 using BrideNex.Shared.Constants;
-using BrideNex.Shared.FeatureFlags;
 using BrideNex.Shared.Responses;
 using BrideNex.Shared.Responses.Base;
 using MediatR;
@@ -95,17 +93,20 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
             builder.AddComponentReferenceCapture(20, value => formApplicant = (MudForm)value);
             builder.CloseComponent();
 
-            builder.OpenElement(21, "div");
-            builder.AddAttribute(22, "class", "mt-10");
-            builder.OpenComponent<LoadingButton>(23);
-            builder.AddAttribute(24, "ButtonType", ButtonType.Button);
-            builder.AddAttribute(25, "Variant", Variant.Filled);
-            builder.AddAttribute(26, "Color", Color.Primary);
-            builder.AddAttribute(27, "OnClick", EventCallback.Factory.Create<string>(this, (Func<Task>)OnSave));
-            builder.AddAttribute(28, "Text", "Save / Approve");
-            builder.AddAttribute(29, "LoadingText", "Saving");
-            builder.CloseComponent();
-            builder.CloseElement();
+            if (PmRole != "reviewer")
+            {
+                builder.OpenElement(21, "div");
+                builder.AddAttribute(22, "class", "mt-10");
+                builder.OpenComponent<LoadingButton>(23);
+                builder.AddAttribute(24, "ButtonType", ButtonType.Button);
+                builder.AddAttribute(25, "Variant", Variant.Filled);
+                builder.AddAttribute(26, "Color", Color.Primary);
+                builder.AddAttribute(27, "OnClick", EventCallback.Factory.Create<string>(this, (Func<Task>)OnSave));
+                builder.AddAttribute(28, "Text", "Save / Approve");
+                builder.AddAttribute(29, "LoadingText", "Saving");
+                builder.CloseComponent();
+                builder.CloseElement();
+            }
         }
 
         /// <summary>

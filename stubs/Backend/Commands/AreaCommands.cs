@@ -1,4 +1,4 @@
-// Part of the backend stand-in: deleting files and zipping a field's boundary files.
+// Part of the backend stand-in: deleting files and snapshots, and zipping a field's boundary files.
 using System.IO.Compression;
 using System.Text.Json.Nodes;
 
@@ -11,6 +11,16 @@ public static partial class Commands
         foreach (var blob in Paths(c["blobs"]))
         {
             File.Delete(s.BlobPath(blob));
+        }
+
+        return Ok();
+    }
+
+    public static JsonObject DeleteSnapshotsRequestCommand(JsonObject c, Store s)
+    {
+        foreach (var snapshot in c["snapshots"]?.AsArray().Select(b => b.Str("snapshotUri")).Where(p => p != string.Empty) ?? [])
+        {
+            File.Delete(s.BlobPath(snapshot));
         }
 
         return Ok();

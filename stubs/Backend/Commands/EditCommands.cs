@@ -42,7 +42,16 @@ public static partial class Commands
             return Fail("Document not found.");
         }
 
-        SetPath(document, c.Str("section"), c["data"]?["value"]?.DeepClone(), c["index"]?.GetValue<int?>());
+        var section = c.Str("section");
+        var index = c["index"]?.GetValue<int?>();
+        if (c["data"].Str("key") == "ProjectAreaField")
+        {
+            // One field of a project area (sent as "projectArea/field" or "projectArea/fields"): set at Index, else added.
+            section = "projectArea/fields";
+            index ??= int.MaxValue;
+        }
+
+        SetPath(document, section, c["data"]?["value"]?.DeepClone(), index);
         if (c["isResetProjectContract"]?.GetValue<bool>() == true && document["mrvContract"] is JsonObject contract)
         {
             // The signed PIN no longer shows what the PIN says: the owner signs it again before it can be approved.

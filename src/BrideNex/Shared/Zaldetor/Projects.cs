@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace Zaldetor.Model.Projects;
 
-public class Project
+public class Project : ProjectShortWithStats
 {
     public string Id { get; set; } = string.Empty;
     public string PartitionId { get; set; } = string.Empty;
@@ -14,6 +14,10 @@ public class Project
     public DateTime CreatedAt { get; set; }
     public DateTime UpdatedAt { get; set; }
     public ProjectOwner ProjectOwner { get; set; } = new();
+}
+
+public class ProjectShortWithStats
+{
     public TitleComponents TitleComponents { get; set; } = new();
     public Address Address { get; set; } = new();
 }

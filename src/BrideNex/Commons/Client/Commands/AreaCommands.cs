@@ -1,3 +1,4 @@
+using BrideNex.Shared.Model;
 using BrideNex.Shared.Responses.Base;
 using MediatR;
 
@@ -15,4 +16,12 @@ public class GetAreaBoundariesDocumentsRequestCommand : IRequest<DataCommandClie
 {
     public List<string> Boundaries { get; set; } = new();
     public List<string> Excluded { get; set; } = new();
+}
+
+/// <summary>
+/// Drops the copies that saves with snapshots kept.
+/// </summary>
+public class DeleteSnapshotsRequestCommand : IRequest<DataCommandClientResponse<ApiResponseDto>>
+{
+    public List<BlobVersioned> Snapshots { get; set; } = new();
 }
