@@ -1,3 +1,5 @@
+using Zaldetor.Model.Measurements;
+
 namespace Zaldetor.Model.Projects;
 
 /// <summary>
@@ -39,4 +41,5 @@ public class ProjectAreaField
 public class ProjectAreaBoundary
 {
     public string Source { get; set; } = string.Empty;
+    public GeoPolygon Boundaries { get; set; } = new();
 }

@@ -1,6 +1,7 @@
 using BrideNex.Commons.Client.Validation;
 using FluentValidation;
 using Microsoft.AspNetCore.Components.Forms;
+using Zaldetor.Model.Measurements;
 using Zaldetor.Model.Projects;
 using Zaldetor.Model.Projects.PDRP;
 
@@ -104,8 +105,8 @@ public class ProjectAreaFieldFormModel
         OwnershipDocumentUploadedAt = field.OwnershipDocumentUploadedAt;
         PermissionDocumentsFilePath = field.PermissionDocument;
         PermissionDocumentUploadedAt = field.PermissionDocumentUploadedAt;
-        Boundaries = field.Boundaries.Select(b => new ProjectAreaFileFormModel { Source = b.Source }).ToList();
-        Excluded = field.Excluded.Select(b => new ProjectAreaFileFormModel { Source = b.Source }).ToList();
+        Boundaries = field.Boundaries.Select(b => new ProjectAreaFileFormModel { Source = b.Source, Boundaries = b.Boundaries }).ToList();
+        Excluded = field.Excluded.Select(b => new ProjectAreaFileFormModel { Source = b.Source, Boundaries = b.Boundaries }).ToList();
     }
 
     public string Id { get; set; } = Guid.NewGuid().ToString();
@@ -132,18 +133,19 @@ public class ProjectAreaFieldFormModel
         OwnershipDocumentUploadedAt = OwnershipDocumentUploadedAt,
         PermissionDocument = PermissionDocumentsFilePath,
         PermissionDocumentUploadedAt = PermissionDocumentUploadedAt,
-        Boundaries = Boundaries.Select(b => new ProjectAreaBoundary { Source = b.Source }).ToList(),
-        Excluded = Excluded.Select(b => new ProjectAreaBoundary { Source = b.Source }).ToList(),
+        Boundaries = Boundaries.Select(b => new ProjectAreaBoundary { Source = b.Source, Boundaries = b.Boundaries }).ToList(),
+        Excluded = Excluded.Select(b => new ProjectAreaBoundary { Source = b.Source, Boundaries = b.Boundaries }).ToList(),
     };
 }
 
 /// <summary>
-/// A stored file (Source) or one chosen and not yet uploaded (SourceFile).
+/// A stored file (Source) with its polygon, or one chosen and not yet uploaded (SourceFile).
 /// </summary>
 public class ProjectAreaFileFormModel
 {
     public string Source { get; set; } = string.Empty;
     public IBrowserFile SourceFile { get; set; }
+    public GeoPolygon Boundaries { get; set; } = new();
 
     public string FileName => SourceFile?.Name ?? Path.GetFileName(Source);
 }
