@@ -57,7 +57,7 @@ namespace BrideNex.Program.Manager.Client.Pages
                         text.OpenElement(11, "b");
                         // The cast to User exposes Name; a ProgramManager must therefore be a
                         // User, otherwise the cast throws during render.
-                        text.AddContent(12, ((User)UserProfile).Name);
+                        text.AddContent(12, ((User)UserProfile)?.Name);
                         text.CloseElement();
                     }));
                     item.CloseComponent();
