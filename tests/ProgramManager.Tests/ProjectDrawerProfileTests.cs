@@ -83,16 +83,17 @@ public class ProjectDrawerProfileTests : PortalTest
 
         Button(cut, "View Project Interest Note").Click();
         Button(cut, "View Project Design and Review Plan").Click();
-        Assert.Equal(["/pin/p-2/pin-2", "/pdrp/period-2/pdrp-2b"], JSInterop.Invocations.Where(i => i.Identifier == "open").Select(i => i.Arguments[0]));
+        cut.WaitForAssertion(() => Assert.Equal(["/pin/p-2/pin-2", "/pdrp/period-2/pdrp-2b"],
+            JSInterop.Invocations.Where(i => i.Identifier == "open").Select(i => i.Arguments[0])));
 
         Button(cut, "Auditor Report").Click();
         cut.WaitForAssertion(() => Assert.Equal("report.pdf", module.VerifyInvoke("save").Arguments[0]), TimeSpan.FromSeconds(10));
 
         Button(cut, "Project Design and Review Plan").Click();
-        Assert.EndsWith("/pdrp/period-2/pdrp-2a", Navigation.Uri);
+        cut.WaitForAssertion(() => Assert.EndsWith("/pdrp/period-2/pdrp-2a", Navigation.Uri));
 
         cut.Find(".mud-drawer button[aria-label='close']").Click();
-        Assert.DoesNotContain("mud-drawer--open", cut.Find(".mud-drawer").ClassName);
+        cut.WaitForAssertion(() => Assert.DoesNotContain("mud-drawer--open", cut.Find(".mud-drawer").ClassName));
         cut.FindAll("tbody button").Single(b => b.TextContent.Contains("View")).Click();
         cut.WaitForAssertion(() => Assert.Contains("mud-drawer--open", cut.Find(".mud-drawer").ClassName), TimeSpan.FromSeconds(10));
     }
