@@ -22,6 +22,8 @@ public class AreaTests : PortalTest
 {
     private const string Folder = "projects/p-1/area";
 
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
     private static object Area(string status) => new
     {
         ownershipStatus = status, boundariesStatus = status, displayUnit = "acres", boundaries = $"{Folder}/application.zip",
@@ -116,7 +118,7 @@ public class AreaTests : PortalTest
 
         Click(cut, "Save / Approve");
 
-        cut.WaitForAssertion(() => Assert.Contains("Section was approved.", Toasts), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.Contains("Section was approved.", Toasts), Wait);
         var area = StoredArea("pins");
         Assert.Equal("approved", area.Str("ownershipStatus"));
         Assert.True(area["ownershipUpdatedAt"]!.GetValue<long>() > 0);
@@ -130,12 +132,12 @@ public class AreaTests : PortalTest
         var cut = RenderView<Pdrp.ProjectAreaOwnershipView>();
 
         Click(cut, "Download usage permission documents", 1);
-        cut.WaitForAssertion(() => Assert.Equal("Prairie - Project Area Usage Permission Documents.pdf", Downloaded().Name));
+        cut.WaitForAssertion(() => Assert.Equal("Prairie - Project Area Usage Permission Documents.pdf", Downloaded().Name), Wait);
         Assert.Equal("perm.pdf", Encoding.UTF8.GetString(Downloaded().Bytes));
 
         Click(cut, "Save / Approve");
 
-        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), Wait);
         Assert.Equal("approved", StoredArea("pdrps").Str("ownershipStatus"));
         Assert.True(StoredArea("pdrps")["ownershipUpdatedAt"]!.GetValue<long>() > 0);
     }
@@ -161,7 +163,7 @@ public class AreaTests : PortalTest
         Choose(cut, 0, "new north", "north-2024.geojson");
         Click(cut, "Save field");
 
-        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), Wait);
         var path = FilePathConstructor.GetProjectAreaBoundariesPath("p-1", "pin-1", "f-1", "north-2024.geojson");
         Assert.Equal("new north", ReadBlob(path));
         var field = StoredArea("pins")["fields"]![0]!;
@@ -180,8 +182,8 @@ public class AreaTests : PortalTest
         Choose(cut, 0, "new north", "north.geojson");
         Click(cut, "Save field");
 
-        cut.WaitForAssertion(() => Assert.Contains("We were unable to process your submission. Please, try later.", Toasts), TimeSpan.FromSeconds(10));
-        cut.WaitForAssertion(() => Assert.False(Directory.Exists(Store.BlobPath("snapshots")) && Directory.EnumerateFiles(Store.BlobPath("snapshots")).Any()));
+        cut.WaitForAssertion(() => Assert.Contains("We were unable to process your submission. Please, try later.", Toasts), Wait);
+        cut.WaitForAssertion(() => Assert.False(Directory.Exists(Store.BlobPath("snapshots")) && Directory.EnumerateFiles(Store.BlobPath("snapshots")).Any()), Wait);
         Assert.Equal("earlier north", ReadBlob(path));
         Assert.Equal("north.geojson", ReadBlob($"{Folder}/north.geojson"));
     }
@@ -194,7 +196,7 @@ public class AreaTests : PortalTest
         cut.FindAll("input")[0].Change("Renamed");
         Click(cut, "Revert");
 
-        cut.WaitForAssertion(() => Assert.Equal("North Field", cut.FindAll("input")[0].GetAttribute("value")));
+        cut.WaitForAssertion(() => Assert.Equal("North Field", cut.FindAll("input")[0].GetAttribute("value")), Wait);
         Assert.Empty(cut.FindAll("button").Where(b => b.TextContent.Trim() == "Revert"));
         Assert.Equal("North Field", StoredArea("pdrps")["fields"]![0].Str("fieldName"));
     }
@@ -206,7 +208,7 @@ public class AreaTests : PortalTest
 
         Click(cut, "Delete field", 1);
 
-        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), Wait);
         Assert.Equal("f-1", StoredArea("pdrps")["fields"]!.AsArray().Single().Str("id"));
         Assert.Null(ReadBlob($"{Folder}/south.geojson"));
         Assert.Equal("north.geojson", ReadBlob($"{Folder}/north.geojson"));
@@ -220,11 +222,11 @@ public class AreaTests : PortalTest
         cut.FindAll("input")[0].Change("North Field West");
         Click(cut, "Save");
 
-        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), Wait);
         var area = StoredArea("pdrps");
         Assert.Equal("approved", area.Str("boundariesStatus"));
         Assert.Equal(new[] { "North Field West", "South Field" }, area["fields"]!.AsArray().Select(f => f.Str("fieldName")));
-        cut.WaitForAssertion(() => Assert.Contains("North Field West", Store.All("pdrpChangeRecords").Single()["properties"]![0].Str("newValue")));
+        cut.WaitForAssertion(() => Assert.Contains("North Field West", Store.All("pdrpChangeRecords").Single()["properties"]![0].Str("newValue")), Wait);
     }
 
     [Fact]
@@ -235,7 +237,7 @@ public class AreaTests : PortalTest
         Click(cut, "Add field");
         Click(cut, "Save");
 
-        cut.WaitForAssertion(() => Assert.Contains("Failed to save form. Please ensure area information for all farms and fields is complete.", Toasts));
+        cut.WaitForAssertion(() => Assert.Contains("Failed to save form. Please ensure area information for all farms and fields is complete.", Toasts), Wait);
         Assert.Contains("At least one boundary file is required.", cut.Markup);
         Assert.Equal(2, StoredArea("pins")["fields"]!.AsArray().Count);
         Assert.Equal("pending", StoredArea("pins").Str("boundariesStatus"));
@@ -247,9 +249,9 @@ public class AreaTests : PortalTest
         var cut = RenderView<Pin.ProjectAreaBoundariesView>();
 
         Click(cut, "Download application form boundaries");
-        cut.WaitForAssertion(() => Assert.Equal("Prairie - Application Form Boundaries.zip", Downloaded().Name));
+        cut.WaitForAssertion(() => Assert.Equal("Prairie - Application Form Boundaries.zip", Downloaded().Name), Wait);
         Click(cut, "Download excluded area files");
-        cut.WaitForAssertion(() => Assert.Equal("North Field.zip", Downloaded(1).Name));
+        cut.WaitForAssertion(() => Assert.Equal("North Field.zip", Downloaded(1).Name), Wait);
 
         using var zip = new ZipArchive(new MemoryStream(Downloaded(1).Bytes));
         Assert.Equal(new[] { "Boundaries/north.geojson", "Excluded/pond.geojson" }, zip.Entries.Select(e => e.FullName));
@@ -264,7 +266,7 @@ public class AreaTests : PortalTest
 
         Click(cut, "Download boundary files");
 
-        cut.WaitForAssertion(() => Assert.Contains("Failed to download ZIP file. Please, try again later.", Toasts));
+        cut.WaitForAssertion(() => Assert.Contains("Failed to download ZIP file. Please, try again later.", Toasts), Wait);
         Assert.Empty(download.Invocations);
     }
 }
