@@ -5,42 +5,25 @@ using System.Linq;
 using System.Threading.Tasks;
 using BlazorDownloadFile;
 using Zaldetor.CosmosDB.Extensions;
-using Zaldetor.Model.MemberProposals;
-using Zaldetor.Model.Misc;
 using Zaldetor.Model.Models.Projects.PDRP;
-using Zaldetor.Model.PIN;
 using Zaldetor.Model.ProjectPeriods;
 using Zaldetor.Model.Projects;
 using Zaldetor.Model.Projects.PDRP;
-using Zaldetor.Model.Projects.Pin;
 using Zaldetor.Model.Projects.PIN;
 using Zaldetor.Model.Users;
 using BrideNex.Commons.Client.BrowserTime;
 using BrideNex.Commons.Client.Commands;
-using BrideNex.Commons.Client.Forms.ManagerPeriods;
-using BrideNex.Commons.Client.Forms.MemberProposals.Model;
-using BrideNex.Commons.Client.Forms.Projects;
 using BrideNex.Commons.Client.Forms.Projects.PDRP.Model;
 using BrideNex.Commons.Client.Forms.Projects.PIN.Model;
 using BrideNex.Commons.Client.Input;
-using BrideNex.Commons.Client.Models.Snapshot;
 using BrideNex.Commons.Client.Services;
 using BrideNex.Commons.Client.Shared.Misc;
-using BrideNex.Commons.Client.Types;
 using BrideNex.Commons.Client.Validation;
-using BrideNex.Program.Manager.Client.Dialsg;
-using BrideNex.Program.Manager.Client.Pages.Examples;
-using BrideNex.Program.Manager.Client.Shared.Forms;
 using BrideNex.Shared;
 using BrideNex.Shared.Constants;
-using BrideNex.Shared.Dtos;
 using BrideNex.Shared.Model;
-using BrideNex.Shared.Requests;
-using BrideNex.Shared.Requests.Base;
 using BrideNex.Shared.Responses;
 using BrideNex.Shared.Responses.Base;
-using BrideNex.Shared.Types;
-using BrideNex.Shared.Validation;
 using FluentValidation;
 using MediatR;
 using Microsoft.AspNetCore.Components;
@@ -48,6 +31,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using MudBlazor;
+using Severity = MudBlazor.Severity;
 
 namespace BrideNex.Program.Manager.Client.Pages.PIN
 {
@@ -849,7 +833,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                   catch (Exception exception)
                   {
                       Console.WriteLine(exception);
-                      Toaster.Add("We were unable to create the Project Period. Please, try later.", Severity.Error);
+                      Toaster.Add("We were unable to create the Project Design and Review Plan. Please, try later.", Severity.Error);
                       throw exception;
                   }
                   
@@ -876,14 +860,13 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                                        await Mediatr.Send(new DeleteProjectPeriodRequestCommand() { Id = tuple.Item1, ProjectId = tuple.Item2 });
                                }
                                break;
-                           // Only MrvContract.Status and the note Status go back to "pending", and
-                           // only the mrvContract section is sent again. SignedContractStatus and
-                           // ProjectBaselineDetermination.Status stay "approved" in memory, and
-                           // the "status" section is not written back.
+                           // The contract goes back to "pending" and the note to "pending", both written back.
                            case "ProjectOnboardingContainer.EditAsync":
                                ProjectInterestNote.MrvContract.Status = "pending";
+                               ProjectInterestNote.MrvContract.SignedContractStatus = "pending";
                                ProjectInterestNote.Status = "pending";
                                await Mediatr.Send(new EditPinRequestCommand() { Id = ProjectInterestNote.Id, PartitionId = ProjectInterestNote.ProjectId, Data = new KeyValuePair<string, object>("MrvContract", ProjectInterestNote.MrvContract), Section = "mrvContract" });
+                               await Mediatr.Send(new EditPinRequestCommand() { Id = ProjectInterestNote.Id, PartitionId = ProjectInterestNote.ProjectId, Data = new KeyValuePair<string, object>("string", ProjectInterestNote.Status), Section = "status" });
                                break;
                            case "ProjectDesignReviewPlanContainer.CreateAsync":
 

@@ -72,7 +72,7 @@ public partial class SuggestedAuditorDrawer
             // The parent callback is awaited before the drawer is closed.
             await SuggestedAuditorChanged.Invoke(suggestedAuditorFormModel.ToDbEntity());
 
-            await OnCloseDrawer(true);
+            await OnCloseDrawer(false);
         }
     }
 
@@ -135,8 +135,6 @@ public partial class SuggestedAuditorDrawer
     /// </summary>
     private async Task OnCloseDrawer(bool close)
     {
-        // OnCloseDrawer passes its argument straight through, so "true" keeps Open set rather than
-        // closing the drawer.
         Open = close;
         await OpenChanged.InvokeAsync(Open);
     }

@@ -23,3 +23,11 @@ namespace Zaldetor.Model.Models.Projects.PDRP
         public string AuditorPhone { get; set; } = string.Empty;
     }
 }
+
+namespace Zaldetor.Model.Projects.PDRP
+{
+    public partial class ProjectDesignReviewPlan
+    {
+        public Zaldetor.Model.Models.Projects.PDRP.SuggestedAuditor SuggestedAuditor { get; set; } = new();
+    }
+}
