@@ -1,13 +1,9 @@
 using Zaldetor.Model.CreditClaims.Communication;
-using BrideNex.Commons.Client.Shared.Notification;
 using BrideNex.Commons.Client.Models.Communication;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using OneOf;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BrideNex.Commons.Client.Models;
-using BrideNex.Commons.Client.Shared.General;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using Microsoft.JSInterop;
@@ -97,10 +93,10 @@ namespace BrideNex.Program.Manager.Client.Pages.Communications
                 builder.OpenComponent<MudExpansionPanel>(11);
                 builder.AddAttribute(12, "Class", "pa-4 mt-8 mb-5");
                 builder.AddAttribute(13, "HideIcon", true);
-                builder.AddAttribute(14, "IsExpanded", isOpenSend);
+                builder.AddAttribute(14, "Expanded", isOpenSend);
                 // The panel's expanded state is mirrored into isOpenSend so that the header icon
                 // re-renders to match it.
-                builder.AddAttribute(15, "IsExpandedChanged", EventCallback.Factory.Create<bool>(this, value => { isOpenSend = value; }));
+                builder.AddAttribute(15, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, value => { isOpenSend = value; }));
                 builder.AddAttribute(16, "TitleContent", (RenderFragment)RenderSendTitle);
                 builder.AddAttribute(17, "ChildContent", (RenderFragment)(panel =>
                 {

@@ -2,7 +2,8 @@ using BrideNex.Commons.Client.Models.Communication;
 using Microsoft.AspNetCore.Components;
 using Zaldetor.Model.CreditClaims.Communication;
 
-namespace BrideNex.Program.Manager.Client.Pages.Communications;
+namespace BrideNex.Program.Manager.Client.Pages.Communications
+{
 
 /// <summary>
 /// Side drawer for one auditor query. It shows the header, query data and message history, and,
@@ -81,8 +82,8 @@ public class QueryView : AuditorCommunicationBase
                 __builder3.AddAttribute(32, "HideIcon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                 // The expanded state is two-way bound to isOpenSend, so the icon in the title
                 // below always reflects whether the panel is open.
-                __builder3.AddAttribute(33, "IsExpanded", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(isOpenSend));
-                __builder3.AddAttribute(34, "IsExpandedChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<bool>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => isOpenSend = __value, isOpenSend))));
+                __builder3.AddAttribute(33, "Expanded", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(isOpenSend));
+                __builder3.AddAttribute(34, "ExpandedChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<bool>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => isOpenSend = __value, isOpenSend))));
                 __builder3.AddAttribute(35, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.OpenComponent<global::MudBlazor.MudItem>(36);
                     __builder4.AddAttribute(37, "lg", (int)(12));
@@ -212,9 +213,7 @@ public class QueryView : AuditorCommunicationBase
                             __builder6.AddMarkupContent(107, "\r\n                                            CANCEL\r\n                                            ");
                             __builder6.OpenComponent<global::MudBlazor.MudPopover>(108);
                             __builder6.AddAttribute(109, "Open", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(isOpenPopoverDelete));
-                            // The popover's overflow behaviour is set from a raw enum value cast
-                            // to OverflowBehavior.
-                            __builder6.AddAttribute(110, "OverflowBehavior", (global::MudBlazor.OverflowBehavior)3);
+                            __builder6.AddAttribute(110, "OverflowBehavior", global::MudBlazor.OverflowBehavior.FlipAlways);
                             __builder6.AddAttribute(111, "AnchorOrigin", global::MudBlazor.Origin.TopLeft);
                             __builder6.AddAttribute(112, "TransformOrigin", global::MudBlazor.Origin.TopLeft);
                             __builder6.AddAttribute(113, "Paper", (bool)(false));
@@ -346,5 +345,27 @@ public class QueryView : AuditorCommunicationBase
         }
         ));
         __builder.CloseComponent();
+    }
+}
+}
+namespace __Blazor.BrideNex.Program.Manager.Client.Pages.Communications.QueryView
+{
+    /// <summary>
+    /// This wraps MudTextField creation so that T is inferred from the bound value.
+    /// </summary>
+    internal static class TypeInference
+    {
+        public static void CreateMudTextField_0<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Int32 __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.String __arg2, int __seq3, global::System.Linq.Expressions.Expression<global::System.Func<T>> __arg3, int __seq4, global::System.Boolean __arg4, int __seq5, T __arg5, int __seq6, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg6)
+        {
+        __builder.OpenComponent<global::MudBlazor.MudTextField<T>>(seq);
+        __builder.AddAttribute(__seq0, "Lines", __arg0);
+        __builder.AddAttribute(__seq1, "Class", __arg1);
+        __builder.AddAttribute(__seq2, "Placeholder", __arg2);
+        __builder.AddAttribute(__seq3, "For", __arg3);
+        __builder.AddAttribute(__seq4, "Required", __arg4);
+        __builder.AddAttribute(__seq5, "Value", __arg5);
+        __builder.AddAttribute(__seq6, "ValueChanged", __arg6);
+        __builder.CloseComponent();
+        }
     }
 }

@@ -13,6 +13,7 @@ public class Project : ProjectShortWithStats
     public string Country { get; set; } = string.Empty;
     public DateTime CreatedAt { get; set; }
     public DateTime UpdatedAt { get; set; }
+    public bool IsActive { get; set; }
     public ProjectOwner ProjectOwner { get; set; } = new();
 }
 
