@@ -91,6 +91,7 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
             ActivePanelChanged(GetActiveYear(year));
         }
 
+        isBeefGhgDataInitialized = false;
         InitializeOrUpdateBeefGhgData();
 
         // Editing is turned off for approved plans and for the "reviewer" role.
@@ -175,6 +176,7 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
         if (NavigationManager.Uri.Contains("/beef/"))
         {
             viewBeefEdit = true;
+            StateHasChanged();
             if (!string.IsNullOrEmpty(GhgId))
             {
                 var beef = beefGhg.Where(c => c.Id == GhgId).FirstOrDefault();

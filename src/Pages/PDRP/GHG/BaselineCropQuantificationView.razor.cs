@@ -168,7 +168,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                             rowBuilder.AddAttribute(58, "OnDelete", EventCallback.Factory.Create<CropGhg>(this, OnDeleteCrop));
                             rowBuilder.AddAttribute(59, "GhgSelectedField", ghgSelectedField);
                             rowBuilder.AddAttribute(60, "YearOption", baselineCropQuantification.UseAverage ? "annualAverage" : year);
-                            rowBuilder.AddAttribute(61, "IsEditable", true);
+                            rowBuilder.AddAttribute(61, "IsEditable", isEditable);
                             rowBuilder.AddAttribute(62, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                             rowBuilder.AddAttribute(63, "BaseComponent", "baselineCropQuantification");
                             // The row number is 1-based from the row's position in cropGhgData.
@@ -313,6 +313,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 // a refresh keeps the user on the same year.
                 ActivePanelChanged(GetActiveYear(year));
             }
+            isCropGhgDataInitialized = false;
             InitializeOrUpdateCropGhgData();
             // Editing is blocked once the plan is approved or for the reviewer role.
             isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
@@ -356,6 +357,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (NavigationManager.Uri.Contains("/crop/"))
             {
                 viewCropEdit = true;
+                StateHasChanged();
                 if (!string.IsNullOrEmpty(GhgId))
                 {
                     var uuid = cropGhg.Where(c => c.Id == GhgId).FirstOrDefault();

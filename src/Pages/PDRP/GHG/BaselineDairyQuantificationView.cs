@@ -156,7 +156,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                             row.AddAttribute(57, "OnDelete", EventCallback.Factory.Create<DairyGhg>(this, OnDeleteDairy));
                             row.AddAttribute(58, "GhgSelectedField", ghgSelectedField);
                             row.AddAttribute(59, "YearOption", (baselineDairyQuantification.UseAverage ? "annualAverage" : year) ?? string.Empty);
-                            row.AddAttribute(60, "IsEditable", true);
+                            row.AddAttribute(60, "IsEditable", isEditable);
                             row.AddAttribute(61, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                             row.AddAttribute(62, "BaseComponent", "baselineDairyQuantification");
                             row.AddAttribute(63, "Index", dairyGhgData.IndexOf(context) + 1);
@@ -215,6 +215,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 // user on the tab they had open instead of going back to Year 1.
                 ActivePanelChanged(GetActiveYear(year));
             }
+            isDairyGhgDataInitialized = false;
             InitializeOrUpdateDairyGhgData();
             // Editing is allowed unless the plan is approved or the user has the reviewer role.
             isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
@@ -322,6 +323,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (NavigationManager.Uri.Contains("/dairy/"))
             {
                 viewDairyEdit = true;
+                StateHasChanged();
                 if (!string.IsNullOrEmpty(GhgId))
                 {
                     var models = dairyGhg.Where(c => c.Id == GhgId).FirstOrDefault();

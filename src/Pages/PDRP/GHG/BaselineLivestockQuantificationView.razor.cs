@@ -176,7 +176,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
                         row.AddAttribute(56, "OnDelete",
                             EventCallback.Factory.Create<OtherLivestockGhg>(this, OnDeleteLivestock));
                         row.AddAttribute(57, "GhgSelectedField", ghgSelectedField);
-                        row.AddAttribute(58, "IsEditable", true);
+                        row.AddAttribute(58, "IsEditable", isEditable);
                         row.AddAttribute(59, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                         row.AddAttribute(60, "BaseComponent", "baselineLivestockQuantification");
                         // The displayed row number is 1-based: the first item shows as 1.
@@ -241,6 +241,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
             ActivePanelChanged(GetActiveYear(year));
         }
 
+        isLivestockGhgDataInitialized = false;
         InitializeOrUpdateLivestockGhgData();
         // A plan is read-only once its status is "approved", and it is always read-only for the
         // "reviewer" role.
@@ -294,6 +295,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
         if (NavigationManager.Uri.Contains("/livestock/"))
         {
             viewLivestockEdit = true;
+            StateHasChanged();
             if (!string.IsNullOrEmpty(GhgId))
             {
                 var ghg = livestockGhg.Where(c => c.Id == GhgId).FirstOrDefault();

@@ -156,7 +156,7 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
                         // In average mode the drawer and rows get "annualAverage" as YearOption.
                         // Otherwise they get the year label, for example "Year 2".
                         rowBuilder.AddAttribute(51, "YearOption", (baselinePotatoQuantification.UseAverage ? "annualAverage" : year) ?? string.Empty);
-                        rowBuilder.AddAttribute(52, "IsEditable", true);
+                        rowBuilder.AddAttribute(52, "IsEditable", isEditable);
                         rowBuilder.AddAttribute(53, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                         rowBuilder.AddAttribute(54, "BaseComponent", "baselinePotatoQuantification");
                         // The index shown is 1-based: the first entry in potatoGhgData is shown as
@@ -296,6 +296,7 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
         }
         // This runs after the year is resolved, so the table shows the list that matches the year
         // selected above.
+        isPotatoGhgDataInitialized = false;
         InitializeOrUpdatePotatoGhgData();
         // Editing is allowed only when the plan is not "approved" and the user role is not
         // "reviewer". The same rule is applied again after every save.
@@ -335,6 +336,7 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
         if (NavigationManager.Uri.Contains(@"/potato/"))
         {
             viewPotatoEdit = true;
+            StateHasChanged();
             if (!string.IsNullOrEmpty(GhgId))
             {
                 var data = potatoGhg.Where(c => c.Id == GhgId).FirstOrDefault();

@@ -149,7 +149,7 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
                         row.AddAttribute(57, "OnDelete", EventCallback.Factory.Create<RiceGhg>(this, OnDeleteRice));
                         row.AddAttribute(58, "GhgSelectedField", ghgSelectedField);
                         row.AddAttribute(59, "YearOption", baselineRiceQuantification.UseAverage ? "annualAverage" : year);
-                        row.AddAttribute(60, "IsEditable", true);
+                        row.AddAttribute(60, "IsEditable", isEditable);
                         row.AddAttribute(61, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                         row.AddAttribute(62, "BaseComponent", "baselineRiceQuantification");
                         row.AddAttribute(63, "Index", riceGhgData.IndexOf(context) + 1);
@@ -295,6 +295,7 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
             // fields, point at that year's list after the object is replaced.
             ActivePanelChanged(GetActiveYear(year));
         }
+        isRiceGhgDataInitialized = false;
         InitializeOrUpdateRiceGhgData();
         // Editing is allowed only when the plan is not approved and the user is not a reviewer.
         isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer" ? true : false;
@@ -333,6 +334,7 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
         if (NavigationManager.Uri.Contains("/rice/"))
         {
             viewRiceEdit = true;
+            StateHasChanged();
 
             if (!string.IsNullOrEmpty(GhgId))
             {

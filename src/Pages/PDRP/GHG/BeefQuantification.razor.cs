@@ -149,6 +149,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                         cardBuilder.AddAttribute(30, "OnClickFunc", new Func<Task>(() =>
                         {
                             OpenBeefDrawer();
+                            StateHasChanged();
                             return Task.CompletedTask;
                         }));
                         cardBuilder.CloseComponent();

@@ -146,6 +146,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                         card.AddAttribute(30, "OnClickFunc", new Func<Task>(() =>
                         {
                             ToggleCropDrawer();
+                            StateHasChanged();
                             return Task.CompletedTask;
                         }));
                         card.CloseComponent();

@@ -185,6 +185,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                         cardBuilder.AddAttribute(30, "OnClickFunc", new Func<Task>(() =>
                         {
                             OpenDrawer();
+                            StateHasChanged();
                             return Task.CompletedTask;
                         }));
                         cardBuilder.CloseComponent();

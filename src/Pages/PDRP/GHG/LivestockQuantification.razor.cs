@@ -61,6 +61,9 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         public bool IsEditable { get; set; } = true;
 
         [Parameter]
+        public string YearOption { get; set; } = string.Empty;
+
+        [Parameter]
         public List<Zaldetor.Model.CFT.Misc.GhgField> GhgSelectedField { get; set; } = new();
 
         private Commons.Client.CFT.GHG.Livestock.LivestockGhgDrawer OtherLivestockViewEdit = new ();
@@ -72,7 +75,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         }
 
         /// <summary>
-        /// Sequence numbers run from 0 to 40 across this method and the fragment builders. Each
+        /// Sequence numbers run from 0 to 41 across this method and the fragment builders. Each
         /// call site keeps a fixed number so the renderer can diff reliably, so do not reuse or
         /// renumber them.
         /// </summary>
@@ -90,6 +93,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             builder.OpenComponent<LivestockGhgDrawer>(30);
             builder.AddAttribute(31, "OnDrawerClose", EventCallback.Factory.Create(this, OnDrawerClose));
             builder.AddAttribute(32, "OnDelete", EventCallback.Factory.Create<OtherLivestockGhg>(this, OnDeleteLivestock));
+            builder.AddAttribute(41, "YearOption", YearOption);
             builder.AddAttribute(33, "IsShow", true);
             builder.AddAttribute(34, "GhgSelectedField", GhgSelectedField);
             builder.AddAttribute(35, "IsEditable", IsEditable);
@@ -160,6 +164,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             builder.AddAttribute(28, "OnClickFunc", new Func<Task>(() =>
             {
                 ToggleLivestockDrawer();
+                StateHasChanged();
                 return Task.CompletedTask;
             }));
             builder.CloseComponent();

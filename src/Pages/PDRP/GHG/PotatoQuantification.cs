@@ -78,6 +78,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                         cardBuilder.AddAttribute(30, "OnClickFunc", new Func<Task>(() =>
                         {
                             TogglePotatoViewEdit();
+                            StateHasChanged();
                             return Task.CompletedTask;
                         }));
                         cardBuilder.CloseComponent();

@@ -40,6 +40,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             // Editing is off for an approved plan or for the reviewer role.
             isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
             GetSelectedGHGField();
+            isBeefGhgDataInitialized = false;
             InitializeOrUpdateBeefGhgData();
         }
         private bool isBeefGhgDataInitialized = false;
@@ -89,6 +90,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (NavigationManager.Uri.Contains("/beef/"))
             {
                 viewBeefEdit = true;
+                StateHasChanged();
 
                 if (!string.IsNullOrEmpty(GhgId))
                 {

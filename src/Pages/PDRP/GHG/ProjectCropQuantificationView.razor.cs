@@ -112,7 +112,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                             rowBuilder.AddAttribute(30, "OnDelete", EventCallback.Factory.Create<CropGhg>(this, OnDeleteCrop));
                             rowBuilder.AddAttribute(31, "GhgSelectedField", ghgSelectedField);
                             rowBuilder.AddAttribute(32, "OnDrawerClose", EventCallback.Factory.Create(this, OnDrawerClose));
-                            rowBuilder.AddAttribute(33, "IsEditable", true);
+                            rowBuilder.AddAttribute(33, "IsEditable", isEditable);
                             rowBuilder.AddAttribute(34, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                             rowBuilder.AddAttribute(35, "YearOption", "project");
                             rowBuilder.AddAttribute(36, "BaseComponent", "projectCropQuantification");
@@ -187,6 +187,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             isEditable = (ProjectDesignReviewPlan.Status != "approved") && (this.PmRole != "reviewer");
 
             GetSelectedGHGField();
+            isCropGhgDataInitialized = false;
             InitializeOrUpdateCropGhgData();
         }
 
@@ -229,6 +230,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (NavigationManager.Uri.Contains($"/crop/"))
             {
                 viewCropEdit = true;
+                StateHasChanged();
 
                 if (!string.IsNullOrEmpty(GhgId))
                 {

@@ -93,6 +93,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             // "reviewer". Both string comparisons are case-sensitive.
             isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
             GetSelectedGHGField();
+            isDairyGhgDataInitialized = false;
             InitializeOrUpdateDairyGhgData();
         }
 
@@ -153,6 +154,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (NavigationManager.Uri.Contains("/dairy/"))
             {
                 viewDairyEdit = true;
+                StateHasChanged();
                 if (!string.IsNullOrEmpty(GhgId))
                 {
                     // If no record has this id, ghg is null and index is -1. The title then reads
@@ -317,7 +319,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                             __builder4.AddAttribute(29, "BackTitle", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck($"{Project.TitleComponents.Entity} V{ProjectDesignReviewPlan.MajorVersion}.{ProjectDesignReviewPlan.MinorVersion} / GHG / Project / Dairy"));
                             __builder4.AddAttribute(30, "OnDelete", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Zaldetor.Model.CFT.Dairys.DairyGhg>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Zaldetor.Model.CFT.Dairys.DairyGhg>(this, OnDeleteDairy)));
                             __builder4.AddAttribute(31, "GhgSelectedField", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(ghgSelectedField));
-                            __builder4.AddAttribute(32, "IsEditable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(true));
+                            __builder4.AddAttribute(32, "IsEditable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(isEditable));
                             __builder4.AddAttribute(33, "ProjectDesignReviewPlan", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(ProjectDesignReviewPlan));
                             __builder4.AddAttribute(34, "YearOption", "project");
                             __builder4.AddAttribute(35, "BaseComponent", "projectDairyQuantification");

@@ -35,6 +35,7 @@ public partial class ProjectLivestockQuantificationView
         quantification = JsonConvert.SerializeObject(projectOtherLivestockQuantification);
         isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
         GetSelectedGHGField();
+        isLivestockGhgDataInitialized = false;
         InitializeOrUpdateLivestockGhgData();
     }
 
@@ -78,6 +79,7 @@ public partial class ProjectLivestockQuantificationView
         if (NavigationManager.Uri.Contains("/livestock/"))
         {
             viewOtherLivestockEdit = true;
+            StateHasChanged();
             if(!string.IsNullOrEmpty(GhgId))
             {
                 OtherLivestockGhg? ghg = projectOtherLivestockQuantification.Ghg.Where(c => c.Id == GhgId).FirstOrDefault();

@@ -142,7 +142,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                             row.AddAttribute(31, "GhgSelectedField", ghgSelectedField);
                             // Rows are always passed IsEditable true. Only the year selector and
                             // the drawer follow isEditable.
-                            row.AddAttribute(32, "IsEditable", true);
+                            row.AddAttribute(32, "IsEditable", isEditable);
                             row.AddAttribute(33, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                             row.AddAttribute(34, "OnDrawerClose", EventCallback.Factory.Create(this, OnDrawerClose));
                             row.AddAttribute(35, "YearOption", "project");
@@ -177,7 +177,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             builder.AddAttribute(49, "GhgSelectedField", ghgSelectedField);
             builder.AddAttribute(50, "IsEditable", isEditable);
             builder.AddAttribute(51, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
-            builder.AddAttribute(52, "FormAction", FormAction.View);
+            builder.AddAttribute(52, "FormAction", FormAction.Edit);
             builder.AddAttribute(53, "Open", viewPotatoEdit);
             builder.AddAttribute(54, "OpenChanged", EventCallback.Factory.Create<bool>(this, value => viewPotatoEdit = value));
             // Keeps PotatoViewEdit pointing at the rendered drawer instance, replacing the
@@ -200,6 +200,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             // Both compares are exact and case-sensitive.
             isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
             GetSelectedGHGField();
+            isPotatoGhgDataInitialized = false;
             InitializeOrUpdatePotatoGhgData();
         }
 
@@ -274,6 +275,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (NavigationManager!.Uri.Contains("/potato/"))
             {
                 this.viewPotatoEdit = true;
+                StateHasChanged();
 
                 if (!string.IsNullOrEmpty(this.GhgId))
                 {
@@ -303,9 +305,9 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 potato.Status = "pending";
             }
 
-            // The entry to replace is the first one with the same crop type, not the same Id. If
-            // no entry has that crop type, nothing is replaced or saved.
-            var index = projectPotatoQuantification.Ghg.FindIndex(d => d.PotatoData.crop.type == potato.PotatoData.crop.type);
+            // The entry to replace is the one with the same Id. If none has it, nothing is
+            // replaced or saved.
+            var index = projectPotatoQuantification.Ghg.FindIndex(d => d.Id == potato.Id);
             if (index != -1)
             {
                 projectPotatoQuantification.Ghg[index] = potato;

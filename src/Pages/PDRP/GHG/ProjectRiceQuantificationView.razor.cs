@@ -60,6 +60,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             // reviewer.
             isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
             GetSelectedGHGField();
+            isRiceGhgDataInitialized = false;
             InitializeOrUpdateRiceGhgData();
         }
 
@@ -156,7 +157,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                             rowBuilder.AddAttribute(30, "OnDelete", EventCallback.Factory.Create<RiceGhg>(this, OnDeleteRice));
                             rowBuilder.AddAttribute(31, "GhgSelectedField", ghgSelectedField);
                             rowBuilder.AddAttribute(32, "YearOption", "project");
-                            rowBuilder.AddAttribute(33, "IsEditable", true);
+                            rowBuilder.AddAttribute(33, "IsEditable", isEditable);
                             rowBuilder.AddAttribute(34, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                             rowBuilder.AddAttribute(35, "BaseComponent", "projectRiceQuantification");
                             // 1-based position for display; the first row gets 1.
@@ -236,6 +237,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (NavigationManager.Uri.Contains("/rice/"))
             {
                 viewRiceEdit = true;
+                StateHasChanged();
                 if (!string.IsNullOrEmpty(GhgId))
                 {
                     var ghg = projectRiceQuantification.Ghg.Where(c => c.Id == GhgId).FirstOrDefault();
@@ -268,9 +270,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 riceghg.Status = "pending";
             }
 
-            // Matches the stored entry by crop type rather than by Id. Only the first entry with
-            // that crop type is replaced, and if none matches nothing is saved.
-            var index = projectRiceQuantification.Ghg.FindIndex(d => d.RiceData.crop.type == riceghg.RiceData.crop.type);
+            // Matches the stored entry by Id; if none matches nothing is saved.
+            var index = projectRiceQuantification.Ghg.FindIndex(d => d.Id == riceghg.Id);
             if (index != -1)
             {
                 projectRiceQuantification.Ghg[index] = riceghg;

@@ -147,6 +147,7 @@ public class RiceQuantification : ComponentBase
                     cardBuilder.AddAttribute(30, "OnClickFunc", new Func<Task>(() =>
                     {
                         OpenRiceDrawer();
+                        StateHasChanged();
                         return Task.CompletedTask;
                     }));
                     cardBuilder.CloseComponent();
