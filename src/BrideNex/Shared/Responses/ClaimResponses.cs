@@ -3,7 +3,7 @@ using Zaldetor.Model.CreditClaims.Communication;
 
 namespace BrideNex.Shared.Responses;
 
-public class FilesResponseDto : ApiResponseDto
+public class PlanFilesResponseDto : ApiResponseDto
 {
     public List<byte[]> Files { get; set; } = new();
 }

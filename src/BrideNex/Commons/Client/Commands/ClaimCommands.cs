@@ -9,7 +9,7 @@ namespace BrideNex.Commons.Client.Commands;
 /// <summary>
 /// The plan as a PDF, made from its sections.
 /// </summary>
-public class PdrpPlanRequestCommand : IRequest<DataCommandClientResponse<FilesResponseDto>>
+public class PdrpPlanRequestCommand : IRequest<DataCommandClientResponse<PlanFilesResponseDto>>
 {
     public string Id { get; set; } = string.Empty;
     public string ProjectPeriodId { get; set; } = string.Empty;
