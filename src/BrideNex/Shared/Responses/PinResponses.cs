@@ -3,7 +3,7 @@ using Zaldetor.Model.Users;
 
 namespace BrideNex.Shared.Responses;
 
-public class FilesResponseDto : ApiResponseDto
+public class FilePathsResponseDto : ApiResponseDto
 {
     public Dictionary<string, string> Files { get; set; } = new();
 }

@@ -33,7 +33,7 @@ public class DeleteProjectPeriodRequestCommand : IRequest<DataCommandClientRespo
 /// <summary>
 /// Copies the PIN's files to the PDRP's paths; answers which new path each old path got.
 /// </summary>
-public class CopyPinToPdrpRequestCommand : IRequest<DataCommandClientResponse<FilesResponseDto>>
+public class CopyPinToPdrpRequestCommand : IRequest<DataCommandClientResponse<FilePathsResponseDto>>
 {
     public string ProjectId { get; set; } = string.Empty;
     public string ProjectPeriodId { get; set; } = string.Empty;
