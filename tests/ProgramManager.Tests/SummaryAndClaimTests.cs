@@ -1,0 +1,151 @@
+using Bunit;
+using BrideNex.Program.Manager.Client.Pages.PDRP;
+using Microsoft.AspNetCore.Components.Forms;
+using MudBlazor;
+using Zaldetor.Model.Projects;
+using Zaldetor.Model.Projects.PDRP;
+
+namespace ProgramManager.Tests;
+
+public class SummaryAndClaimTests : PortalTest
+{
+    private static object Communication(string id, string type, string status, long draftEdited = 0) => new
+    {
+        id, readableId = id.ToUpper(), creditClaimId = "claim-2", type, subject = $"Subject of {id}", auditorName = "Aldo Auditor", status,
+        createdAt = "2026-09-01T10:00:00Z",
+        messages = new[] { new { isAuditor = true, message = $"Question of {id}", sentAt = "2026-09-01T10:00:00Z", attachments = Array.Empty<string>() } },
+        pmDraft = new { message = draftEdited == 0 ? "" : "Drafted answer", attachments = Array.Empty<string>(), lastEdited = draftEdited },
+    };
+
+    public SummaryAndClaimTests() : base(new()
+    {
+        ["users"] = new[] { User("pm-1", "Paula Manager") },
+        ["projects"] = new[] { new { id = "p-2", partitionId = "own-2", title = "Pampas Cover Crop Programme", status = "inProgress" } },
+        ["pdrps"] = new[]
+        {
+            new { id = "pdrp-2b", projectPeriodId = "period-2", projectId = "p-2", projectOwnerId = "own-2", status = "inProgress",
+                leakage = new { status = "approved", description = "No leakage expected" } },
+        },
+        ["creditClaims"] = new[] { new { id = "claim-2", readableId = "CLM-0001", projectPeriodId = "period-2" } },
+        ["auditorCommunications"] = new[]
+        {
+            Communication("comm-1", "communication", "open"), Communication("query-1", "query", "open", 1789000000000),
+            Communication("comm-2", "communication", "closed"),
+        },
+    })
+    {
+        Popovers = Render<MudPopoverProvider>();
+        Snackbar = Render<MudSnackbarProvider>();
+    }
+
+    private IRenderedComponent<MudSnackbarProvider> Snackbar { get; }
+
+    private IRenderedComponent<MudPopoverProvider> Popovers { get; }
+
+    private IRenderedComponent<SummaryAndClaimView> RenderSummary(string planId = "pdrp-2b", string form = "", string action = "") =>
+        Render<SummaryAndClaimView>(p => p
+            .Add(v => v.ProjectDesignReviewPlan, new ProjectDesignReviewPlan { Id = planId, ProjectPeriodId = "period-2", ProjectId = "p-2", ProjectOwnerId = "own-2" })
+            .Add(v => v.Project, new Project { Id = "p-2", Title = "Pampas Cover Crop Programme" })
+            .Add(v => v.PmRole, "owner")
+            .Add(v => v.Form, form)
+            .Add(v => v.Action, action));
+
+    private static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click(), TimeSpan.FromSeconds(10));
+
+    private void WaitForToast(string text) =>
+        Snackbar.WaitForAssertion(() => Assert.Contains(text, Snackbar.Markup), TimeSpan.FromSeconds(10));
+
+    [Fact]
+    public void GenerateDownloadsThePlansPdf()
+    {
+        var module = JSInterop.SetupModule("./_content/BlazorDownloadFile/download.js");
+        var cut = RenderSummary();
+
+        Click(cut, "Generate");
+
+        cut.WaitForAssertion(() => module.VerifyInvoke("save"), TimeSpan.FromSeconds(20));
+        var save = module.VerifyInvoke("save");
+        Assert.Equal("Project Design and Review Plan Pampas Cover Crop Programme.pdf", save.Arguments[0]);
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString((byte[])save.Arguments[1], 0, 4));
+    }
+
+    [Fact]
+    public void GenerateOfAnUnknownPlanShowsTheFailure()
+    {
+        var cut = RenderSummary("pdrp-none");
+
+        Click(cut, "Generate");
+
+        WaitForToast("Failed to generate PDRP plan. Please, try again later.");
+    }
+
+    [Fact]
+    public void AddressOpensTheQueryWithItsDataAndMessages()
+    {
+        var cut = RenderSummary(form: "query", action: "query-1");
+
+        cut.WaitForAssertion(() => Assert.Contains("mud-drawer--open", cut.Find(".mud-drawer").ClassName), TimeSpan.FromSeconds(10));
+        var drawer = cut.Find(".mud-drawer").TextContent;
+        Assert.Contains("Query QUERY-1", drawer);
+        Assert.Contains("Subject of query-1", drawer);
+        Assert.Contains("Question of query-1", drawer);
+        Assert.Contains("UPDATE DRAFT", drawer);
+        Assert.Equal(3, cut.FindAll("tbody tr").Count);
+    }
+
+    [Fact]
+    public void ReplyNeedsAMessageAndIsSentWithItsAttachment()
+    {
+        var cut = RenderSummary();
+        Click(cut, "View");
+
+        Click(cut, "SEND");
+        WaitForToast("Please, write a message.");
+
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("sampling dates", "dates.txt"));
+        cut.Find(".mud-drawer textarea").Change("Sampled on May 3.");
+        Click(cut, "SEND");
+
+        cut.WaitForAssertion(() => Assert.Equal("2", cut.FindAll("tbody tr")[0].QuerySelectorAll("td")[4].TextContent), TimeSpan.FromSeconds(10));
+        Assert.Contains("Sampled on May 3.", cut.FindAll(".communication-message").Last().TextContent);
+        Assert.Contains("dates.txt", cut.FindAll(".communication-message").Last().TextContent);
+        Assert.True(File.Exists(Path.Combine(Backend.BlobDir, "claims/claim-2/communications/comm-1/dates.txt")));
+    }
+
+    [Fact]
+    public void DraftIsSavedUpdatedSentAndCancelled()
+    {
+        var cut = RenderSummary();
+        Click(cut, "View");
+        cut.Find(".mud-drawer textarea").Change("First words");
+
+        Click(cut, "SAVE AS DRAFT");
+        WaitForToast("The draft was saved.");
+        cut.Find(".mud-drawer textarea").Change("Better words");
+        Click(cut, "UPDATE DRAFT");
+        cut.WaitForAssertion(() => Assert.Contains("Better words", cut.FindComponent<BrideNex.Commons.Client.Models.Communication.CommunicationDraftMessage>().Instance.AuditorCommunication.PmDraft.Message));
+
+        Click(cut, "CANCEL");
+        Click(Popovers, "Yes");
+        WaitForToast("The draft was cancelled.");
+        cut.WaitForAssertion(() => Assert.DoesNotContain("mud-drawer--open", cut.Find(".mud-drawer").ClassName));
+
+        Click(cut, "View");
+        cut.Find(".mud-drawer textarea").Change("Sent from a draft");
+        Click(cut, "SAVE AS DRAFT");
+        Click(cut, "SEND");
+        cut.WaitForAssertion(() => Assert.Contains("Sent from a draft", cut.FindAll(".communication-message").Last().TextContent), TimeSpan.FromSeconds(10));
+        Assert.Contains("SAVE AS DRAFT", cut.Find(".mud-drawer").TextContent);
+    }
+
+    [Fact]
+    public void ClosedCommunicationIsReadOnly()
+    {
+        var cut = RenderSummary(form: "communication", action: "comm-2");
+
+        cut.WaitForAssertion(() => Assert.Contains("Communication COMM-2", cut.Find(".mud-drawer").TextContent), TimeSpan.FromSeconds(10));
+        Assert.Empty(cut.FindAll(".mud-drawer textarea"));
+        Assert.DoesNotContain("SEND", cut.Find(".mud-drawer").TextContent);
+    }
+}
