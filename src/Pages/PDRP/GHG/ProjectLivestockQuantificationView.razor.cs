@@ -83,11 +83,11 @@ public partial class ProjectLivestockQuantificationView
             if(!string.IsNullOrEmpty(GhgId))
             {
                 OtherLivestockGhg? ghg = projectOtherLivestockQuantification.Ghg.Where(c => c.Id == GhgId).FirstOrDefault();
-                LivestockViewEdit.Prepare(ghg, "projectLivestockQuantification", GhgId);
+                LivestockViewEdit.Prepare(ghg, "projectOtherLivestockQuantification", GhgId);
             }
             else 
             {
-                LivestockViewEdit.Prepare(null, "projectLivestockQuantification");
+                LivestockViewEdit.Prepare(null, "projectOtherLivestockQuantification");
             }
         }
     }
