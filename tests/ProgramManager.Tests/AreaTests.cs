@@ -206,12 +206,13 @@ public class AreaTests : PortalTest
     {
         var cut = RenderView<Pdrp.ProjectAreaBoundariesView>();
 
-        Click(cut, "Delete field", 1);
+        Click(cut, "Delete field");
 
         cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), Wait);
-        Assert.Equal("f-1", StoredArea("pdrps")["fields"]!.AsArray().Single().Str("id"));
-        Assert.Null(ReadBlob($"{Folder}/south.geojson"));
-        Assert.Equal("north.geojson", ReadBlob($"{Folder}/north.geojson"));
+        Assert.Equal("f-2", StoredArea("pdrps")["fields"]!.AsArray().Single().Str("id"));
+        Assert.Null(ReadBlob($"{Folder}/north.geojson"));
+        Assert.Null(ReadBlob($"{Folder}/pond.geojson"));
+        Assert.Equal("south.geojson", ReadBlob($"{Folder}/south.geojson"));
     }
 
     [Fact]

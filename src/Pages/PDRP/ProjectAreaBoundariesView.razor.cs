@@ -132,7 +132,7 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
         var properties = ProjectAreaFormModel.GetChangerHistoryProjectAreaBoundaries("ProjectArea", projectAreaModel, ProjectDesignReviewPlan.ProjectArea);
 
         // Found before the plan's area is replaced, since afterwards the deleted field is no
-        // longer in the stored list. Only its boundary blobs are deleted, not its excluded ones.
+        // longer in the stored list. Its boundary and excluded blobs are deleted.
         var fieldToDelete = ProjectDesignReviewPlan.ProjectArea.Fields.FirstOrDefault(x => x.Id == fieldId);
 
         // The local plan is changed before the server writes, so after a failed delete it no
@@ -150,7 +150,7 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
             {
                 tasks.Add(Mediatr.Send(new DeleteBlobsRequestCommand()
                 {
-                    Blobs = fieldToDelete.Boundaries.Select(x => x.Source).ToList()
+                    Blobs = fieldToDelete.Boundaries.Concat(fieldToDelete.Excluded).Select(x => x.Source).ToList()
                 }));
             }
 

@@ -159,10 +159,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 
                 if (removingItem != null)
                 {
-                    // Only boundary blobs of the removed field are deleted here. When the Id is
+                    // The boundary and excluded blobs of the removed field are deleted here. When the Id is
                     // not in the stored list, as with a field that was never saved, nothing is
                     // deleted.
-                    tasks.Add(Mediatr.Send(new DeleteBlobsRequestCommand { Blobs = removingItem.Boundaries.Select(x => x.Source).ToList() }));
+                    tasks.Add(Mediatr.Send(new DeleteBlobsRequestCommand { Blobs = removingItem.Boundaries.Concat(removingItem.Excluded).Select(x => x.Source).ToList() }));
                 }
                 
                 tasks.Add(Mediatr.Send(new EditPinRequestCommand { 
