@@ -172,7 +172,8 @@ public class MeasurementTests : PortalTest
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
         OpenDrawer(cut, "North");
         var drawer = cut.FindComponent<MeasurementsViewDrawer>();
-        drawer.WaitForAssertion(() => Assert.Equal(2, drawer.FindAll("#map polyline").Count), TimeSpan.FromSeconds(10));
+        // The zone is drawn last.
+        drawer.WaitForAssertion(() => Assert.Equal(2, drawer.FindAll("#map polygon").Count), TimeSpan.FromSeconds(10));
 
         drawer.Find("button[aria-label=back]").Click();
         cut.WaitForAssertion(() => Assert.False(cut.FindComponent<MudDrawer>().Instance.Open));
