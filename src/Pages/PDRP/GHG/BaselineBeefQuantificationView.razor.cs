@@ -104,8 +104,8 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
     private List<BeefGhg> beefGhgData = new List<BeefGhg>();
     private void InitializeOrUpdateBeefGhgData()
     {
-        // Guard so repeated parameter sets do not swap the list the table is bound to. Callers
-        // clear the flag to force a reload.
+        // Guard so repeated calls do not swap the list the table is bound to. Callers (each
+        // parameter set among them) clear the flag to force a reload.
         if (!isBeefGhgDataInitialized)
         {
             if (baselineBeefQuantification.UseAverage)

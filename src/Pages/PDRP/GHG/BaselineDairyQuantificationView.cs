@@ -251,8 +251,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         private void InitializeOrUpdateDairyGhgData()
         {
             // dairyGhgData is only reassigned while this flag is cleared. Panel changes to a
-            // different year and drawer closes clear it, so the table follows the selected list
-            // without being rebuilt on every parameter set.
+            // different year, drawer closes and parameter sets clear it, so the table follows the
+            // selected list of the plan it was last given.
             if (!isDairyGhgDataInitialized)
             {
                 if (baselineDairyQuantification.UseAverage)

@@ -46,8 +46,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         private bool isBeefGhgDataInitialized = false;
         private void InitializeOrUpdateBeefGhgData()
         {
-            // The table list is taken from the plan only once, so later parameter sets do not
-            // replace it while the drawer is open.
+            // The table list is taken from the plan when the flag is cleared: on each parameter
+            // set and when the drawer closes.
             if (!isBeefGhgDataInitialized)
             {
                 beefGhgData = projectBeefQuantification.Ghg;

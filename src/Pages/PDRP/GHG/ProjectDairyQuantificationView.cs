@@ -99,8 +99,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
 
         private void InitializeOrUpdateDairyGhgData()
         {
-            // The flag keeps later parameter sets from rebinding the table source. Only a drawer
-            // close resets it and rebinds to whatever list projectDairyQuantification holds then.
+            // A parameter set or a drawer close resets the flag and rebinds to whatever list
+            // projectDairyQuantification holds then.
             if (!isDairyGhgDataInitialized)
             {
                 // This assigns the same list instance, not a copy. The table rows and

@@ -210,8 +210,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         /// </summary>
         private void InitializeOrUpdatePotatoGhgData()
         {
-            // The guard keeps later parameter sets from repointing the table while it is in use;
-            // only OnDrawerClose resets it.
+            // The guard keeps repeated calls from repointing the table; a parameter set and
+            // OnDrawerClose reset it.
             if (!isPotatoGhgDataInitialized)
             {
                 // This holds the same list object as projectPotatoQuantification.Ghg, not a copy.
