@@ -91,6 +91,38 @@ public class PinTests : PortalTest
         Assert.True(StoredPin[section]!["updatedAt"]!.GetValue<long>() > 0);
     }
 
+    private IRenderedComponent<PinLayout> RenderLayout(string pinId = "pin-1", string pageType = "") =>
+        Render<PinLayout>(p => p.Add(l => l.PinId, pinId).Add(l => l.PartitionId, "p-1").Add(l => l.PageType, pageType)
+            .AddCascadingValue(new Zaldetor.Model.Users.ProgramManager { Id = "pm-1" }));
+
+    private static AngleSharp.Dom.IElement Item(IRenderedComponent<PinLayout> cut, string section) =>
+        cut.FindAll(".mud-list-item").First(i => i.QuerySelector(".d-flex p")!.TextContent.Trim() == section);
+
+    private static string Icon(IRenderedComponent<PinLayout> cut, string section) => Item(cut, section).QuerySelector("svg")!.GetAttribute("class")!;
+
+    [Fact]
+    public void TheLayoutOpensSectionsFromItsTimelineAndAddress()
+    {
+        var cut = RenderLayout();
+        cut.WaitForAssertion(() => Assert.Equal(16, cut.FindAll(".mud-list-item").Count), TimeSpan.FromSeconds(10));
+        Assert.Contains("mud-warning-text", Icon(cut, "Project Owner"));
+
+        Item(cut, "Project Owner").Click();
+        Assert.EndsWith("/pin/p-1/pin-1/projectOwner", Navigation.Uri);
+        cut.FindAll("button").First(b => b.TextContent.Trim() == "Approve").Click();
+        cut.WaitForAssertion(() => Assert.Contains("mud-success-text", Icon(cut, "Project Owner")), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.DoesNotContain(cut.FindAll("button"), b => b.TextContent.Trim() == "Approve"));
+
+        cut.Find("button[aria-label=back]").Click();
+        Assert.EndsWith("/p-1/own-1", Navigation.Uri);
+
+        var deepLink = RenderLayout(pageType: "projectLocation");
+        deepLink.WaitForAssertion(() => Assert.Contains("Road 9", deepLink.Find("input").GetAttribute("value")), TimeSpan.FromSeconds(10));
+
+        var unknown = RenderLayout("pin-9");
+        unknown.WaitForAssertion(() => Assert.Equal("http://localhost/", Navigation.Uri), TimeSpan.FromSeconds(10));
+    }
+
     [Fact]
     public void ReviewedSectionsAreApprovedWithTheirTime()
     {

@@ -1,7 +1,21 @@
+using Zaldetor.Model.Projects.PIN;
+
 namespace Zaldetor.Model.Projects.PDRP;
 
 public partial class ProjectDesignReviewPlan
 {
+    public ProjectDescription ProjectDescription { get; set; } = new();
+    public ProjectTimeline ProjectTimeline { get; set; } = new();
+    public ProjectPartyInformation ProjectOwner { get; set; } = new();
+    public PropertyOwnerList PropertyOwner { get; set; } = new();
+    public ProjectPartyInformation ProjectManager { get; set; } = new();
+    public ProjectPartiesList ProjectParties { get; set; } = new();
+    public ProjectLocation ProjectLocation { get; set; } = new();
+    public ProjectPriorConditions ProjectPriorConditions { get; set; } = new();
+    public ProjectSdg ProjectSdg { get; set; } = new();
+    public ProjectRegulation ProjectRegulation { get; set; } = new();
+    public ProjectBaselineDetermination ProjectBaselineDetermination { get; set; } = new();
+    public MrvContract MrvContract { get; set; } = new();
     public ProjectRelationWithRegenerativeAg RelationWithRegenerativeAg { get; set; } = new();
     public ProjectInvestmentAnalysis InvestmentAnalysis { get; set; } = new();
     public ProjectManagingDataQuality ManagingDataQuality { get; set; } = new();
@@ -12,4 +26,15 @@ public partial class ProjectDesignReviewPlan
     public ProjectRiskAssessment RiskAssessment { get; set; } = new();
     public ProjectBarrierAssessment BarrierAssessment { get; set; } = new();
     public Leakage Leakage { get; set; } = new();
+
+    /// <summary>
+    /// Every section before the baseline scenario determination is approved.
+    /// </summary>
+    public bool ReadyForBaselineDetermination() =>
+        new[]
+        {
+            ProjectDescription.Status, ProjectTimeline.ImplementationStatus, ProjectTimeline.MonitoringStatus, ProjectOwner.Status,
+            PropertyOwner.Status, ProjectManager.Status, ProjectParties.Status, ProjectLocation.Status, ProjectArea.OwnershipStatus, ProjectArea.BoundariesStatus,
+            ProjectPriorConditions.Status, ProjectSdg.Status, ProjectRegulation.Status,
+        }.All(status => status == "approved");
 }
