@@ -24,6 +24,7 @@ using Zaldetor.Model.CFT.Potatos;
 using Zaldetor.Model.CFT.Dairys;
 using BrideNex.Commons.Client.Services;
 using Zaldetor.Model.Projects.PDRP;
+using BrideNex.Commons.Client.Forms.Projects.PDRP.Common;
 
 namespace BrideNex.Program.Manager.Client.Pages.PDRP;
 
@@ -45,8 +46,7 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
     private IMediator Mediatr { get; set; } = null!;
 
     /// <summary>
-    /// This starts as an empty profile, so UserProfile.Id can be read even before a cascaded value
-    /// arrives.
+    /// The main layout cascades null until the signed-in profile has arrived, then creates this page again.
     /// </summary>
     [CascadingParameter] public ProgramManager UserProfile { get; set; } = new();
 
@@ -65,7 +65,7 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
     private ProjectDesignReviewPlan projectDesignReviewPlan = new ProjectDesignReviewPlan();
     private Project project = new Project();
     private List<TimelineModel> timelineModelList = new List<TimelineModel>();
-    private List<TimelineWithSectionModel> timelineWithSectionModel;
+    private List<TimelineWithSectionModel> timelineWithSectionModel = new List<TimelineWithSectionModel>();
     private Dictionary<int, bool> isPanelExpanded = new Dictionary<int, bool>();
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
@@ -111,8 +111,8 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
                             // This reads the flag by position in the dictionary, not by key. That
                             // only lines up because keys are always added in order 0, 1, 2… by the
                             // loop above and never removed.
-                            __builder4.AddAttribute(16, "IsExpanded", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(isPanelExpanded.ToList()[index].Value));
-                            __builder4.AddAttribute(17, "IsExpandedChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, EventCallback.Factory.CreateInferred(this, __value => ExpandedChanged(__value, index), isPanelExpanded.ToList()[index].Value))));
+                            __builder4.AddAttribute(16, "Expanded", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(isPanelExpanded.ToList()[index].Value));
+                            __builder4.AddAttribute(17, "ExpandedChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, EventCallback.Factory.CreateInferred(this, __value => ExpandedChanged(__value, index), isPanelExpanded.ToList()[index].Value))));
                             __builder4.AddAttribute(18, "Class", "expansion-panal-bg-color");
                             __builder4.AddAttribute(19, "HideIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                             __builder4.AddAttribute(20, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
@@ -208,6 +208,11 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
 
     protected override async Task OnInitializedAsync()
     {
+        if (UserProfile == null)
+        {
+            return;
+        }
+
         // TimelineModelList fills and returns the same field, so this assignment keeps the list it
         // built.
         timelineModelList = await TimelineModelList();
@@ -774,8 +779,7 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
         await GetTimelineModelList();
 
         var timeline = new TimelineModel();
-        // The GHG record id is passed to the form once. It is never replaced while this component
-        // lives.
+        // The GHG record id is passed to the form once. Opening another item from the menu removes it.
         if (!string.IsNullOrEmpty(Action) && !string.IsNullOrEmpty(GhgId) && !parameters.ContainsKey("GhgId"))
             parameters.Add("GhgId", GhgId);
 
@@ -850,6 +854,9 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
             }
 
             PageType = timelineModel.PageTypeName;
+            parameters.Remove("GhgId");
+            parameters.Remove("Form");
+            parameters.Remove("Action");
             // Navigation is client-side with no forced reload, so the address stays in step with
             // the chosen form. The component is then set directly rather than waiting for route
             // parameters to flow back in.
