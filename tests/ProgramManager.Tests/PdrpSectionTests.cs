@@ -5,6 +5,7 @@ using BrideNex.Commons.Client.Commands;
 using BrideNex.Program.Manager.Client.Pages.PDRP;
 using MediatR;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 
@@ -16,11 +17,12 @@ namespace ProgramManager.Tests;
 public abstract class PdrpTest : PortalTest
 {
     protected const string Button = "button.mud-button-root";
+    protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     private static Dictionary<string, object> Data(string planStatus, string role) => new()
     {
         ["users"] = new[] { User("pm-1", "Paula Manager") },
-        ["projects"] = new[] { new { id = "p-2", partitionId = "own-2", title = "Pampas", titleComponents = new { entity = "Pampas" } } },
+        ["projects"] = new[] { new { id = "p-2", partitionId = "own-2", title = "Pampas", titleComponents = new { entity = "Pampas", location = "Pergamino" } } },
         ["pmAccess"] = new[] { new { id = "a-1", pmId = "pm-1", projectId = "p-2", pmRole = role } },
         ["pdrps"] = new[]
         {
@@ -30,6 +32,11 @@ public abstract class PdrpTest : PortalTest
                 relationWithRegenerativeAg = new { status = "pending", updatedAt = 0, description = "Cover crops since 2019." },
                 investmentAnalysis = new { status = "pending", updatedAt = 0, description = "" },
                 riskAssessment = new { status = "inProgress", updatedAt = 0, description = "Drought." },
+                projectDescription = new { status = "pending", updatedAt = 0, description = "Cover crops." },
+                projectOwner = new { status = "pending", name = "Diego", email = "diego@example.com", governmentId = "ids/owner.pdf" },
+                projectParties = new { status = "pending", parties = new[] { new { name = "Coop", governmentId = "ids/missing.pdf" } } },
+                managingDataQuality = new { status = "pending", updatedAt = 0, description = "Monthly checks." },
+                mrvContract = new { status = "pending", pin = "mrv/pin.pdf", signedContract = "mrv/signed.pdf" },
             },
         },
     };
@@ -44,6 +51,16 @@ public abstract class PdrpTest : PortalTest
     protected JsonObject StoredPlan => Backend.Services.GetRequiredService<Backend.Store>().Find("pdrps", p => p.Str("id") == "pdrp-1");
 
     protected IEnumerable<string> Toasts => Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message);
+
+    /// <summary>
+    /// Stores a file where the backend keeps its files.
+    /// </summary>
+    protected void StoreBlob(string path, string content)
+    {
+        var full = Backend.Services.GetRequiredService<Store>().BlobPath(path);
+        Directory.CreateDirectory(Path.GetDirectoryName(full)!);
+        File.WriteAllText(full, content);
+    }
 
     /// <summary>
     /// A section view with what the layout hands it: the stored plan, its project and the manager's role.
@@ -70,7 +87,7 @@ public class PdrpSectionTests : PdrpTest
 
         cut.Find(Button).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("The section was approved.", Toasts), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.Contains("The section was approved.", Toasts), Wait);
         var section = StoredPlan["relationWithRegenerativeAg"]!;
         Assert.Equal("approved", section.Str("status"));
         Assert.True(section["updatedAt"]!.GetValue<long>() > 0);
@@ -93,7 +110,7 @@ public class PdrpSectionTests : PdrpTest
         cut.Find("textarea").Change("Drought and floods.");
         cut.Find(Button).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), Wait);
         Assert.Equal("Drought and floods.", StoredPlan["riskAssessment"].Str("description"));
         Assert.Equal("approved", StoredPlan["riskAssessment"].Str("status"));
         Assert.Equal(4, StoredPlan["minorVersion"]!.GetValue<int>());
@@ -102,7 +119,7 @@ public class PdrpSectionTests : PdrpTest
             var record = Backend.Services.GetRequiredService<Backend.Store>().All("pdrpChangeRecords").Single();
             Assert.Equal("Project Risk Assessment", record.Str("section"));
             Assert.Equal("Drought.", record["properties"]![0].Str("oldValue"));
-        });
+        }, Wait);
     }
 
     [Fact]
@@ -113,7 +130,7 @@ public class PdrpSectionTests : PdrpTest
         cut.Find("textarea").Change("");
         cut.Find(Button).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("This field is required.", cut.Markup));
+        cut.WaitForAssertion(() => Assert.Contains("This field is required.", cut.Markup), Wait);
         Assert.Equal("inProgress", StoredPlan["riskAssessment"].Str("status"));
         Assert.Empty(Toasts);
     }
@@ -138,5 +155,96 @@ public class PdrpApprovedPlanTests() : PdrpTest("approved")
 
         Assert.Empty(cut.FindAll(Button));
         Assert.True(cut.Find("textarea").HasAttribute("readonly"));
+    }
+}
+
+public class PdrpSharedSectionTests : PdrpTest
+{
+    private readonly BunitJSModuleInterop download;
+
+    public PdrpSharedSectionTests()
+    {
+        download = JSInterop.SetupModule("./_content/BlazorDownloadFile/download.js");
+        download.SetupVoid("save", _ => true).SetVoidResult();
+        StoreBlob("ids/owner.pdf", "owner id");
+        StoreBlob("mrv/pin.pdf", "pin");
+    }
+
+    private IEnumerable<string> Downloads => download.Invocations["save"].Select(i => (string)i.Arguments[0]);
+
+    [Fact]
+    public void SavingTheDescriptionApprovesItAndUpdatesTheProject()
+    {
+        var cut = RenderSection<ProjectDescriptionView>();
+
+        cut.Find("textarea").Change("Cover crops on 1,200 ha.");
+        cut.Find(Button).Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("The section was approved.", Toasts), Wait);
+        Assert.Equal("approved", StoredPlan["projectDescription"].Str("status"));
+        Assert.Equal(4, StoredPlan["minorVersion"]!.GetValue<int>());
+        Assert.Equal("Cover crops on 1,200 ha.", Backend.Services.GetRequiredService<Store>().Find("projects", p => p.Str("id") == "p-2").Str("description"));
+    }
+
+    [Fact]
+    public void DownloadsSaveTheStoredFileOrShowTheFailure()
+    {
+        RenderSection<ProjectOwnerView>().FindAll(Button).Single(b => b.TextContent.Contains("Download")).Click();
+        RenderSection<ProjectPartiesView>().FindAll(Button).Single(b => b.TextContent.Contains("Download")).Click();
+
+        Assert.Equal(["Pampas - Project Owner Id.pdf"], Downloads);
+        Assert.Contains("Failed to download file. Please, try again later.", Toasts);
+    }
+
+    [Fact]
+    public void DataQualityRecordsAreUploadedWithTheApprovalAndDownloadable()
+    {
+        var cut = RenderSection<ProjectManagingDataQualityView>();
+
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("field,check", "records.csv"));
+        cut.FindAll(Button).Single(b => b.TextContent.Contains("Approve")).Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("The section was approved.", Toasts), Wait);
+        var path = StoredPlan["managingDataQuality"].Str("recordsPath");
+        Assert.Equal("projects/p-2/periods/period-1/pdrps/pdrp-1/managingDataQuality/records.csv", path);
+        Assert.Equal("field,check", File.ReadAllText(Backend.Services.GetRequiredService<Store>().BlobPath(path)));
+        cut.WaitForAssertion(() => Assert.False(Backend.Services.GetRequiredService<Store>().All("pdrpChangeRecords").Single()["changedByProgramManager"]!.GetValue<bool>()), Wait);
+
+        cut = RenderSection<ProjectManagingDataQualityView>();
+        cut.FindAll(Button).Single(b => b.TextContent.Contains("records.csv")).Click();
+        cut.WaitForAssertion(() => Assert.Equal(["records.csv"], Downloads), Wait);
+    }
+
+    [Fact]
+    public void DataQualityIsNotApprovedWithoutRecords()
+    {
+        RenderSection<ProjectManagingDataQualityView>().FindAll(Button).Single(b => b.TextContent.Contains("Approve")).Click();
+
+        Assert.Contains("Please, upload Government ID file for selected questions.", Toasts);
+        Assert.Equal("pending", StoredPlan["managingDataQuality"].Str("status"));
+    }
+
+    [Fact]
+    public void TheParticipationAgreementIsReviewedDownloadedAndSubmitted()
+    {
+        var cut = RenderSection<MRVContractView>();
+
+        cut.Find("input[type=checkbox]").Change(true);
+        Assert.True(cut.FindComponent<MudCheckBox<bool>>().Instance.Value);
+        cut.FindAll(Button).Single(b => b.TextContent.Contains("Download Project Interest Note")).Click();
+        cut.FindAll(Button).Single(b => b.TextContent.Contains("Download Signed Agreement")).Click();
+        cut.FindAll(Button).Single(b => b.TextContent.Contains("Submit")).Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), Wait);
+        Assert.Equal(["PIN for Pampas, Pergamino.pdf"], Downloads);
+        Assert.Contains("Failed to download file. Please, try again later.", Toasts);
+        Assert.Equal("mrv/signed.pdf", StoredPlan["mrvContract"].Str("signedContract"));
+        Assert.True(StoredPlan["mrvContract"]!["updatedAt"]!.GetValue<long>() > 0);
+    }
+
+    [Fact]
+    public void BaselineScenarioWaitsForThePreviousSections()
+    {
+        Assert.Contains("This section will be available once all the previous sections are approved.", RenderSection<ProjectBaselineScenarioDeterminationView>().Markup);
     }
 }

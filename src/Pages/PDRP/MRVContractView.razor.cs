@@ -12,7 +12,6 @@ using BrideNex.Commons.Client.Shared.Misc;
 using BrideNex.Commons.Client.Validation;
 using BrideNex.Shared;
 using BrideNex.Shared.Responses;
-using Zaldetor.Model.Extensions;
 using Zaldetor.Model.Projects;
 using Zaldetor.Model.Projects.PDRP;
 using Zaldetor.Model.Projects.PIN;
@@ -21,7 +20,6 @@ using MediatR;
 using Zaldetor.CosmosDB.Extensions;
 using BrideNex.Shared.Responses.Base;
 using System.Net.Http;
-using BrideNex.Shared.Requests.Base;
 
 namespace BrideNex.Program.Manager.Client.Pages.PDRP
 {
@@ -112,9 +110,9 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                         // Once the plan is approved, the checkbox cannot be changed.
                         item.AddAttribute(27, "Disabled", finalized);
                         item.AddAttribute(28, "Color", Color.Primary);
-                        item.AddAttribute(29, "Checked", projectContract.ReviewedPin);
+                        item.AddAttribute(29, "Value", projectContract.ReviewedPin);
                         // The checkbox writes only to the form model, not to the plan.
-                        item.AddAttribute(30, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => projectContract.ReviewedPin = value));
+                        item.AddAttribute(30, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => projectContract.ReviewedPin = value));
                         item.CloseComponent();
                     }));
                     grid.CloseComponent();
@@ -183,6 +181,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
             builder.AddAttribute(72, "Variant", Variant.Filled);
             builder.AddAttribute(73, "Color", Color.Primary);
             builder.AddAttribute(74, "Text", "Submit");
+            builder.AddAttribute(76, "OnClick", EventCallback.Factory.Create<string>(this, OnApprove));
             builder.AddAttribute(75, "LoadingText", "Submiting");
             builder.CloseComponent();
             builder.CloseElement();
@@ -291,14 +290,14 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                         Id = ProjectDesignReviewPlan.Id,
                         PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
                         Data = new KeyValuePair<string, object>("string", ProjectDesignReviewPlan.MrvContract.SignedContract),
-                        Section = "projectContract/signedContract"
+                        Section = "mrvContract/signedContract"
                     }));
                     tasks.Add(Mediatr.Send(new EditPdrpRequestCommand()
                     {
                         Id = ProjectDesignReviewPlan.Id,
                         PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
                         Data = new KeyValuePair<string, object>("long", ProjectDesignReviewPlan.MrvContract.UpdatedAt),
-                        Section = "projectContract/updatedAt"
+                        Section = "mrvContract/updatedAt"
                     }));
 
                     // WhenAll rethrows a faulted send, and the catch below handles it. Once

@@ -35,9 +35,9 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
         [Inject] private IRefreshRequestService RefreshPage { get; set; } = null!;
 
 
-        [Parameter] public Model.Projects.PDRP.ProjectDesignReviewPlan ProjectDesignReviewPlan { get; set; } = new();
+        [Parameter] public Zaldetor.Model.Projects.PDRP.ProjectDesignReviewPlan ProjectDesignReviewPlan { get; set; } = new();
 
-        [Parameter] public Model.Projects.Project Project { get; set; } = new();
+        [Parameter] public Zaldetor.Model.Projects.Project Project { get; set; } = new();
 
         private ProjectBaselineScenarioDeterminationFormModel.ProjectBaselineDeterminationValidator projectBaselineDeterminationValidator = new();
         private ProjectBaselineScenarioDeterminationFormModel projectBaselineDetermination = new();

@@ -37,7 +37,7 @@ public class ProjectLocationView : ComponentBase
     /// <summary>
     /// Project
     /// </summary>
-    [Parameter] public Model.Projects.Project Project { get; set; } = new();
+    [Parameter] public Zaldetor.Model.Projects.Project Project { get; set; } = new();
 
     /// <summary>
     /// pm role

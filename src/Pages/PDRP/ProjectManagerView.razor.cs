@@ -42,7 +42,7 @@ public class ProjectManagerView : ComponentBase
     /// <summary>
     /// Project
     /// </summary>
-    [Parameter] public Model.Projects.Project Project { get; set; } = new();
+    [Parameter] public Zaldetor.Model.Projects.Project Project { get; set; } = new();
 
     /// <summary>
     /// pm role

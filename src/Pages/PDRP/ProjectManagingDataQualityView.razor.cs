@@ -53,7 +53,7 @@ public partial class ProjectManagingDataQualityView
 
     private async Task OnApprove()
     {
-        var snapshots = new List<Shared.Model.BlobVersioned>();
+        var snapshots = new List<BrideNex.Shared.Model.BlobVersioned>();
         // Approval needs a record, either a newly picked file or one already stored. Either one is
         // enough.
         if (this.projectManagingDataQuality.RecordsFile == null && this.projectManagingDataQuality.RecordsPath == null)
@@ -119,7 +119,7 @@ public partial class ProjectManagingDataQualityView
             {
                 // The section and the version are saved by two separate requests sent at the same
                 // time.
-                var tasks = new List<Task<Shared.Responses.Base.DataCommandClientResponse<Shared.Responses.Base.ApiResponseDto>>>();
+                var tasks = new List<Task<BrideNex.Shared.Responses.Base.DataCommandClientResponse<BrideNex.Shared.Responses.Base.ApiResponseDto>>>();
 
                 tasks.Add(this.Mediatr.Send(
                     new EditPdrpRequestCommand

@@ -1,15 +1,12 @@
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Commons.Client.Forms.Projects.PIN.Model;
 using BrideNex.Commons.Client.Services;
-using FluentValidation;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using MudBlazor;
-using Zaldetor.Model.Base;
 using Zaldetor.Model.Projects;
 using Zaldetor.Model.Projects.PDRP;
-using BrideNex.Shared.Requests.Base;
 using Zaldetor.Model.Projects.PIN;
 using BrideNex.Shared.Responses.Base;
 using Zaldetor.CosmosDB.Extensions;

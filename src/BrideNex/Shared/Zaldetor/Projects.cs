@@ -34,6 +34,7 @@ public class ProjectOwner
 public class TitleComponents
 {
     public string Entity { get; set; } = string.Empty;
+    public string Location { get; set; } = string.Empty;
 }
 
 public enum Status

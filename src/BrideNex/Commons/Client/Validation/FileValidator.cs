@@ -7,7 +7,7 @@ public static class FileValidator
     /// <summary>
     /// Throws unless there are at most maxCount files, each of one of the content types and at most maxMb megabytes.
     /// </summary>
-    public static void Validate(List<IBrowserFile> files, int maxCount, string[] contentTypes, double maxMb)
+    public static void Validate(IReadOnlyList<IBrowserFile> files, int maxCount, string[] contentTypes, double maxMb)
     {
         if (files.Count > maxCount || files.Any(f => !contentTypes.Contains(f.ContentType) || f.Size > maxMb * 1024 * 1024))
         {
