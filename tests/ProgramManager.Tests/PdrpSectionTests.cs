@@ -190,10 +190,14 @@ public class PdrpSharedSectionTests : PdrpTest
     public void DownloadsSaveTheStoredFileOrShowTheFailure()
     {
         RenderSection<ProjectOwnerView>().FindAll(Button).Single(b => b.TextContent.Contains("Download")).Click();
-        RenderSection<ProjectPartiesView>().FindAll(Button).Single(b => b.TextContent.Contains("Download")).Click();
+        var cut = RenderSection<ProjectPartiesView>();
+        cut.FindAll(Button).Single(b => b.TextContent.Contains("Download")).Click();
 
-        Assert.Equal(["Pampas - Project Owner Id.pdf"], Downloads);
-        Assert.Contains("Failed to download file. Please, try again later.", Toasts);
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Equal(["Pampas - Project Owner Id.pdf"], Downloads);
+            Assert.Contains("Failed to download file. Please, try again later.", Toasts);
+        }, Wait);
     }
 
     [Fact]
@@ -235,9 +239,12 @@ public class PdrpSharedSectionTests : PdrpTest
         cut.FindAll(Button).Single(b => b.TextContent.Contains("Download Signed Agreement")).Click();
         cut.FindAll(Button).Single(b => b.TextContent.Contains("Submit")).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), Wait);
-        Assert.Equal(["PIN for Pampas, Pergamino.pdf"], Downloads);
-        Assert.Contains("Failed to download file. Please, try again later.", Toasts);
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Contains("Your changes were submitted.", Toasts);
+            Assert.Equal(["PIN for Pampas, Pergamino.pdf"], Downloads);
+            Assert.Contains("Failed to download file. Please, try again later.", Toasts);
+        }, Wait);
         Assert.Equal("mrv/signed.pdf", StoredPlan["mrvContract"].Str("signedContract"));
         Assert.True(StoredPlan["mrvContract"]!["updatedAt"]!.GetValue<long>() > 0);
     }
