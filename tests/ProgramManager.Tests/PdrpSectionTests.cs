@@ -24,6 +24,7 @@ public abstract class PdrpTest : PortalTest
         ["users"] = new[] { User("pm-1", "Paula Manager") },
         ["projects"] = new[] { new { id = "p-2", partitionId = "own-2", title = "Pampas", titleComponents = new { entity = "Pampas", location = "Pergamino" } } },
         ["pmAccess"] = new[] { new { id = "a-1", pmId = "pm-1", projectId = "p-2", pmRole = role } },
+        ["pdrpChangeRecords"] = Array.Empty<object>(),
         ["pdrps"] = new[]
         {
             new
