@@ -2,7 +2,9 @@ using System.Text.Json.Nodes;
 using Backend;
 using Bunit;
 using BrideNex.Commons.Client.Commands;
+using BrideNex.Commons.Client.Shared.Misc;
 using BrideNex.Program.Manager.Client.Pages.PDRP;
+using BrideNex.Program.Manager.Client.Shared;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -254,5 +256,74 @@ public class PdrpSharedSectionTests : PdrpTest
     public void BaselineScenarioWaitsForThePreviousSections()
     {
         Assert.Contains("This section will be available once all the previous sections are approved.", RenderSection<ProjectBaselineScenarioDeterminationView>().Markup);
+    }
+}
+
+public class PdrpLayoutTests : PdrpTest
+{
+    /// <summary>
+    /// The layout at an address, in the main layout, which hands it the signed-in profile once that has arrived.
+    /// </summary>
+    private IRenderedComponent<MainLayout> RenderLayout(string pageType, string ghgId = null, string form = null, string action = null)
+    {
+        Navigation.NavigateTo($"/pdrp/period-1/pdrp-1/{pageType}");
+        var cut = Render<MainLayout>(p => p.Add(l => l.Body, b =>
+        {
+            b.OpenComponent<ProjectDesignReviewPlanLayout>(0);
+            b.AddAttribute(1, "PartitionId", "period-1");
+            b.AddAttribute(2, "PdrpId", "pdrp-1");
+            b.AddAttribute(3, "PageType", pageType);
+            b.AddAttribute(4, "GhgId", ghgId);
+            b.AddAttribute(5, "Form", form);
+            b.AddAttribute(6, "Action", action);
+            b.CloseComponent();
+        }));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("#side-nav .mud-list-item")), Wait);
+        return cut;
+    }
+
+    private static void Open(IRenderedComponent<MainLayout> cut, string item) =>
+        cut.FindAll(".mud-list-item").Single(i => i.TextContent.Trim().EndsWith(item)).Click();
+
+    [Fact]
+    public void TheMenuShowsTheSectionsWithTheirStatusesAndOpensThem()
+    {
+        var cut = RenderLayout("projectRiskAssessment");
+        cut.WaitForAssertion(() => Assert.Contains("Drought.", cut.Find("textarea").TextContent), Wait);
+
+        var items = cut.FindComponents<Timeline>()[1].Instance.TimelineModel;
+        Assert.True(items.Single(i => i.PageTypeName == "projectRelationWithRegenerativeAg").IsShowApproveIcon);
+        Assert.Equal("inProgress", items.Single(i => i.PageTypeName == "projectRiskAssessment").Status);
+        Assert.Contains("svg-pending-approve", cut.FindAll(".mud-expand-panel")[1].InnerHtml);
+        Open(cut, "Leakage");
+
+        Assert.EndsWith("/pdrp/period-1/pdrp-1/leakageView", Navigation.Uri);
+        cut.WaitForAssertion(() => Assert.Contains("Which emissions could the project move", cut.Markup), Wait);
+
+        Assert.False(cut.FindComponents<MudExpansionPanel>()[0].Instance.Expanded);
+        cut.FindAll(".mud-expand-panel-header")[0].Click();
+        Assert.True(cut.FindComponents<MudExpansionPanel>()[0].Instance.Expanded);
+
+        cut.Find("button[aria-label=back]").Click();
+        Assert.EndsWith("/p-2/own-2", Navigation.Uri);
+    }
+
+    [Fact]
+    public void AfterAnAddressWithAGhgIdEveryOtherItemOpens()
+    {
+        var cut = RenderLayout("baselineCropQuantification", "ghg-1", "edit", "view");
+
+        cut.WaitForAssertion(() => Open(cut, "Project Risk Assessment"), Wait);
+
+        cut.WaitForAssertion(() => Assert.Contains("Drought.", cut.Find("textarea").TextContent), Wait);
+    }
+
+    [Fact]
+    public void OpeningTheAddressBeforeTheProfileHasArrivedGivesNoError()
+    {
+        var cut = RenderLayout("projectRiskAssessment");
+
+        cut.WaitForAssertion(() => Assert.Contains("Drought.", cut.Find("textarea").TextContent), Wait);
+        Assert.Empty(Toasts);
     }
 }
