@@ -189,6 +189,24 @@ public class MeasurementTests : PortalTest
     }
 
     [Theory]
+    [InlineData("")]
+    [InlineData("Latitude,Longitude\nnot measured,-60.955\n")]
+    public void AnEmptyOrUnreadableCarbonFileLeavesOnlyThePointsOffTheMap(string csv)
+    {
+        Blob(Backend.Services.GetRequiredService<Backend.Store>(), "measurements/m-1/carbon.csv", csv);
+        var cut = RenderMeasurements("m-1");
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("tbody tr")), TimeSpan.FromSeconds(10));
+
+        OpenDrawer(cut, "North");
+
+        var drawer = cut.FindComponent<MeasurementsViewDrawer>();
+        drawer.WaitForAssertion(() => Assert.Equal(2, drawer.FindAll("#map polygon").Count), TimeSpan.FromSeconds(10));
+        Assert.Equal(2, drawer.FindAll("#map polyline").Count);
+        Assert.Empty(drawer.FindAll("#map circle"));
+        Assert.Empty(drawer.FindAll(".mud-progress-circular"));
+    }
+
+    [Theory]
     [InlineData("inProgress", "owner", true)]
     [InlineData("inProgress", "reviewer", false)]
     [InlineData("approved", "owner", false)]
