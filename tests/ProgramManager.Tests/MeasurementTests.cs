@@ -200,10 +200,13 @@ public class MeasurementTests : PortalTest
         OpenDrawer(cut, "North");
 
         var drawer = cut.FindComponent<MeasurementsViewDrawer>();
-        drawer.WaitForAssertion(() => Assert.Equal(2, drawer.FindAll("#map polygon").Count), TimeSpan.FromSeconds(10));
-        Assert.Equal(2, drawer.FindAll("#map polyline").Count);
-        Assert.Empty(drawer.FindAll("#map circle"));
-        Assert.Empty(drawer.FindAll(".mud-progress-circular"));
+        drawer.WaitForAssertion(() =>
+        {
+            Assert.Equal(2, drawer.FindAll("#map polygon").Count);
+            Assert.Equal(2, drawer.FindAll("#map polyline").Count);
+            Assert.Empty(drawer.FindAll("#map circle"));
+            Assert.Empty(drawer.FindAll(".mud-progress-circular"));
+        }, TimeSpan.FromSeconds(10));
     }
 
     [Theory]
