@@ -1,4 +1,7 @@
 using Bunit;
+using BrideNex.Commons.Client.Commands;
+using MediatR;
+using Microsoft.Extensions.DependencyInjection;
 using BrideNex.Program.Manager.Client.Pages.PDRP;
 using Microsoft.AspNetCore.Components.Forms;
 using MudBlazor;
@@ -17,16 +20,37 @@ public class SummaryAndClaimTests : PortalTest
         pmDraft = new { message = draftEdited == 0 ? "" : "Drafted answer", attachments = Array.Empty<string>(), lastEdited = draftEdited },
     };
 
+    /// <summary>
+    /// A plan whose sections all have the given status but Leakage, which is approved.
+    /// </summary>
+    private static Dictionary<string, object> Plan(string id, string period, string status)
+    {
+        var plan = new Dictionary<string, object>
+        {
+            ["id"] = id, ["projectPeriodId"] = period, ["projectId"] = "p-2", ["projectOwnerId"] = "own-2", ["status"] = "inProgress",
+            ["projectTimeline"] = new { implementationStatus = status, monitoringStatus = status },
+            ["projectArea"] = new { ownershipStatus = status, boundariesStatus = status },
+            ["projectOwner"] = new { status, name = "Diego Ruiz", email = "diego@example.com", phone = "+54 11 5555 0000" },
+            ["leakage"] = new { status = "approved", description = "No leakage expected" },
+        };
+        foreach (var section in new[] { "projectDescription", "propertyOwner", "projectManager", "projectParties", "projectLocation", "projectPriorConditions",
+            "projectSdg", "projectRegulation", "projectBaselineDetermination", "mrvContract", "relationWithRegenerativeAg", "investmentAnalysis",
+            "managingDataQuality", "regionRegenerativeAgProfile", "projectActivityMonitoring", "ghgSsrForMonitoring", "baselineGhgSsr", "riskAssessment",
+            "barrierAssessment" })
+        {
+            plan[section] = new { status };
+        }
+
+        return plan;
+    }
+
     public SummaryAndClaimTests() : base(new()
     {
         ["users"] = new[] { User("pm-1", "Paula Manager") },
         ["projects"] = new[] { new { id = "p-2", partitionId = "own-2", title = "Pampas Cover Crop Programme", status = "inProgress" } },
-        ["pdrps"] = new[]
-        {
-            new { id = "pdrp-2b", projectPeriodId = "period-2", projectId = "p-2", projectOwnerId = "own-2", status = "inProgress",
-                leakage = new { status = "approved", description = "No leakage expected" } },
-        },
+        ["pdrps"] = new[] { Plan("pdrp-2b", "period-2", "pending"), Plan("pdrp-3", "period-3", "approved") },
         ["creditClaims"] = new[] { new { id = "claim-2", readableId = "CLM-0001", projectPeriodId = "period-2" } },
+        ["counters"] = new[] { new { id = "creditClaims", value = 1 } },
         ["auditorCommunications"] = new[]
         {
             Communication("comm-1", "communication", "open"), Communication("query-1", "query", "open", 1789000000000),
@@ -42,9 +66,12 @@ public class SummaryAndClaimTests : PortalTest
 
     private IRenderedComponent<MudPopoverProvider> Popovers { get; }
 
-    private IRenderedComponent<SummaryAndClaimView> RenderSummary(string planId = "pdrp-2b", string form = "", string action = "") =>
+    private IMediator Mediatr => Services.GetRequiredService<IMediator>();
+
+    private IRenderedComponent<SummaryAndClaimView> RenderSummary(string planId = "pdrp-2b", string form = "", string action = "", string period = "period-2") =>
         Render<SummaryAndClaimView>(p => p
-            .Add(v => v.ProjectDesignReviewPlan, new ProjectDesignReviewPlan { Id = planId, ProjectPeriodId = "period-2", ProjectId = "p-2", ProjectOwnerId = "own-2" })
+            .Add(v => v.ProjectDesignReviewPlan, Mediatr.Send(new GetPdrpRequestCommand { Id = planId, PartitionId = period }).Result.Data.Pdrp is { Id.Length: > 0 } plan
+                ? plan : new ProjectDesignReviewPlan { Id = planId, ProjectPeriodId = period, ProjectId = "p-2", ProjectOwnerId = "own-2" })
             .Add(v => v.Project, new Project { Id = "p-2", Title = "Pampas Cover Crop Programme" })
             .Add(v => v.PmRole, "owner")
             .Add(v => v.Form, form)
@@ -78,6 +105,31 @@ public class SummaryAndClaimTests : PortalTest
         Click(cut, "Generate");
 
         WaitForToast("Failed to generate PDRP plan. Please, try again later.");
+    }
+
+    [Fact]
+    public void PlanWithASectionNotApprovedCannotBeClaimed()
+    {
+        var cut = RenderSummary();
+
+        cut.WaitForAssertion(() => Assert.Contains("There is a section that isn't yet approved.", cut.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("Claim Credits", cut.Markup);
+    }
+
+    [Fact]
+    public void ClaimCreditsStoresTheClaimOfThePeriodWithTheNextReadableId()
+    {
+        var cut = RenderSummary("pdrp-3", period: "period-3");
+        Assert.DoesNotContain("isn't yet approved", cut.Markup);
+
+        Click(cut, "Claim Credits");
+
+        WaitForToast("The PDRP was preapproved.");
+        var claim = Mediatr.Send(new GetCreditClaimByProjectPeriodRequstCommand { ProjectPeriodId = "period-3" }).Result.Data;
+        Assert.True(claim.IsSuccess);
+        Assert.Equal("CLM-0002", claim.CreditClaim.ReadableId);
+        Assert.Equal("pdrp-3", claim.CreditClaim.PdrpId);
+        Assert.Equal(("Pampas Cover Crop Programme", "Diego Ruiz"), (claim.CreditClaim.Project.Title, claim.CreditClaim.Project.ProjectOwner.Name));
     }
 
     [Fact]

@@ -91,6 +91,12 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
 
             try
             {
+                var claimResp = await Mediatr.Send(new CreateCreditClaimRequestCommand { CreditClaim = creditClaim, PdrpId = ProjectDesignReviewPlan.Id, ProjectPeriodId = ProjectDesignReviewPlan.ProjectPeriodId });
+                if (!claimResp.Data.IsSuccess)
+                {
+                    throw new Exception(claimResp.Data.Message);
+                }
+
                 Toaster.Add($"The PDRP was preapproved.", Severity.Success);
             }
             catch (Exception e)
