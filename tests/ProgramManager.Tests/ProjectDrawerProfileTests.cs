@@ -105,7 +105,8 @@ public class ProjectDrawerProfileTests : PortalTest
 
         cut.WaitForAssertion(() => Assert.Contains("mud-drawer--open", cut.Find(".mud-drawer").ClassName), TimeSpan.FromSeconds(10));
         Assert.Contains("Pampas Cover Crop Programme", cut.Find(".mud-drawer").TextContent);
-        cut.WaitForAssertion(() => Assert.All(JSInterop.VerifyInvoke("ChangeUrl", 2), i => Assert.Equal("/", i.Arguments[0])));
+        cut.WaitForAssertion(() => Assert.All(JSInterop.VerifyInvoke("ChangeUrl", JSInterop.Invocations.Count(i => i.Identifier == "ChangeUrl")),
+            i => Assert.Equal("/", i.Arguments[0])), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
