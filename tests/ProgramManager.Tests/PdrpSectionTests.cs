@@ -312,6 +312,7 @@ public class PdrpLayoutTests : PdrpTest
     public void AfterAnAddressWithAGhgIdEveryOtherItemOpens()
     {
         var cut = RenderLayout("baselineCropQuantification", "ghg-1", "edit", "view");
+        cut.WaitForAssertion(() => Assert.Equal("ghg-1", cut.FindComponent<DynamicComponent>().Instance.Parameters["GhgId"]), Wait);
 
         cut.WaitForAssertion(() => Open(cut, "Project Risk Assessment"), Wait);
 
