@@ -51,7 +51,41 @@ public abstract class PdrpTest : PortalTest
 
     private string Role { get; }
 
-    protected JsonObject StoredPlan => Backend.Services.GetRequiredService<Backend.Store>().Find("pdrps", p => p.Str("id") == "pdrp-1");
+    protected JsonObject StoredPlan => Stored(s => s.Find("pdrps", p => p.Str("id") == "pdrp-1").DeepClone().AsObject());
+
+    protected List<JsonObject> ChangeRecords => Stored(s => s.All("pdrpChangeRecords").ToList());
+
+    /// <summary>
+    /// Waits for what the page sends without rendering again (the change record), checking every 50 ms.
+    /// </summary>
+    protected static void Eventually(Action assertion)
+    {
+        var until = DateTime.UtcNow + Wait;
+        while (true)
+        {
+            try
+            {
+                assertion();
+                return;
+            }
+            catch (Exception) when (DateTime.UtcNow < until)
+            {
+                Thread.Sleep(50);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Reads the backend's documents as its commands do, one at a time.
+    /// </summary>
+    protected T Stored<T>(Func<Store, T> read)
+    {
+        var store = Backend.Services.GetRequiredService<Store>();
+        lock (store)
+        {
+            return read(store);
+        }
+    }
 
     protected IEnumerable<string> Toasts => Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message);
 
@@ -117,12 +151,12 @@ public class PdrpSectionTests : PdrpTest
         Assert.Equal("Drought and floods.", StoredPlan["riskAssessment"].Str("description"));
         Assert.Equal("approved", StoredPlan["riskAssessment"].Str("status"));
         Assert.Equal(4, StoredPlan["minorVersion"]!.GetValue<int>());
-        cut.WaitForAssertion(() =>
+        Eventually(() =>
         {
-            var record = Backend.Services.GetRequiredService<Backend.Store>().All("pdrpChangeRecords").Single();
+            var record = ChangeRecords.Single();
             Assert.Equal("Project Risk Assessment", record.Str("section"));
             Assert.Equal("Drought.", record["properties"]![0].Str("oldValue"));
-        }, Wait);
+        });
     }
 
     [Fact]
@@ -186,7 +220,7 @@ public class PdrpSharedSectionTests : PdrpTest
         cut.WaitForAssertion(() => Assert.Contains("The section was approved.", Toasts), Wait);
         Assert.Equal("approved", StoredPlan["projectDescription"].Str("status"));
         Assert.Equal(4, StoredPlan["minorVersion"]!.GetValue<int>());
-        Assert.Equal("Cover crops on 1,200 ha.", Backend.Services.GetRequiredService<Store>().Find("projects", p => p.Str("id") == "p-2").Str("description"));
+        Assert.Equal("Cover crops on 1,200 ha.", Stored(s => s.Find("projects", p => p.Str("id") == "p-2").Str("description")));
     }
 
     [Fact]
@@ -215,7 +249,7 @@ public class PdrpSharedSectionTests : PdrpTest
         var path = StoredPlan["managingDataQuality"].Str("recordsPath");
         Assert.Equal("projects/p-2/periods/period-1/pdrps/pdrp-1/managingDataQuality/records.csv", path);
         Assert.Equal("field,check", File.ReadAllText(Backend.Services.GetRequiredService<Store>().BlobPath(path)));
-        cut.WaitForAssertion(() => Assert.False(Backend.Services.GetRequiredService<Store>().All("pdrpChangeRecords").Single()["changedByProgramManager"]!.GetValue<bool>()), Wait);
+        Eventually(() => Assert.False(ChangeRecords.Single()["changedByProgramManager"]!.GetValue<bool>()));
 
         cut = RenderSection<ProjectManagingDataQualityView>();
         cut.FindAll(Button).Single(b => b.TextContent.Contains("records.csv")).Click();
