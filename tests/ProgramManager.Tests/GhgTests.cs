@@ -1,7 +1,10 @@
 using Bunit;
 using BrideNex.Commons.Client.CFT.GHG;
 using BrideNex.Commons.Client.Commands;
+using BrideNex.Commons.Client.Shared.Misc;
+using BrideNex.Program.Manager.Client.Pages.PDRP;
 using BrideNex.Program.Manager.Client.Pages.PDRP.GHG;
+using BrideNex.Program.Manager.Client.Shared;
 using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -35,11 +38,12 @@ public class GhgTests : PortalTest
     {
         ["users"] = new[] { User("pm-1", "Paula Manager") },
         ["projects"] = new[] { new { id = "p-1", partitionId = "own-1", titleComponents = new { entity = "Green Farm" } } },
+        ["pmAccess"] = new[] { new { id = "a-1", pmId = "pm-1", projectId = "p-1", pmRole = "owner" } },
         ["pdrps"] = new[]
         {
             new
             {
-                id = "pdrp-1", projectPeriodId = "period-1", projectId = "p-1", status = "inProgress", majorVersion = 1, minorVersion = 2,
+                id = "pdrp-1", projectPeriodId = "period-1", projectId = "p-1", projectOwnerId = "own-1", status = "inProgress", majorVersion = 1, minorVersion = 2,
                 baselineGhgQuantification = new
                 {
                     baselineYears = new[] { 2021, 2022, 2023 },
@@ -274,5 +278,27 @@ public class GhgTests : PortalTest
         potato.Find("#ghg_save_btn").Click();
 
         potato.WaitForAssertion(() => Assert.Contains("We were unable to process your submission. Please, try later.", Toasts), Wait);
+    }
+
+    [Fact]
+    public void LayoutListsTheLivestockPagesWithTheirCounts()
+    {
+        Navigation.NavigateTo("/pdrp/period-1/pdrp-1/projectOtherLivestockQuantification");
+        var cut = Render<MainLayout>(p => p.Add(l => l.Body, b =>
+        {
+            b.OpenComponent<ProjectDesignReviewPlanLayout>(0);
+            b.AddAttribute(1, "PartitionId", "period-1");
+            b.AddAttribute(2, "PdrpId", "pdrp-1");
+            b.AddAttribute(3, "PageType", "projectOtherLivestockQuantification");
+            b.CloseComponent();
+        }));
+
+        cut.WaitForAssertion(() => Assert.Contains("OtherLivestock Quantification 1", cut.Markup), Wait);
+        var livestock = cut.FindComponents<Timeline>().SelectMany(t => t.Instance.TimelineModel).Where(i => i.Content == "Other Livestock").ToList();
+        Assert.Equal(["baselineLivestockQuantification", "projectOtherLivestockQuantification"], livestock.Select(i => i.PageTypeName));
+        Assert.Equal([1], livestock[1].GHGCounts);
+
+        cut.FindAll(".mud-list-item").First(i => i.TextContent.Contains("Other Livestock")).Click();
+        cut.WaitForAssertion(() => Assert.Contains("Quantifying Baseline GHG - Livestocks", cut.Markup), Wait);
     }
 }

@@ -602,6 +602,16 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
                 IsShowGHGCount = true,
                 GHGCounts = GetBaselineGhgCount("Beef")
             });
+            timelineSection.Add(new TimelineModel
+            {
+                Index = index++,
+                Status = "approved",
+                Content = "Other Livestock",
+                PageType = typeof(BaselineLivestockQuantificationView),
+                PageTypeName = "baselineLivestockQuantification",
+                IsShowGHGCount = true,
+                GHGCounts = GetBaselineGhgCount("Other Livestock")
+            });
 
             timelineWithSectionModel.Add(new TimelineWithSectionModel()
             {
@@ -669,6 +679,16 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
                 PageTypeName = "projectBeefQuantification",
                 IsShowGHGCount = true,
                 GHGCounts = GetProjectGhgCount("Beef")
+            });
+            timelineSection.Add(new TimelineModel
+            {
+                Index = index++,
+                Status = "approved",
+                Content = "Other Livestock",
+                PageType = typeof(ProjectLivestockQuantificationView),
+                PageTypeName = "projectOtherLivestockQuantification",
+                IsShowGHGCount = true,
+                GHGCounts = GetProjectGhgCount("Other Livestock")
             });
 
             timelineWithSectionModel.Add(new TimelineWithSectionModel()
@@ -970,6 +990,21 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
                     break;
                 }
 
+            case "Other Livestock":
+                {
+                    if (projectDesignReviewPlan.BaselineGhgQuantification.OtherLivestock.UseAverage)
+                    {
+                        result.Add(projectDesignReviewPlan.BaselineGhgQuantification.OtherLivestock.AverageGhg.Count());
+                    }
+                    else
+                    {
+                        result.Add(projectDesignReviewPlan.BaselineGhgQuantification.OtherLivestock.Year1.Count());
+                        result.Add(projectDesignReviewPlan.BaselineGhgQuantification.OtherLivestock.Year2.Count());
+                        result.Add(projectDesignReviewPlan.BaselineGhgQuantification.OtherLivestock.Year3.Count());
+                    }
+                    break;
+                }
+
             default:
                 // An unrecognised type gives an empty list, so nothing is counted.
                 break;
@@ -1015,6 +1050,12 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
             case "Dairy":
                 {
                     result.Add(projectDesignReviewPlan.ProjectGhgQuantification.Dairy.Ghg.Count());
+                    break;
+                }
+
+            case "Other Livestock":
+                {
+                    result.Add(projectDesignReviewPlan.ProjectGhgQuantification.OtherLivestock.Ghg.Count());
                     break;
                 }
 
