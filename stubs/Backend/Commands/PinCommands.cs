@@ -69,6 +69,7 @@ public static partial class Commands
             return Fail("Project period not found.");
         }
 
+        pdrp["updatedAt"] = DateTime.UtcNow.ToString("O");
         s["pdrps"].Add(pdrp);
         return Ok(("pdrp", pdrp));
     }
