@@ -108,13 +108,13 @@ public class PinTests : PortalTest
         Assert.Contains("mud-warning-text", Icon(cut, "Project Owner"));
 
         Item(cut, "Project Owner").Click();
-        Assert.EndsWith("/pin/p-1/pin-1/projectOwner", Navigation.Uri);
-        cut.FindAll("button").First(b => b.TextContent.Trim() == "Approve").Click();
+        cut.WaitForAssertion(() => Assert.EndsWith("/pin/p-1/pin-1/projectOwner", Navigation.Uri));
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "Approve").Click());
         cut.WaitForAssertion(() => Assert.Contains("mud-success-text", Icon(cut, "Project Owner")), TimeSpan.FromSeconds(10));
         cut.WaitForAssertion(() => Assert.DoesNotContain(cut.FindAll("button"), b => b.TextContent.Trim() == "Approve"));
 
         cut.Find("button[aria-label=back]").Click();
-        Assert.EndsWith("/p-1/own-1", Navigation.Uri);
+        cut.WaitForAssertion(() => Assert.EndsWith("/p-1/own-1", Navigation.Uri));
 
         var deepLink = RenderLayout(pageType: "projectLocation");
         deepLink.WaitForAssertion(() => Assert.Contains("Road 9", deepLink.Find("input").GetAttribute("value")), TimeSpan.FromSeconds(10));
