@@ -227,7 +227,7 @@ public class AreaTests : PortalTest
         var area = StoredArea("pdrps");
         Assert.Equal("approved", area.Str("boundariesStatus"));
         Assert.Equal(new[] { "North Field West", "South Field" }, area["fields"]!.AsArray().Select(f => f.Str("fieldName")));
-        cut.WaitForAssertion(() => Assert.Contains("North Field West", Store.All("pdrpChangeRecords").Single()["properties"]![0].Str("newValue")), Wait);
+        Eventually(() => Assert.Contains("North Field West", Store.All("pdrpChangeRecords").Single()["properties"]![0].Str("newValue")));
     }
 
     [Fact]

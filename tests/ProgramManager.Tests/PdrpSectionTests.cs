@@ -56,26 +56,6 @@ public abstract class PdrpTest : PortalTest
     protected List<JsonObject> ChangeRecords => Stored(s => s.All("pdrpChangeRecords").ToList());
 
     /// <summary>
-    /// Waits for what the page sends without rendering again (the change record), checking every 50 ms.
-    /// </summary>
-    protected static void Eventually(Action assertion)
-    {
-        var until = DateTime.UtcNow + Wait;
-        while (true)
-        {
-            try
-            {
-                assertion();
-                return;
-            }
-            catch (Exception) when (DateTime.UtcNow < until)
-            {
-                Thread.Sleep(50);
-            }
-        }
-    }
-
-    /// <summary>
     /// Reads the backend's documents as its commands do, one at a time.
     /// </summary>
     protected T Stored<T>(Func<Store, T> read)

@@ -85,7 +85,8 @@ public abstract class PinAgreementTest : PortalTest
         cut.WaitForAssertion(() => Assert.Contains("Approve PIN", cut.Markup), TimeSpan.FromSeconds(10));
         Assert.Empty(cut.FindComponents<MudSelect<string>>().Where(s => s.Instance.Placeholder == "Select Auditor"));
         cut.Find(".mud-drawer input[type=checkbox]").Change(true);
-        var select = cut.FindComponents<MudSelect<string>>().Single(s => s.Instance.Placeholder == "Select Auditor");
+        IRenderedComponent<MudSelect<string>> select = null;
+        cut.WaitForAssertion(() => select = cut.FindComponents<MudSelect<string>>().Single(s => s.Instance.Placeholder == "Select Auditor"), TimeSpan.FromSeconds(10));
         cut.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync("Beatriz"));
         Click(cut, "Approve PIN");
         popovers.WaitForAssertion(() => Assert.Contains("Are you sure you want to approve the PIN for Prairie Farms?", popovers.Markup));

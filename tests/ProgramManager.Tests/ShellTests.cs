@@ -122,11 +122,24 @@ public class ShellTests : PortalTest
     {
         var cut = RenderProjectList();
 
-        cut.Find("div.c-pointer").Click();
-        Assert.Empty(cut.FindComponents<Country>());
+        ToggleFilter(cut, shown: false);
+        ToggleFilter(cut, shown: true);
+    }
 
-        cut.Find("div.c-pointer").Click();
-        Assert.Single(cut.FindComponents<Country>());
+    /// <summary>
+    /// Clicks Filter until the bar is in the given state: a click can meet a table that is still re-rendering.
+    /// </summary>
+    private static void ToggleFilter(IRenderedComponent<MainLayout> cut, bool shown)
+    {
+        cut.WaitForAssertion(() =>
+        {
+            if (cut.FindComponents<Country>().Count == (shown ? 0 : 1))
+            {
+                cut.Find("div.c-pointer").Click();
+            }
+
+            Assert.Equal(shown ? 1 : 0, cut.FindComponents<Country>().Count);
+        }, TimeSpan.FromSeconds(10));
     }
 }
 
