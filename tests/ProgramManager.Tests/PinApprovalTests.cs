@@ -87,7 +87,7 @@ public abstract class PinAgreementTest : PortalTest
         cut.Find(".mud-drawer input[type=checkbox]").Change(true);
         IRenderedComponent<MudSelect<string>> select = null;
         cut.WaitForAssertion(() => select = cut.FindComponents<MudSelect<string>>().Single(s => s.Instance.Placeholder == "Select Auditor"), TimeSpan.FromSeconds(10));
-        cut.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync("Beatriz"));
+        cut.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync("Beatriz")).Wait();
         Click(cut, "Approve PIN");
         popovers.WaitForAssertion(() => Assert.Contains("Are you sure you want to approve the PIN for Prairie Farms?", popovers.Markup));
         popovers.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click();

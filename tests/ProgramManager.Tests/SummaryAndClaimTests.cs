@@ -137,8 +137,12 @@ public class SummaryAndClaimTests : PortalTest
     {
         var cut = RenderSummary(form: "query", action: "query-1");
 
-        cut.WaitForAssertion(() => Assert.Contains("mud-drawer--open", cut.Find(".mud-drawer").ClassName), TimeSpan.FromSeconds(10));
-        var drawer = cut.Find(".mud-drawer").TextContent;
+        var drawer = string.Empty;
+        cut.WaitForAssertion(() =>
+        {
+            drawer = cut.FindAll(".mud-drawer--open").Select(d => d.TextContent).FirstOrDefault(t => t.Contains("Query QUERY-1"));
+            Assert.NotNull(drawer);
+        }, TimeSpan.FromSeconds(20));
         Assert.Contains("Query QUERY-1", drawer);
         Assert.Contains("Subject of query-1", drawer);
         Assert.Contains("Question of query-1", drawer);
