@@ -14,7 +14,7 @@ builder.RootComponents.Add<HeadOutlet>("head::after");
 
 var apiBaseUrl = builder.Configuration["ApiBaseUrl"] ?? builder.HostEnvironment.BaseAddress;
 builder.Services.AddPortalServices();
-builder.Services.AddHttpClient(CommandHandler<GetProjectRequestCommand, BrideNex.Shared.Responses.ProjectResponseDto>.HttpClientName,
+builder.Services.AddHttpClient(CommandHandlerExtensions.HttpClientName,
         client => client.BaseAddress = new Uri(apiBaseUrl))
     .AddHttpMessageHandler(sp => sp.GetRequiredService<AuthorizationMessageHandler>().ConfigureHandler(authorizedUrls: [apiBaseUrl]));
 builder.Services.AddOidcAuthentication(options =>

@@ -19,11 +19,6 @@ public class CommandHandler<TCommand, TDto> : IRequestHandler<TCommand, DataComm
     where TCommand : IRequest<DataCommandClientResponse<TDto>>
     where TDto : ApiResponseDto, new()
 {
-    /// <summary>
-    /// The name of the HttpClient that reaches the backend.
-    /// </summary>
-    public const string HttpClientName = "BackendApi";
-
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
 
     private readonly IHttpClientFactory httpClientFactory;
@@ -37,7 +32,7 @@ public class CommandHandler<TCommand, TDto> : IRequestHandler<TCommand, DataComm
     {
         try
         {
-            var client = httpClientFactory.CreateClient(HttpClientName);
+            var client = httpClientFactory.CreateClient(CommandHandlerExtensions.HttpClientName);
             var files = new BrowserFileConverter();
             var options = new JsonSerializerOptions(JsonSerializerDefaults.Web) { Converters = { files } };
             var body = JsonSerializer.Serialize(request, options);
@@ -109,6 +104,11 @@ internal sealed class BrowserFileConverter : JsonConverterFactory
 
 public static class CommandHandlerExtensions
 {
+    /// <summary>
+    /// The name of the HttpClient that reaches the backend.
+    /// </summary>
+    public const string HttpClientName = "BackendApi";
+
     /// <summary>
     /// Registers MediatR and, for every command of this library, the handler that sends it to the backend.
     /// </summary>
