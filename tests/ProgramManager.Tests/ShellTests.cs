@@ -77,14 +77,15 @@ public class ShellTests : PortalTest
     }
 
     [Fact]
-    public void SignedOutVisitorOfTheListIsSentToLogin()
+    public void SignedOutVisitorSeesTheSignInPageAtTheAddressAskedFor()
     {
         Auth.SetNotAuthorized();
-        Navigation.NavigateTo("/");
+        Navigation.NavigateTo("/pin/p-1/pin-1");
 
-        Render<App>();
+        var cut = Render<App>();
 
-        Assert.EndsWith("/login", Navigation.Uri);
+        cut.WaitForAssertion(() => Assert.Contains("SIGN IN", cut.Markup));
+        Assert.EndsWith("/pin/p-1/pin-1", Navigation.Uri);
     }
 
     [Fact]
