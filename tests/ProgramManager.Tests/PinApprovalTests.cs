@@ -77,12 +77,16 @@ public abstract class PinAgreementTest : PortalTest
         cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click(), TimeSpan.FromSeconds(10));
 
     /// <summary>
-    /// Opens the drawer, chooses auditor Beatriz and confirms.
+    /// Opens the drawer, waits for it to load its auditors and project, chooses auditor Beatriz and confirms.
     /// </summary>
     protected void Approve(IRenderedComponent<MRVContractView> cut)
     {
         Click(cut, "Approve this PIN");
-        cut.WaitForAssertion(() => Assert.Contains("Approve PIN", cut.Markup), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Contains("Approve PIN", cut.Markup);
+            Assert.DoesNotContain("Approving PIN..", cut.Markup);
+        }, TimeSpan.FromSeconds(10));
         Assert.Empty(cut.FindComponents<MudSelect<string>>().Where(s => s.Instance.Placeholder == "Select Auditor"));
         cut.Find(".mud-drawer input[type=checkbox]").Change(true);
         IRenderedComponent<MudSelect<string>> select = null;
