@@ -311,7 +311,7 @@ public class PdrpLayoutTests : PdrpTest
         Assert.Contains("svg-pending-approve", cut.FindAll(".mud-expand-panel")[1].InnerHtml);
         Open(cut, "Leakage");
 
-        Assert.EndsWith("/pdrp/period-1/pdrp-1/leakageView", Navigation.Uri);
+        cut.WaitForAssertion(() => Assert.EndsWith("/pdrp/period-1/pdrp-1/leakageView", Navigation.Uri));
         cut.WaitForAssertion(() => Assert.Contains("Which emissions could the project move", cut.Markup), Wait);
 
         Assert.False(cut.FindComponents<MudExpansionPanel>()[0].Instance.Expanded);
@@ -319,7 +319,7 @@ public class PdrpLayoutTests : PdrpTest
         Assert.True(cut.FindComponents<MudExpansionPanel>()[0].Instance.Expanded);
 
         cut.Find("button[aria-label=back]").Click();
-        Assert.EndsWith("/p-2/own-2", Navigation.Uri);
+        cut.WaitForAssertion(() => Assert.EndsWith("/p-2/own-2", Navigation.Uri));
     }
 
     [Fact]

@@ -73,7 +73,7 @@ public class ShellTests : PortalTest
 
         cut.WaitForAssertion(() => cut.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains("Logout")).Click());
 
-        Assert.EndsWith("/authentication/logout", Navigation.Uri);
+        cut.WaitForAssertion(() => Assert.EndsWith("/authentication/logout", Navigation.Uri));
     }
 
     [Fact]

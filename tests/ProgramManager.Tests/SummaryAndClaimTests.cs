@@ -190,6 +190,7 @@ public class SummaryAndClaimTests : PortalTest
         Click(cut, "View");
         cut.Find(".mud-drawer textarea").Change("Sent from a draft");
         Click(cut, "SAVE AS DRAFT");
+        cut.WaitForAssertion(() => Assert.Contains("UPDATE DRAFT", cut.Find(".mud-drawer").TextContent), TimeSpan.FromSeconds(10));
         Click(cut, "SEND");
         cut.WaitForAssertion(() => Assert.Contains("Sent from a draft", cut.FindAll(".communication-message").Last().TextContent), TimeSpan.FromSeconds(10));
         Assert.Contains("SAVE AS DRAFT", cut.Find(".mud-drawer").TextContent);
