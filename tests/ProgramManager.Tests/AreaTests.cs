@@ -100,7 +100,7 @@ public class AreaTests : PortalTest
     }
 
     private static void Click(IRenderedComponent<DynamicComponent> cut, string text, int index = 0) =>
-        cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index).Click();
+        cut.WaitForAssertion(() => cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index).Click());
 
     private static void Choose(IRenderedComponent<DynamicComponent> cut, int upload, string content, string name) =>
         cut.FindComponents<InputFile>()[upload].UploadFiles(InputFileContent.CreateFromText(content, name));
@@ -118,7 +118,7 @@ public class AreaTests : PortalTest
 
         Click(cut, "Save / Approve");
 
-        cut.WaitForAssertion(() => Assert.Contains("Section was approved.", Toasts), Wait);
+        Eventually(() => Assert.Contains("Section was approved.", Toasts));
         var area = StoredArea("pins");
         Assert.Equal("approved", area.Str("ownershipStatus"));
         Assert.True(area["ownershipUpdatedAt"]!.GetValue<long>() > 0);
@@ -132,12 +132,12 @@ public class AreaTests : PortalTest
         var cut = RenderView<Pdrp.ProjectAreaOwnershipView>();
 
         Click(cut, "Download usage permission documents", 1);
-        cut.WaitForAssertion(() => Assert.Equal("Prairie - Project Area Usage Permission Documents.pdf", Downloaded().Name), Wait);
+        Eventually(() => Assert.Equal("Prairie - Project Area Usage Permission Documents.pdf", Downloaded().Name));
         Assert.Equal("perm.pdf", Encoding.UTF8.GetString(Downloaded().Bytes));
 
         Click(cut, "Save / Approve");
 
-        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), Wait);
+        Eventually(() => Assert.Contains("Your updates were saved.", Toasts));
         Assert.Equal("approved", StoredArea("pdrps").Str("ownershipStatus"));
         Assert.True(StoredArea("pdrps")["ownershipUpdatedAt"]!.GetValue<long>() > 0);
     }
@@ -163,7 +163,7 @@ public class AreaTests : PortalTest
         Choose(cut, 0, "new north", "north-2024.geojson");
         Click(cut, "Save field");
 
-        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), Wait);
+        Eventually(() => Assert.Contains("Your changes were submitted.", Toasts));
         var path = FilePathConstructor.GetProjectAreaBoundariesPath("p-1", "pin-1", "f-1", "north-2024.geojson");
         Assert.Equal("new north", ReadBlob(path));
         var field = StoredArea("pins")["fields"]![0]!;
@@ -182,8 +182,8 @@ public class AreaTests : PortalTest
         Choose(cut, 0, "new north", "north.geojson");
         Click(cut, "Save field");
 
-        cut.WaitForAssertion(() => Assert.Contains("We were unable to process your submission. Please, try later.", Toasts), Wait);
-        cut.WaitForAssertion(() => Assert.False(Directory.Exists(Store.BlobPath("snapshots")) && Directory.EnumerateFiles(Store.BlobPath("snapshots")).Any()), Wait);
+        Eventually(() => Assert.Contains("We were unable to process your submission. Please, try later.", Toasts));
+        Eventually(() => Assert.False(Directory.Exists(Store.BlobPath("snapshots")) && Directory.EnumerateFiles(Store.BlobPath("snapshots")).Any()));
         Assert.Equal("earlier north", ReadBlob(path));
         Assert.Equal("north.geojson", ReadBlob($"{Folder}/north.geojson"));
     }
@@ -208,7 +208,7 @@ public class AreaTests : PortalTest
 
         Click(cut, "Delete field");
 
-        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), Wait);
+        Eventually(() => Assert.Contains("Your updates were saved.", Toasts));
         Assert.Equal("f-2", StoredArea("pdrps")["fields"]!.AsArray().Single().Str("id"));
         Assert.Null(ReadBlob($"{Folder}/north.geojson"));
         Assert.Null(ReadBlob($"{Folder}/pond.geojson"));
@@ -223,7 +223,7 @@ public class AreaTests : PortalTest
         cut.FindAll("input")[0].Change("North Field West");
         Click(cut, "Save");
 
-        cut.WaitForAssertion(() => Assert.Contains("Your updates were saved.", Toasts), Wait);
+        Eventually(() => Assert.Contains("Your updates were saved.", Toasts));
         var area = StoredArea("pdrps");
         Assert.Equal("approved", area.Str("boundariesStatus"));
         Assert.Equal(new[] { "North Field West", "South Field" }, area["fields"]!.AsArray().Select(f => f.Str("fieldName")));
@@ -238,8 +238,8 @@ public class AreaTests : PortalTest
         Click(cut, "Add field");
         Click(cut, "Save");
 
-        cut.WaitForAssertion(() => Assert.Contains("Failed to save form. Please ensure area information for all farms and fields is complete.", Toasts), Wait);
-        Assert.Contains("At least one boundary file is required.", cut.Markup);
+        Eventually(() => Assert.Contains("Failed to save form. Please ensure area information for all farms and fields is complete.", Toasts));
+        cut.WaitForAssertion(() => Assert.Contains("At least one boundary file is required.", cut.Markup));
         Assert.Equal(2, StoredArea("pins")["fields"]!.AsArray().Count);
         Assert.Equal("pending", StoredArea("pins").Str("boundariesStatus"));
     }
@@ -250,9 +250,9 @@ public class AreaTests : PortalTest
         var cut = RenderView<Pin.ProjectAreaBoundariesView>();
 
         Click(cut, "Download application form boundaries");
-        cut.WaitForAssertion(() => Assert.Equal("Prairie - Application Form Boundaries.zip", Downloaded().Name), Wait);
+        Eventually(() => Assert.Equal("Prairie - Application Form Boundaries.zip", Downloaded().Name));
         Click(cut, "Download excluded area files");
-        cut.WaitForAssertion(() => Assert.Equal("North Field.zip", Downloaded(1).Name), Wait);
+        Eventually(() => Assert.Equal("North Field.zip", Downloaded(1).Name));
 
         using var zip = new ZipArchive(new MemoryStream(Downloaded(1).Bytes));
         Assert.Equal(new[] { "Boundaries/north.geojson", "Excluded/pond.geojson" }, zip.Entries.Select(e => e.FullName));
@@ -267,7 +267,7 @@ public class AreaTests : PortalTest
 
         Click(cut, "Download boundary files");
 
-        cut.WaitForAssertion(() => Assert.Contains("Failed to download ZIP file. Please, try again later.", Toasts), Wait);
+        Eventually(() => Assert.Contains("Failed to download ZIP file. Please, try again later.", Toasts));
         Assert.Empty(download.Invocations);
     }
 }

@@ -143,13 +143,13 @@ public class GhgTests : PortalTest
 
         crop.InvokeAsync(() => crop.FindComponents<MudSelect<int>>()[1].Instance.ValueChanged.InvokeAsync(2020));
 
-        crop.WaitForAssertion(() => Assert.Equal([2021, 2020, 2023], Plan().BaselineGhgQuantification.BaselineYears), Wait);
-        crop.WaitForAssertion(() => Assert.Equal(1, refreshed), Wait);
+        Eventually(() => Assert.Equal([2021, 2020, 2023], Plan().BaselineGhgQuantification.BaselineYears));
+        Eventually(() => Assert.Equal(1, refreshed));
 
         var potato = RenderPage<ProjectPotatoQuantificationView>();
         potato.InvokeAsync(() => potato.FindComponent<MudSelect<int>>().Instance.ValueChanged.InvokeAsync(2026));
 
-        potato.WaitForAssertion(() => Assert.Equal(2026, Plan().ProjectGhgQuantification.ProjectYear), Wait);
+        Eventually(() => Assert.Equal(2026, Plan().ProjectGhgQuantification.ProjectYear));
     }
 
     [Fact]
@@ -164,16 +164,16 @@ public class GhgTests : PortalTest
         potato.Find("#ghg_crop_type_input").Change("Yukon Gold");
         potato.Find("#ghg_save_btn").Click();
 
-        potato.WaitForAssertion(() =>
+        Eventually(() =>
         {
             var stored = Plan().ProjectGhgQuantification.Potato.Ghg;
             Assert.Equal(["p-1", "p-2"], stored.Select(g => g.Id));
             Assert.Equal(1250, stored[1].PotatoResult.total_emissions[0].total_CO2e);
             Assert.Equal("Yukon Gold", stored[1].PotatoData.crop.type);
             Assert.Equal("pending", stored[1].Status);
-        }, Wait);
-        potato.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), Wait);
-        Assert.Empty(potato.FindAll(".ghg-drawer .mud-form"));
+        });
+        Eventually(() => Assert.Contains("Your changes were submitted.", Toasts));
+        potato.WaitForAssertion(() => Assert.Empty(potato.FindAll(".ghg-drawer .mud-form")));
     }
 
     [Fact]
@@ -186,7 +186,7 @@ public class GhgTests : PortalTest
         crop.FindAll(".ghg-emission input")[1].Change("100");
         crop.Find("#ghg_save_btn").Click();
 
-        crop.WaitForAssertion(() => Assert.Equal(100, Plan().BaselineGhgQuantification.Crop.Year1[0].CropResult.total_emissions[0].total_CO2e), Wait);
+        Eventually(() => Assert.Equal(100, Plan().BaselineGhgQuantification.Crop.Year1[0].CropResult.total_emissions[0].total_CO2e));
         Assert.Equal("approved", Plan().BaselineGhgQuantification.Crop.Year1[0].Status);
     }
 
@@ -228,7 +228,7 @@ public class GhgTests : PortalTest
         crop.Find("[zaldetor-id=crop_edit_1_btn]").Click();
         crop.Find("#ghg_delete_btn").Click();
 
-        crop.WaitForAssertion(() => Assert.Equal(["c-2"], Plan().BaselineGhgQuantification.Crop.Year1.Select(g => g.Id)), Wait);
+        Eventually(() => Assert.Equal(["c-2"], Plan().BaselineGhgQuantification.Crop.Year1.Select(g => g.Id)));
         Assert.Equal(["c-3"], Plan().BaselineGhgQuantification.Crop.Year2.Select(g => g.Id));
         crop.WaitForAssertion(() => Assert.Single(crop.FindAll(".ghg-card")));
     }
@@ -258,14 +258,14 @@ public class GhgTests : PortalTest
         livestock.FindAll(".ghg-emission input")[1].Change("3000");
         livestock.Find("#ghg_save_btn").Click();
 
-        livestock.WaitForAssertion(() =>
+        Eventually(() =>
         {
             var added = Plan().ProjectGhgQuantification.OtherLivestock.Ghg.Last();
             Assert.Equal("Goat Hill", added.Fields.Single().FieldName);
             Assert.Equal(3000, added.OtherLivestockResult.total_emissions.Single().total_CO2e);
             Assert.Equal("pending", added.Status);
-        }, Wait);
-        livestock.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), Wait);
+        });
+        Eventually(() => Assert.Contains("Your changes were submitted.", Toasts));
     }
 
     [Fact]
@@ -277,7 +277,7 @@ public class GhgTests : PortalTest
         potato.Find("[zaldetor-id=potato_edit_1_btn]").Click();
         potato.Find("#ghg_save_btn").Click();
 
-        potato.WaitForAssertion(() => Assert.Contains("We were unable to process your submission. Please, try later.", Toasts), Wait);
+        Eventually(() => Assert.Contains("We were unable to process your submission. Please, try later.", Toasts));
     }
 
     [Fact]

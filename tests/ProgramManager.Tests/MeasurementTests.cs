@@ -97,7 +97,7 @@ public class MeasurementTests : PortalTest
         new ZipArchive(new MemoryStream(bytes)).Entries.Select(e => e.FullName).Order().ToArray();
 
     private void ClickButton(IRenderedComponent<MeasurementView> cut, string text) =>
-        cut.FindAll("button").Last(b => b.TextContent.Contains(text)).Click();
+        cut.WaitForAssertion(() => cut.FindAll("button").Last(b => b.TextContent.Contains(text)).Click());
 
     [Fact]
     public void BaselineMeasurementsShowTotalsAndDownloadAllResults()
@@ -111,7 +111,7 @@ public class MeasurementTests : PortalTest
 
         ClickButton(cut, "Download ALL Results");
 
-        cut.WaitForAssertion(() => Assert.Equal("All results.zip", Saved().Name), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Equal("All results.zip", Saved().Name));
         Assert.Equal(
             ["North/carbon.csv", "North/parts/part-1/path.geojson", "North/parts/part-2/path.geojson",
              "South/carbon.csv", "South/parts/part-1/path.geojson", "South/parts/part-2/path.geojson"],
@@ -126,13 +126,13 @@ public class MeasurementTests : PortalTest
 
         ClickButton(cut, "Download ALL Results");
 
-        cut.WaitForAssertion(() => Assert.Contains(Services.GetRequiredService<ISnackbar>().ShownSnackbars, s => s.Message == "Cannot download all files"), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Contains(Services.GetRequiredService<ISnackbar>().ShownSnackbars, s => s.Message == "Cannot download all files"));
         Assert.Empty(download.Invocations["save"]);
     }
 
     private IRenderedComponent<MeasurementView> OpenDrawer(IRenderedComponent<MeasurementView> cut, string field)
     {
-        cut.FindAll("tbody tr").Single(r => r.TextContent.Contains(field)).QuerySelector("button").Click();
+        cut.WaitForAssertion(() => cut.FindAll("tbody tr").Single(r => r.TextContent.Contains(field)).QuerySelector("button").Click());
         cut.WaitForAssertion(() => Assert.True(cut.FindComponent<MudDrawer>().Instance.Open), TimeSpan.FromSeconds(10));
         return cut;
     }
@@ -157,11 +157,11 @@ public class MeasurementTests : PortalTest
             Assert.Equal(2, drawer.FindAll("#map circle").Count);
         }, TimeSpan.FromSeconds(10));
 
-        drawer.FindAll("button").Single(b => b.TextContent.Contains("Download Results")).Click();
-        cut.WaitForAssertion(() => Assert.Equal("North Results.zip", Saved().Name), TimeSpan.FromSeconds(10));
+        drawer.WaitForAssertion(() => drawer.FindAll("button").Single(b => b.TextContent.Contains("Download Results")).Click());
+        Eventually(() => Assert.Equal("North Results.zip", Saved().Name));
         Assert.Equal(["North/carbon.csv", "North/parts/part-1/path.geojson", "North/parts/part-2/path.geojson"], ZipEntries(Saved().Bytes));
 
-        drawer.Find("button[aria-label=close]").Click();
+        drawer.WaitForAssertion(() => drawer.Find("button[aria-label=close]").Click());
         cut.WaitForAssertion(() => Assert.False(cut.FindComponent<MudDrawer>().Instance.Open));
     }
 
@@ -175,7 +175,7 @@ public class MeasurementTests : PortalTest
         // The zone is drawn last.
         drawer.WaitForAssertion(() => Assert.Equal(2, drawer.FindAll("#map polygon").Count), TimeSpan.FromSeconds(10));
 
-        drawer.Find("button[aria-label=back]").Click();
+        drawer.WaitForAssertion(() => drawer.Find("button[aria-label=back]").Click());
         cut.WaitForAssertion(() => Assert.False(cut.FindComponent<MudDrawer>().Instance.Open));
         OpenDrawer(cut, "South");
 

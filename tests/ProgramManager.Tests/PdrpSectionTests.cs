@@ -104,7 +104,7 @@ public class PdrpSectionTests : PdrpTest
 
         cut.Find(Button).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("The section was approved.", Toasts), Wait);
+        Eventually(() => Assert.Contains("The section was approved.", Toasts));
         var section = StoredPlan["relationWithRegenerativeAg"]!;
         Assert.Equal("approved", section.Str("status"));
         Assert.True(section["updatedAt"]!.GetValue<long>() > 0);
@@ -127,7 +127,7 @@ public class PdrpSectionTests : PdrpTest
         cut.Find("textarea").Change("Drought and floods.");
         cut.Find(Button).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), Wait);
+        Eventually(() => Assert.Contains("Your changes were submitted.", Toasts));
         Assert.Equal("Drought and floods.", StoredPlan["riskAssessment"].Str("description"));
         Assert.Equal("approved", StoredPlan["riskAssessment"].Str("status"));
         Assert.Equal(4, StoredPlan["minorVersion"]!.GetValue<int>());
@@ -197,7 +197,7 @@ public class PdrpSharedSectionTests : PdrpTest
         cut.Find("textarea").Change("Cover crops on 1,200 ha.");
         cut.Find(Button).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("The section was approved.", Toasts), Wait);
+        Eventually(() => Assert.Contains("The section was approved.", Toasts));
         Assert.Equal("approved", StoredPlan["projectDescription"].Str("status"));
         Assert.Equal(4, StoredPlan["minorVersion"]!.GetValue<int>());
         Assert.Equal("Cover crops on 1,200 ha.", Stored(s => s.Find("projects", p => p.Str("id") == "p-2").Str("description")));
@@ -210,11 +210,11 @@ public class PdrpSharedSectionTests : PdrpTest
         var cut = RenderSection<ProjectPartiesView>();
         cut.FindAll(Button).Single(b => b.TextContent.Contains("Download")).Click();
 
-        cut.WaitForAssertion(() =>
+        Eventually(() =>
         {
             Assert.Equal(["Pampas - Project Owner Id.pdf"], Downloads);
             Assert.Contains("Failed to download file. Please, try again later.", Toasts);
-        }, Wait);
+        });
     }
 
     [Fact]
@@ -223,9 +223,9 @@ public class PdrpSharedSectionTests : PdrpTest
         var cut = RenderSection<ProjectManagingDataQualityView>();
 
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("field,check", "records.csv"));
-        cut.FindAll(Button).Single(b => b.TextContent.Contains("Approve")).Click();
+        cut.WaitForAssertion(() => cut.FindAll(Button).Single(b => b.TextContent.Contains("Approve")).Click());
 
-        cut.WaitForAssertion(() => Assert.Contains("The section was approved.", Toasts), Wait);
+        Eventually(() => Assert.Contains("The section was approved.", Toasts));
         var path = StoredPlan["managingDataQuality"].Str("recordsPath");
         Assert.Equal("projects/p-2/periods/period-1/pdrps/pdrp-1/managingDataQuality/records.csv", path);
         Assert.Equal("field,check", File.ReadAllText(Backend.Services.GetRequiredService<Store>().BlobPath(path)));
@@ -233,7 +233,7 @@ public class PdrpSharedSectionTests : PdrpTest
 
         cut = RenderSection<ProjectManagingDataQualityView>();
         cut.FindAll(Button).Single(b => b.TextContent.Contains("records.csv")).Click();
-        cut.WaitForAssertion(() => Assert.Equal(["records.csv"], Downloads), Wait);
+        Eventually(() => Assert.Equal(["records.csv"], Downloads));
     }
 
     [Fact]
@@ -252,16 +252,17 @@ public class PdrpSharedSectionTests : PdrpTest
 
         cut.Find("input[type=checkbox]").Change(true);
         Assert.True(cut.FindComponent<MudCheckBox<bool>>().Instance.Value);
-        cut.FindAll(Button).Single(b => b.TextContent.Contains("Download Project Interest Note")).Click();
-        cut.FindAll(Button).Single(b => b.TextContent.Contains("Download Signed Agreement")).Click();
-        cut.FindAll(Button).Single(b => b.TextContent.Contains("Submit")).Click();
+        foreach (var text in new[] { "Download Project Interest Note", "Download Signed Agreement", "Submit" })
+        {
+            cut.WaitForAssertion(() => cut.FindAll(Button).Single(b => b.TextContent.Contains(text)).Click());
+        }
 
-        cut.WaitForAssertion(() =>
+        Eventually(() =>
         {
             Assert.Contains("Your changes were submitted.", Toasts);
             Assert.Equal(["PIN for Pampas, Pergamino.pdf"], Downloads);
             Assert.Contains("Failed to download file. Please, try again later.", Toasts);
-        }, Wait);
+        });
         Assert.Equal("mrv/signed.pdf", StoredPlan["mrvContract"].Str("signedContract"));
         Assert.True(StoredPlan["mrvContract"]!["updatedAt"]!.GetValue<long>() > 0);
     }
@@ -309,17 +310,17 @@ public class PdrpLayoutTests : PdrpTest
         Assert.True(items.Single(i => i.PageTypeName == "projectRelationWithRegenerativeAg").IsShowApproveIcon);
         Assert.Equal("inProgress", items.Single(i => i.PageTypeName == "projectRiskAssessment").Status);
         Assert.Contains("svg-pending-approve", cut.FindAll(".mud-expand-panel")[1].InnerHtml);
-        Open(cut, "Leakage");
+        cut.WaitForAssertion(() => Open(cut, "Leakage"));
 
-        cut.WaitForAssertion(() => Assert.EndsWith("/pdrp/period-1/pdrp-1/leakageView", Navigation.Uri));
+        Eventually(() => Assert.EndsWith("/pdrp/period-1/pdrp-1/leakageView", Navigation.Uri));
         cut.WaitForAssertion(() => Assert.Contains("Which emissions could the project move", cut.Markup), Wait);
 
         Assert.False(cut.FindComponents<MudExpansionPanel>()[0].Instance.Expanded);
-        cut.FindAll(".mud-expand-panel-header")[0].Click();
+        cut.WaitForAssertion(() => cut.FindAll(".mud-expand-panel-header")[0].Click());
         Assert.True(cut.FindComponents<MudExpansionPanel>()[0].Instance.Expanded);
 
-        cut.Find("button[aria-label=back]").Click();
-        cut.WaitForAssertion(() => Assert.EndsWith("/p-2/own-2", Navigation.Uri));
+        cut.WaitForAssertion(() => cut.Find("button[aria-label=back]").Click());
+        Eventually(() => Assert.EndsWith("/p-2/own-2", Navigation.Uri));
     }
 
     [Fact]

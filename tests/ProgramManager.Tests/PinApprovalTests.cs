@@ -88,13 +88,13 @@ public abstract class PinAgreementTest : PortalTest
             Assert.DoesNotContain("Approving PIN..", cut.Markup);
         }, TimeSpan.FromSeconds(10));
         Assert.Empty(cut.FindComponents<MudSelect<string>>().Where(s => s.Instance.Placeholder == "Select Auditor"));
-        cut.Find(".mud-drawer input[type=checkbox]").Change(true);
+        cut.WaitForAssertion(() => cut.Find(".mud-drawer input[type=checkbox]").Change(true));
         IRenderedComponent<MudSelect<string>> select = null;
         cut.WaitForAssertion(() => select = cut.FindComponents<MudSelect<string>>().Single(s => s.Instance.Placeholder == "Select Auditor"), TimeSpan.FromSeconds(10));
         cut.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync("Beatriz")).Wait();
         Click(cut, "Approve PIN");
         popovers.WaitForAssertion(() => Assert.Contains("Are you sure you want to approve the PIN for Prairie Farms?", popovers.Markup));
-        popovers.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click();
+        popovers.WaitForAssertion(() => popovers.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click());
     }
 
 }
@@ -114,9 +114,9 @@ public class PinApprovalTests : PinAgreementTest
         Assert.Equal("hannah@example.com", cut.Find("input").GetAttribute("value"));
 
         Click(cut, "Download Latest Signed Project Interest Note");
-        cut.WaitForAssertion(() => Assert.Single(download.Invocations["save"]), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Single(download.Invocations["save"]));
         Click(cut, "Download Signed Contract");
-        cut.WaitForAssertion(() => Assert.Equal(2, download.Invocations["save"].Count), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Equal(2, download.Invocations["save"].Count));
         Assert.Equal(new[] { ("Prairie - Latest Signed Project Interest Note.pdf", "pin.pdf"), ("Prairie - Signed Contract.pdf", "signed-contract.pdf") },
             download.Invocations["save"].Select(s => ((string)s.Arguments[0], Encoding.UTF8.GetString((byte[])s.Arguments[1]))));
 
@@ -129,7 +129,7 @@ public class PinApprovalTests : PinAgreementTest
         var cut = RenderAgreement();
         Approve(cut);
 
-        cut.WaitForAssertion(() => Assert.Contains("Congratulations, the Project Design and Review Plan Was Initialized!", Toasts), TimeSpan.FromSeconds(15));
+        Eventually(() => Assert.Contains("Congratulations, the Project Design and Review Plan Was Initialized!", Toasts));
         Assert.Equal(new[] { "Project areas added to the project.", "Congratulations, the Project Interest Note was approved!", "The Project Period Was Created!" }, Toasts.Take(3));
         Assert.Equal(("approved", "approved", "approved"), (StoredPin.Str("status"), StoredPin["mrvContract"].Str("status"), StoredPin["mrvContract"].Str("signedContractStatus")));
         var area = Store.All("projectAreas").Single();
@@ -161,7 +161,7 @@ public class FailedPinApprovalTests : PinAgreementTest
         var cut = RenderAgreement();
         Approve(cut);
 
-        cut.WaitForAssertion(() => Assert.Contains("We were unable to initialize the Project Design and Review Plan. Please, try later.", Toasts), TimeSpan.FromSeconds(15));
+        Eventually(() => Assert.Contains("We were unable to initialize the Project Design and Review Plan. Please, try later.", Toasts));
         Assert.Contains("We were unable to create the Project Period. Please, try later.", Toasts);
         Assert.Empty(Store.All("projectAreas"));
         Assert.Empty(Store.All("projectPeriods"));

@@ -82,7 +82,7 @@ public class PinTests : PortalTest
     }
 
     private static void Click(IRenderedComponent<DynamicComponent> cut, string text) =>
-        cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click());
 
     private void AssertApproved(string section, string toast = "The section was approved.")
     {
@@ -107,20 +107,20 @@ public class PinTests : PortalTest
         cut.WaitForAssertion(() => Assert.Equal(16, cut.FindAll(".mud-list-item").Count), TimeSpan.FromSeconds(10));
         Assert.Contains("mud-warning-text", Icon(cut, "Project Owner"));
 
-        Item(cut, "Project Owner").Click();
-        cut.WaitForAssertion(() => Assert.EndsWith("/pin/p-1/pin-1/projectOwner", Navigation.Uri));
+        cut.WaitForAssertion(() => Item(cut, "Project Owner").Click());
+        Eventually(() => Assert.EndsWith("/pin/p-1/pin-1/projectOwner", Navigation.Uri));
         cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == "Approve").Click());
         cut.WaitForAssertion(() => Assert.Contains("mud-success-text", Icon(cut, "Project Owner")), TimeSpan.FromSeconds(10));
         cut.WaitForAssertion(() => Assert.DoesNotContain(cut.FindAll("button"), b => b.TextContent.Trim() == "Approve"));
 
-        cut.Find("button[aria-label=back]").Click();
-        cut.WaitForAssertion(() => Assert.EndsWith("/p-1/own-1", Navigation.Uri));
+        cut.WaitForAssertion(() => cut.Find("button[aria-label=back]").Click());
+        Eventually(() => Assert.EndsWith("/p-1/own-1", Navigation.Uri));
 
         var deepLink = RenderLayout(pageType: "projectLocation");
         deepLink.WaitForAssertion(() => Assert.Contains("Road 9", deepLink.Find("input").GetAttribute("value")), TimeSpan.FromSeconds(10));
 
         var unknown = RenderLayout("pin-9");
-        unknown.WaitForAssertion(() => Assert.Equal("http://localhost/", Navigation.Uri), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Equal("http://localhost/", Navigation.Uri));
     }
 
     [Fact]
@@ -135,7 +135,7 @@ public class PinTests : PortalTest
         {
             var cut = RenderView(view);
             Click(cut, "Approve");
-            cut.WaitForAssertion(() => AssertApproved(section), TimeSpan.FromSeconds(10));
+            Eventually(() => AssertApproved(section));
         }
     }
 
@@ -148,7 +148,7 @@ public class PinTests : PortalTest
         cut = RenderView(typeof(ProjectManagerView), change: pin => pin.ProjectManager = new() { Status = "pending" });
         Assert.Contains("No Project Manager", cut.Markup);
         Click(cut, "Approve");
-        cut.WaitForAssertion(() => AssertApproved("projectManager"), TimeSpan.FromSeconds(10));
+        Eventually(() => AssertApproved("projectManager"));
     }
 
     [Fact]
@@ -163,7 +163,7 @@ public class PinTests : PortalTest
         cut.Find("textarea").Change("Cover crops on 200 acres.");
         Click(cut, "Save / Approve");
 
-        cut.WaitForAssertion(() => AssertApproved("projectDescription"), TimeSpan.FromSeconds(10));
+        Eventually(() => AssertApproved("projectDescription"));
         Assert.Equal("Cover crops on 200 acres.", StoredPin["projectDescription"].Str("description"));
         Assert.Equal("Cover crops on 200 acres.", Store.All("projects").Single().Str("description"));
         Assert.Equal(string.Empty, StoredPin["mrvContract"].Str("pin"));
@@ -179,7 +179,7 @@ public class PinTests : PortalTest
 
         cut = RenderView(typeof(ProjectTimelineImplementationView));
         Click(cut, "Save / Approve");
-        cut.WaitForAssertion(() => Assert.Equal("approved", StoredPin["projectTimeline"].Str("implementationStatus")), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Equal("approved", StoredPin["projectTimeline"].Str("implementationStatus")));
 
         cut = RenderView(typeof(ProjectTimelineMonitoringView));
         Click(cut, "Save");
@@ -188,7 +188,7 @@ public class PinTests : PortalTest
         cut.InvokeAsync(() => cut.FindComponents<MudDatePicker>().Single().Instance.DateChanged.InvokeAsync(new DateTime(2027, 3, 1)));
         Click(cut, "Save");
 
-        cut.WaitForAssertion(() => Assert.Contains("Your changes were submitted.", Toasts), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Contains("Your changes were submitted.", Toasts));
         var timeline = StoredPin["projectTimeline"]!;
         Assert.Equal(("approved", "approved", 6), (timeline.Str("implementationStatus"), timeline.Str("monitoringStatus"), timeline["monitoringFrequency"]!.GetValue<int>()));
         Assert.Equal(new DateTimeOffset(2027, 3, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds(), timeline["firstMonitoringDate"]!.GetValue<long>());
@@ -205,7 +205,7 @@ public class PinTests : PortalTest
         cut.FindAll("input[type='checkbox']")[12].Change(true);
         Click(cut, "Save");
 
-        cut.WaitForAssertion(() => AssertApproved("projectSdg", "Your changes were submitted."), TimeSpan.FromSeconds(10));
+        Eventually(() => AssertApproved("projectSdg", "Your changes were submitted."));
         Assert.Equal([13], StoredPin["projectSdg"]!["sdg"]!.AsArray().Where(s => s!["isSelected"]!.GetValue<bool>()).Select(s => s!["goal"]!.GetValue<int>()));
     }
 
@@ -220,7 +220,7 @@ public class PinTests : PortalTest
                     pin.ProjectArea.BoundariesStatus = pin.ProjectPriorConditions.Status = pin.ProjectSdg.Status = pin.ProjectRegulation.Status = "approved");
         Click(cut, "Approve");
 
-        cut.WaitForAssertion(() => AssertApproved("projectBaselineDetermination", "Congratulations, this section was approved!"), TimeSpan.FromSeconds(10));
+        Eventually(() => AssertApproved("projectBaselineDetermination", "Congratulations, this section was approved!"));
     }
 
     [Fact]
@@ -252,13 +252,13 @@ public class PinTests : PortalTest
         {
             cuts[i].View.FindAll("button").First(b => b.TextContent.Trim().StartsWith("Download")).Click();
             var index = i;
-            cuts[i].View.WaitForAssertion(() => Assert.Equal(index + 1, download.Invocations["save"].Count), TimeSpan.FromSeconds(10));
+            Eventually(() => Assert.Equal(index + 1, download.Invocations["save"].Count));
             var save = download.Invocations["save"][i];
             Assert.Equal((cuts[i].Name, cuts[i].Content), ((string)save.Arguments[0], Encoding.UTF8.GetString((byte[])save.Arguments[1])));
         }
 
         var manager = RenderView(typeof(ProjectManagerView));
         manager.FindAll("button").First(b => b.TextContent.Trim().StartsWith("Download")).Click();
-        manager.WaitForAssertion(() => Assert.Contains("Failed to download file. Please, try again later.", Toasts), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Contains("Failed to download file. Please, try again later.", Toasts));
     }
 }

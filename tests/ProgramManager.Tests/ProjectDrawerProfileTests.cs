@@ -81,20 +81,20 @@ public class ProjectDrawerProfileTests : PortalTest
         Assert.Contains("11/28/2026", drawer);
         Assert.Contains("Project Design and Review Plan History", drawer);
 
-        Button(cut, "View Project Interest Note").Click();
-        Button(cut, "View Project Design and Review Plan").Click();
-        cut.WaitForAssertion(() => Assert.Equal(["/pin/p-2/pin-2", "/pdrp/period-2/pdrp-2b"],
+        cut.WaitForAssertion(() => Button(cut, "View Project Interest Note").Click());
+        cut.WaitForAssertion(() => Button(cut, "View Project Design and Review Plan").Click());
+        Eventually(() => Assert.Equal(["/pin/p-2/pin-2", "/pdrp/period-2/pdrp-2b"],
             JSInterop.Invocations.Where(i => i.Identifier == "open").Select(i => i.Arguments[0])));
 
-        Button(cut, "Auditor Report").Click();
-        cut.WaitForAssertion(() => Assert.Equal("report.pdf", module.VerifyInvoke("save").Arguments[0]), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Button(cut, "Auditor Report").Click());
+        Eventually(() => Assert.Equal("report.pdf", module.VerifyInvoke("save").Arguments[0]));
 
-        Button(cut, "Project Design and Review Plan").Click();
-        cut.WaitForAssertion(() => Assert.EndsWith("/pdrp/period-2/pdrp-2a", Navigation.Uri));
+        cut.WaitForAssertion(() => Button(cut, "Project Design and Review Plan").Click());
+        Eventually(() => Assert.EndsWith("/pdrp/period-2/pdrp-2a", Navigation.Uri));
 
-        cut.Find(".mud-drawer button[aria-label='close']").Click();
+        cut.WaitForAssertion(() => cut.Find(".mud-drawer button[aria-label='close']").Click());
         cut.WaitForAssertion(() => Assert.DoesNotContain("mud-drawer--open", cut.Find(".mud-drawer").ClassName));
-        cut.FindAll("tbody button").Single(b => b.TextContent.Contains("View")).Click();
+        cut.WaitForAssertion(() => cut.FindAll("tbody button").Single(b => b.TextContent.Contains("View")).Click());
         cut.WaitForAssertion(() => Assert.Contains("mud-drawer--open", cut.Find(".mud-drawer").ClassName), TimeSpan.FromSeconds(10));
     }
 
@@ -105,8 +105,8 @@ public class ProjectDrawerProfileTests : PortalTest
 
         cut.WaitForAssertion(() => Assert.Contains("mud-drawer--open", cut.Find(".mud-drawer").ClassName), TimeSpan.FromSeconds(10));
         Assert.Contains("Pampas Cover Crop Programme", cut.Find(".mud-drawer").TextContent);
-        cut.WaitForAssertion(() => Assert.All(JSInterop.VerifyInvoke("ChangeUrl", JSInterop.Invocations.Count(i => i.Identifier == "ChangeUrl")),
-            i => Assert.Equal("/", i.Arguments[0])), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.All(JSInterop.VerifyInvoke("ChangeUrl", JSInterop.Invocations.Count(i => i.Identifier == "ChangeUrl")),
+            i => Assert.Equal("/", i.Arguments[0])));
     }
 
     [Fact]
@@ -128,7 +128,7 @@ public class ProjectDrawerProfileTests : PortalTest
         cut.Find("input").Change("pm-1@example.com");
         cut.FindAll("button").Single(b => b.TextContent.Contains("SEND")).Click();
 
-        cut.WaitForAssertion(() => Assert.EndsWith("/forgot-password-success", Navigation.Uri), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.EndsWith("/forgot-password-success", Navigation.Uri));
         Assert.Contains("We sent you a link to reset your password", Render<ForgotPasswordSuccess>().Markup);
     }
 
@@ -152,7 +152,7 @@ public class ProjectDrawerProfileTests : PortalTest
         File.WriteAllText(Path.Combine(Backend.DataDir, "creditClaims.json"), "[]");
         var cut = OpenDrawer();
 
-        Button(cut, "Auditor Report").Click();
+        cut.WaitForAssertion(() => Button(cut, "Auditor Report").Click());
 
         cut.WaitForAssertion(() => Assert.Contains("Failed to get Rejected PDPR. Please, try again later.", cut.Markup), TimeSpan.FromSeconds(10));
     }

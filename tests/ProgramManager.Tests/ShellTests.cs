@@ -53,7 +53,7 @@ public class ShellTests : PortalTest
         var cut = RenderLayout();
         cut.WaitForAssertion(() => Assert.Contains("Paula Manager", cut.Find(".mud-appbar").TextContent), TimeSpan.FromSeconds(10));
 
-        cut.Find(".mud-appbar .mud-menu button").Click();
+        cut.WaitForAssertion(() => cut.Find(".mud-appbar .mud-menu button").Click());
 
         cut.WaitForAssertion(() =>
         {
@@ -69,11 +69,11 @@ public class ShellTests : PortalTest
     {
         var cut = RenderLayout();
         cut.WaitForAssertion(() => Assert.Contains("Paula Manager", cut.Find(".mud-appbar").TextContent), TimeSpan.FromSeconds(10));
-        cut.Find(".mud-appbar .mud-menu button").Click();
+        cut.WaitForAssertion(() => cut.Find(".mud-appbar .mud-menu button").Click());
 
         cut.WaitForAssertion(() => cut.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains("Logout")).Click());
 
-        cut.WaitForAssertion(() => Assert.EndsWith("/authentication/logout", Navigation.Uri));
+        Eventually(() => Assert.EndsWith("/authentication/logout", Navigation.Uri));
     }
 
     [Fact]
@@ -114,7 +114,7 @@ public class ShellTests : PortalTest
         cut.InvokeAsync(() => cut.FindComponents<MudSelect<string>>().Last().Instance.SelectedValuesChanged.InvokeAsync(["In Progress"]));
         cut.WaitForAssertion(() => Assert.Equal(["PRJ-6", "PRJ-4", "PRJ-2"], Ids(cut)), TimeSpan.FromSeconds(10));
 
-        cut.Find("input").Input("prairie");
+        cut.WaitForAssertion(() => cut.Find("input").Input("prairie"));
         cut.WaitForAssertion(() => Assert.Contains("No Projects yet", cut.Markup), TimeSpan.FromSeconds(10));
     }
 
@@ -155,6 +155,6 @@ public class NonManagerTests : PortalTest
     {
         var cut = Render<MainLayout>(p => p.Add(l => l.Body, b => b.AddContent(0, "page")));
 
-        cut.WaitForAssertion(() => Assert.EndsWith("/authentication/logout", Navigation.Uri), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.EndsWith("/authentication/logout", Navigation.Uri));
     }
 }

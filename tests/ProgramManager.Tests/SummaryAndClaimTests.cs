@@ -80,6 +80,12 @@ public class SummaryAndClaimTests : PortalTest
     private static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
         cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click(), TimeSpan.FromSeconds(10));
 
+    /// <summary>
+    /// Types into the drawer's message, found inside the wait: the drawer renders again after each click.
+    /// </summary>
+    private static void Type(IRenderedComponent<SummaryAndClaimView> cut, string text) =>
+        cut.WaitForAssertion(() => cut.Find(".mud-drawer textarea").Change(text));
+
     private void WaitForToast(string text) =>
         Snackbar.WaitForAssertion(() => Assert.Contains(text, Snackbar.Markup), TimeSpan.FromSeconds(10));
 
@@ -91,7 +97,7 @@ public class SummaryAndClaimTests : PortalTest
 
         Click(cut, "Generate");
 
-        cut.WaitForAssertion(() => module.VerifyInvoke("save"), TimeSpan.FromSeconds(20));
+        Eventually(() => module.VerifyInvoke("save"));
         var save = module.VerifyInvoke("save");
         Assert.Equal("Project Design and Review Plan Pampas Cover Crop Programme.pdf", save.Arguments[0]);
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString((byte[])save.Arguments[1], 0, 4));
@@ -160,7 +166,7 @@ public class SummaryAndClaimTests : PortalTest
         WaitForToast("Please, write a message.");
 
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("sampling dates", "dates.txt"));
-        cut.Find(".mud-drawer textarea").Change("Sampled on May 3.");
+        Type(cut, "Sampled on May 3.");
         Click(cut, "SEND");
 
         cut.WaitForAssertion(() => Assert.Equal("2", cut.FindAll("tbody tr")[0].QuerySelectorAll("td")[4].TextContent), TimeSpan.FromSeconds(10));
@@ -174,11 +180,11 @@ public class SummaryAndClaimTests : PortalTest
     {
         var cut = RenderSummary();
         Click(cut, "View");
-        cut.Find(".mud-drawer textarea").Change("First words");
+        Type(cut, "First words");
 
         Click(cut, "SAVE AS DRAFT");
         WaitForToast("The draft was saved.");
-        cut.Find(".mud-drawer textarea").Change("Better words");
+        Type(cut, "Better words");
         Click(cut, "UPDATE DRAFT");
         cut.WaitForAssertion(() => Assert.Contains("Better words", cut.FindComponent<BrideNex.Commons.Client.Models.Communication.CommunicationDraftMessage>().Instance.AuditorCommunication.PmDraft.Message));
 
@@ -188,7 +194,7 @@ public class SummaryAndClaimTests : PortalTest
         cut.WaitForAssertion(() => Assert.DoesNotContain("mud-drawer--open", cut.Find(".mud-drawer").ClassName));
 
         Click(cut, "View");
-        cut.Find(".mud-drawer textarea").Change("Sent from a draft");
+        Type(cut, "Sent from a draft");
         Click(cut, "SAVE AS DRAFT");
         cut.WaitForAssertion(() => Assert.Contains("UPDATE DRAFT", cut.Find(".mud-drawer").TextContent), TimeSpan.FromSeconds(10));
         Click(cut, "SEND");
