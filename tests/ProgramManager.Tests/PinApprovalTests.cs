@@ -73,9 +73,6 @@ public abstract class PinAgreementTest : PortalTest
         return Render<MRVContractView>(p => p.Add(v => v.ProjectInterestNote, pin).Add(v => v.Project, project).Add(v => v.PmRole, role));
     }
 
-    protected static void Click(IRenderedComponent<MRVContractView> cut, string text) =>
-        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click(), TimeSpan.FromSeconds(10));
-
     /// <summary>
     /// Opens the drawer, waits for it to load its auditors and project, chooses auditor Beatriz and confirms.
     /// </summary>

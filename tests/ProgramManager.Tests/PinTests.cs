@@ -81,9 +81,6 @@ public class PinTests : PortalTest
         return Render<DynamicComponent>(p => p.Add(d => d.Type, view).Add(d => d.Parameters, parameters));
     }
 
-    private static void Click(IRenderedComponent<DynamicComponent> cut, string text) =>
-        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click());
-
     private void AssertApproved(string section, string toast = "The section was approved.")
     {
         Assert.Contains(toast, Toasts);

@@ -77,9 +77,6 @@ public class SummaryAndClaimTests : PortalTest
             .Add(v => v.Form, form)
             .Add(v => v.Action, action));
 
-    private static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
-        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click(), TimeSpan.FromSeconds(10));
-
     /// <summary>
     /// Types into the drawer's message, found inside the wait: the drawer renders again after each click.
     /// </summary>
