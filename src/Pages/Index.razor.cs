@@ -29,6 +29,8 @@ namespace BrideNex.Program.Manager.Client.Pages
         private NavigationManager NavigationManager { get; set; } = null!;
         [Inject]
         private IMediator Mediatr { get; set; } = null!;
+        [Inject]
+        private ISnackbar Toaster { get; set; } = null!;
         [CascadingParameter]
         protected Zaldetor.Model.Users.User UserProfile { get; private set; } = new();
         private List<Project> projects = new List<Project>();
@@ -96,7 +98,7 @@ namespace BrideNex.Program.Manager.Client.Pages
                     if (!response.Data.IsSuccess)
                     {
                         // A failed response goes to the same catch as a transport error. In both
-                        // cases the table keeps the previous page's items and count.
+                        // cases the table keeps the previous page's items and count, and the error is shown.
                         throw new Exception(response.Data.Message);
                     }
                     var paginate = response.Data.Projects;
@@ -118,6 +120,7 @@ namespace BrideNex.Program.Manager.Client.Pages
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                Toaster.Add($"We were unable to process your request. {ex.Message}", Severity.Error);
                 isLoading = false;
                 StateHasChanged();
             }

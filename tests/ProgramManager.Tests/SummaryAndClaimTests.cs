@@ -154,6 +154,16 @@ public class SummaryAndClaimTests : PortalTest
     }
 
     [Fact]
+    public void DrawersRenderBeforeTheirCommunicationIsSupplied()
+    {
+        var query = Render<BrideNex.Program.Manager.Client.Pages.Communications.QueryView>(p => p.Add(v => v.Open, true).Add(v => v.AuditorCommunication, null));
+        var communication = Render<BrideNex.Program.Manager.Client.Pages.Communications.CommunicationView>(p => p.Add(v => v.Open, true).Add(v => v.AuditorCommunication, null));
+
+        query.WaitForAssertion(() => Assert.Contains("Query", query.Find(".mud-drawer").TextContent));
+        communication.WaitForAssertion(() => Assert.Contains("Communication", communication.Find(".mud-drawer").TextContent));
+    }
+
+    [Fact]
     public void ReplyNeedsAMessageAndIsSentWithItsAttachment()
     {
         var cut = RenderSummary();

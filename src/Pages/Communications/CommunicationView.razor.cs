@@ -71,8 +71,8 @@ namespace BrideNex.Program.Manager.Client.Pages.Communications
             {
                 title.OpenElement(0, "b");
                 title.AddContent(1, "Communication ");
-                // The null-conditional guard covers the title only. The status check further down
-                // reads AuditorCommunication directly.
+                // The null-conditional lets the title render while AuditorCommunication has not been
+                // supplied yet; the send panel further down stays hidden until it is.
                 title.AddContent(2, AuditorCommunication?.ReadableId);
                 title.CloseElement();
             }));
@@ -87,8 +87,8 @@ namespace BrideNex.Program.Manager.Client.Pages.Communications
             builder.CloseComponent();
 
             // Closed communications get no send panel, and neither do views opened with IsEditable
-            // false; both conditions must hold for the reply form to appear.
-            if (AuditorCommunication.Status != "closed" && IsEditable)
+            // false, nor a view whose AuditorCommunication is not supplied yet.
+            if (AuditorCommunication != null && AuditorCommunication.Status != "closed" && IsEditable)
             {
                 builder.OpenComponent<MudExpansionPanel>(11);
                 builder.AddAttribute(12, "Class", "pa-4 mt-8 mb-5");

@@ -73,9 +73,9 @@ public class QueryView : AuditorCommunicationBase
                 __builder3.AddAttribute(29, "AuditorCommunication", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Zaldetor.Model.CreditClaims.Communication.AuditorCommunication>(AuditorCommunication));
                 __builder3.CloseComponent();
                 // The reply panel appears only when the status is anything other than the exact
-                // lowercase string "closed" and the host allows editing. Status is read without a
-                // null check here, unlike the draft checks further down.
-                if (AuditorCommunication.Status != "closed" && IsEditable)
+                // lowercase string "closed" and the host allows editing. Before AuditorCommunication is
+                // supplied there is nothing to reply to, so the panel stays hidden.
+                if (AuditorCommunication != null && AuditorCommunication.Status != "closed" && IsEditable)
                 {
                 __builder3.OpenComponent<global::MudBlazor.MudExpansionPanel>(30);
                 __builder3.AddAttribute(31, "Class", "pa-4 mt-8 mb-5");
