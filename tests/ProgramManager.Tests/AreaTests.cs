@@ -189,6 +189,20 @@ public class AreaTests : PortalTest
     }
 
     [Fact]
+    public void AFieldSavedBesideAnIncompleteOneKeepsTheBoundariesStatus()
+    {
+        StoredArea("pins")["ownershipStatus"] = "approved";
+        var cut = RenderView<Pin.ProjectAreaBoundariesView>();
+
+        cut.FindAll("input")[0].Change("North Field West");
+        Click(cut, "Add field");
+        Click(cut, "Save field");
+
+        Eventually(() => Assert.Contains("You have successfully saved the \"North Field West\" field.", Toasts));
+        Assert.Equal(("North Field West", "pending"), (StoredArea("pins")["fields"]![0].Str("fieldName"), StoredArea("pins").Str("boundariesStatus")));
+    }
+
+    [Fact]
     public void RevertingAFieldRestoresTheStoredOne()
     {
         var cut = RenderView<Pdrp.ProjectAreaBoundariesView>();

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
 using Backend;
@@ -49,8 +50,13 @@ public abstract class PinAgreementTest : PortalTest
     protected readonly BunitJSModuleInterop download;
     private readonly IRenderedComponent<MudPopoverProvider> popovers;
 
-    protected PinAgreementTest(bool withProject, string signedPin = $"{Folder}/pin.pdf") : base(Data(withProject, signedPin))
+    protected PinAgreementTest(bool withProject, string signedPin = $"{Folder}/pin.pdf", string failingCommand = null) : base(Data(withProject, signedPin))
     {
+        if (failingCommand != null)
+        {
+            Services.AddHttpClient(CommandHandlerExtensions.HttpClientName).AddHttpMessageHandler(() => new Unavailable(failingCommand));
+        }
+
         download = JSInterop.SetupModule("./_content/BlazorDownloadFile/download.js");
         popovers = Render<MudPopoverProvider>();
         Directory.CreateDirectory(Store.BlobPath($"{Folder}/projectArea"));
@@ -94,6 +100,16 @@ public abstract class PinAgreementTest : PortalTest
         popovers.WaitForAssertion(() => popovers.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click());
     }
 
+    /// <summary>
+    /// The backend, unavailable for one command.
+    /// </summary>
+    private sealed class Unavailable(string command) : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            request.RequestUri!.AbsolutePath.EndsWith("/" + command)
+                ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.ServiceUnavailable))
+                : base.SendAsync(request, cancellationToken);
+    }
 }
 
 public class PinApprovalTests : PinAgreementTest
@@ -164,6 +180,27 @@ public class FailedPinApprovalTests : PinAgreementTest
         Assert.Empty(Store.All("projectPeriods"));
         Assert.Empty(Store.All("pdrps"));
         Assert.Equal(("pending", "pending", "pending"), (StoredPin.Str("status"), StoredPin["mrvContract"].Str("status"), StoredPin["mrvContract"].Str("signedContractStatus")));
+    }
+}
+
+/// <summary>
+/// Creating the PDRP fails, the last step, after the PIN's files were copied for it.
+/// </summary>
+public class FailedPdrpCreationTests : PinAgreementTest
+{
+    public FailedPdrpCreationTests() : base(true, failingCommand: nameof(CreatePdrpRequestCommand))
+    {
+    }
+
+    [Fact]
+    public void TheUndoKeepsTheSignedPinsOwnPath()
+    {
+        var cut = RenderAgreement();
+        Approve(cut);
+
+        Eventually(() => Assert.Contains("We were unable to initialize the Project Design and Review Plan. Please, try later.", Toasts));
+        Assert.Empty(Store.All("projectPeriods"));
+        Assert.Equal(("pending", "projects/p-1/pins/pin-1/pin.pdf"), (StoredPin.Str("status"), StoredPin["mrvContract"].Str("pin")));
     }
 }
 

@@ -167,6 +167,18 @@ public class PinTests : PortalTest
     }
 
     [Fact]
+    public void ADescriptionWhoseProjectIsNotFoundStaysPending()
+    {
+        var cut = RenderView(typeof(ProjectDescriptionView), change: pin => pin.ProjectOwnerId = "own-9");
+        cut.Find("textarea").Change("Cover crops on 200 acres.");
+        Click(cut, "Save / Approve");
+
+        Eventually(() => Assert.Contains("We were unable to process your submission. Please, try later.", Toasts));
+        Assert.Equal("pending", StoredPin["projectDescription"].Str("status"));
+        Assert.Equal("old", Store.All("projects").Single().Str("description"));
+    }
+
+    [Fact]
     public void TimelinesAreValidatedThenStored()
     {
         var cut = RenderView(typeof(ProjectTimelineImplementationView), change: pin => pin.ProjectTimeline.FirstPeriodMeasurementDate = 0);

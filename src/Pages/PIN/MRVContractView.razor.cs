@@ -618,6 +618,11 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                    {
                        var tasks = new List<Task<DataCommandClientResponse<ApiResponseDto>>>();
 
+                       // Recorded before the two note writes, with the signed PIN's path as it is now
+                       // (the plan's path rewrites below change the shared contract), so the undo
+                       // also reverts a write that succeeded when the other one failed.
+                       saveList.Add(new KeyValuePair<string, object>("ProjectOnboardingContainer.EditAsync", ProjectInterestNote.MrvContract.Pin));
+
                        // The whole MrvContract is sent, including the approved statuses set above,
                        // together with the top-level status. The two writes are not atomic. Both
                        // run in parallel and either one can fail alone.
@@ -629,11 +634,6 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
 
                        if (tasks.Any(x => x.Result.Data.IsSuccess == false))
                                throw new Exception("We were unable to process your submission. Please, try later.");
-                       
-                       // Recorded only after both note writes report success. If just one of the
-                       // two succeeds, the exception is thrown before this line, so neither write
-                       // is undone.
-                       saveList.Add(new KeyValuePair<string, object>("ProjectOnboardingContainer.EditAsync", null));
                        
                        Toaster.Add("Congratulations, the Project Interest Note was approved!", Severity.Success);
                    }
@@ -860,8 +860,9 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                                        await Mediatr.Send(new DeleteProjectPeriodRequestCommand() { Id = tuple.Item1, ProjectId = tuple.Item2 });
                                }
                                break;
-                           // The contract goes back to "pending" and the note to "pending", both written back.
+                           // The contract goes back to "pending" with its signed PIN's own path, and the note to "pending", both written back.
                            case "ProjectOnboardingContainer.EditAsync":
+                               ProjectInterestNote.MrvContract.Pin = save.Value as string;
                                ProjectInterestNote.MrvContract.Status = "pending";
                                ProjectInterestNote.MrvContract.SignedContractStatus = "pending";
                                ProjectInterestNote.Status = "pending";

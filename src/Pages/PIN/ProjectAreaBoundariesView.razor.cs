@@ -224,13 +224,14 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 await JsRuntime.InvokeVoidAsync("ScrollToTop");
 
                 // index and i always advance together. A field whose files fail stops the whole
-                // save before any record edit is sent, and editing stays disabled until parameters
-                // are set again.
+                // save before any record edit is sent, and editing stays disabled until the refresh
+                // sets the parameters again.
                 for (int index = 0, i = 0; i < projectArea.Fields.Count; index++, i++) 
                 {
                     var success = await SaveFieldFiles(projectArea.Fields[i], index);
                     if (success == false)
                     {
+                        RefreshPage.CallRequestRefresh();
                         return;
                     }
                 }
@@ -418,8 +419,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
             projectArea.TotalArea = totalArea;
             ProjectInterestNote.ProjectArea.TotalArea = totalArea;
             // The section is marked approved only when the whole form validates after this field's
-            // change. Otherwise the boundaries status takes the current ownership status value.
-            ProjectInterestNote.ProjectArea.BoundariesStatus = formApplicant.IsValid ? "approved" : ProjectInterestNote.ProjectArea.OwnershipStatus;
+            // change. Otherwise the stored boundaries status is kept.
+            ProjectInterestNote.ProjectArea.BoundariesStatus = formApplicant.IsValid ? "approved" : ProjectInterestNote.ProjectArea.BoundariesStatus;
             ProjectInterestNote.ProjectArea.BoundariesUpdatedAt = DateTime.UtcNow.ToUnixTimestamp();
             
             try

@@ -142,7 +142,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                     if (!isFilesSaved)
                     {
                         // Leaving here skips the database write and the snapshot delete at the end
-                        // of this method.
+                        // of this method; the refresh sets the parameters again, which unlocks the form.
+                        RefreshPage.CallRequestRefresh();
                         return;
                     }
 
@@ -257,8 +258,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
             try
             {
                 // The four section writes are sent together with no order between them. If any one
-                // fails, the catch restores only the uploaded files; writes that went through are
-                // not reverted here.
+                // fails, the catch restores the uploaded files and the stored list held here; writes
+                // that went through are not reverted here.
                 List<Task<DataCommandClientResponse<ApiResponseDto>>> tasks = new();
                 tasks.Add(Mediatr.Send(new EditPinRequestCommand() {
                         Id=ProjectInterestNote.Id,
@@ -310,6 +311,14 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 await Mediatr.Send(new RestoreSnapshotsRequestCommand() {
                     Snapshots = snapshots
                 });
+                if (isNew)
+                {
+                    ProjectInterestNote.ProjectArea.Fields.Remove(fieldToAdd);
+                }
+                else
+                {
+                    ProjectInterestNote.ProjectArea.Fields[index] = prevProjectAreaField!;
+                }
                 Console.WriteLine(ex);
                 Toaster.Add("We were unable to process your submission. Please, try later.", MudBlazor.Severity.Error);
             }
@@ -348,17 +357,21 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
 
                     if (!isFilesSaved)
                     {
-                        // Leaving here skips the database write and the snapshot delete below.
+                        // Leaving here skips the database write and the snapshot delete below; the
+                        // refresh sets the parameters again, which unlocks the form.
+                        RefreshPage.CallRequestRefresh();
                         return;
                     }
                 }
-
-                if (field.PermissionDocumentsFile != null)
+                else if (field.PermissionDocumentsFile != null)
                 {
+                    // Reached only without a pending ownership file: SaveFieldFiles uploads both
+                    // pending files of a field, so it is called once.
                     bool isFilesSaved = await SaveFieldFiles(field, snapshots);
 
                     if (!isFilesSaved)
                     {
+                        RefreshPage.CallRequestRefresh();
                         return;
                     }
                 }
@@ -551,6 +564,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 }
                 catch (Exception ex)
                 {
+                    // Restores every snapshot in the shared list, as a failed permission upload does.
+                    await Mediatr.Send(new RestoreSnapshotsRequestCommand() {
+                        Snapshots = snapshots
+                    });
                     Console.WriteLine(ex.Message);
                     Toaster.Add("Failed to save the ownership document.", MudBlazor.Severity.Error);
 

@@ -64,6 +64,7 @@ public partial class ProjectDescriptionView
         isEditable = false;
         await JsRuntime.InvokeVoidAsync("ScrollToTop");
             
+        var status = ProjectInterestNote.ProjectDescription.Status;
         ProjectInterestNote.ProjectDescription = projectDescription.ToDbEntity();
         ProjectInterestNote.ProjectDescription.Status = "approved";
         // Stored as a Unix timestamp taken from UTC time.
@@ -87,6 +88,9 @@ public partial class ProjectDescriptionView
                 throw new System.Exception(resultPdEdit.Data.Message);
             }
 
+            // The section's earlier status, for the catch block to write back if a later step fails.
+            transactions.Add(new KeyValuePair<string, object>("ProjectOnboardingContainer.EditAsync", status));
+
             var resultGetProject = await Mediatr.Send(new GetProjectRequestCommand
             {
                 ProjectId = ProjectInterestNote.ProjectId,
@@ -99,9 +103,9 @@ public partial class ProjectDescriptionView
             }
 
             var project = resultGetProject.Data.Project;
-            // Recorded before the edit is sent so the catch block can resend this project if a
-            // later step fails.
-            transactions.Add(new KeyValuePair<string, object>("ProjectContainer.EditProjectAsync", project));
+            // A copy of the project as fetched is recorded before the edit is sent, so the catch
+            // block can resend the unedited project if a later step fails.
+            transactions.Add(new KeyValuePair<string, object>("ProjectContainer.EditProjectAsync", System.Text.Json.JsonSerializer.Deserialize<Project>(System.Text.Json.JsonSerializer.Serialize(project))));
             project.Description = ProjectInterestNote.ProjectDescription.Description;
 
             var resultProjectEdit = await Mediatr.Send(new EditProjectRequestCommand { Project = project });

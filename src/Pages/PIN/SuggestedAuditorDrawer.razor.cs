@@ -113,10 +113,9 @@ public partial class SuggestedAuditorDrawer
         }
         else
         {
+            // On failure the earlier auditor list stays; the form model, the project and isLoading
+            // are still set below.
             Toaster.Add($"Failed to get auditors. Please try again later.", Severity.Error);
-            // On failure the method returns before the form model and project are replaced, and
-            // isLoading stays true.
-            return;
         }
 
         // The model is rebuilt from the passed auditor, so edits from an earlier opening are
