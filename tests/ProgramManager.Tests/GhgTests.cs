@@ -206,6 +206,69 @@ public class GhgTests : PortalTest
         Assert.Empty(beef.FindAll("#ghg_save_btn"));
     }
 
+    /// <summary>
+    /// Stores a commodity's baseline with the given number of entries in its first year.
+    /// </summary>
+    private void StoreBaselineYear1(string commodity, string result, int entries) => Services.GetRequiredService<IMediator>().Send(new EditPdrpRequestCommand
+    {
+        Id = "pdrp-1", PartitionId = "period-1", Section = "baselineGhgQuantification/" + commodity,
+        Data = new("Baseline", new { year1 = Enumerable.Range(1, entries).Select(i => Entry($"{commodity}-{i}", $"Field {i}", 1000 * i, result)) }),
+    }).GetAwaiter().GetResult();
+
+    private void AssertReviewerSeesReadOnlyRows<T>(string commodity, string result) where T : IComponent
+    {
+        StoreBaselineYear1(commodity, result, 1);
+        var page = RenderPage<T>("reviewer");
+
+        var buttons = page.FindAll(".ghg-card button").Select(b => b.TextContent.Trim()).ToList();
+        Assert.Equal(["VIEW"], buttons);
+    }
+
+    [Fact]
+    public void BaselineEntriesOfEveryCommodityAreReadOnlyForAReviewer()
+    {
+        AssertReviewerSeesReadOnlyRows<BaselineCropQuantificationView>("crop", "cropResult");
+        AssertReviewerSeesReadOnlyRows<BaselineDairyQuantificationView>("dairy", "dairyResult");
+        AssertReviewerSeesReadOnlyRows<BaselineLivestockQuantificationView>("otherLivestock", "otherLivestockResult");
+        AssertReviewerSeesReadOnlyRows<BaselinePotatoQuantificationView>("potato", "potatoResult");
+        AssertReviewerSeesReadOnlyRows<BaselineRiceQuantificationView>("rice", "riceResult");
+    }
+
+    /// <summary>
+    /// The plan stored meanwhile (e.g. by a co-manager) gains an entry, and the layout's refresh hands the page the new plan.
+    /// </summary>
+    private void AssertTableFollowsARefreshedPlan<T>(string commodity, string result) where T : BrideNex.Commons.Client.Shared.Projects.BasePDRPChangeRecord
+    {
+        StoreBaselineYear1(commodity, result, 1);
+        var page = RenderPage<T>();
+        StoreBaselineYear1(commodity, result, 2);
+
+        page.Render(p => p.Add(v => v.ProjectDesignReviewPlan, Plan()));
+
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".ghg-card").Count));
+    }
+
+    [Fact]
+    public void BaselineTableShowsTheEntriesOfARefreshedPlan()
+    {
+        AssertTableFollowsARefreshedPlan<BaselineCropQuantificationView>("crop", "cropResult");
+        AssertTableFollowsARefreshedPlan<BaselineDairyQuantificationView>("dairy", "dairyResult");
+        AssertTableFollowsARefreshedPlan<BaselineLivestockQuantificationView>("otherLivestock", "otherLivestockResult");
+        AssertTableFollowsARefreshedPlan<BaselinePotatoQuantificationView>("potato", "potatoResult");
+        AssertTableFollowsARefreshedPlan<BaselineRiceQuantificationView>("rice", "riceResult");
+    }
+
+    [Fact]
+    public void LoadingOverlayGoesOnceTheBaselineYearsAreStored()
+    {
+        var potato = RenderPage<BaselinePotatoQuantificationView>();
+
+        potato.InvokeAsync(() => potato.FindComponents<MudSelect<int>>()[1].Instance.ValueChanged.InvokeAsync(2020));
+
+        Eventually(() => Assert.Equal([2021, 2020, 2023], Plan().BaselineGhgQuantification.BaselineYears));
+        potato.WaitForAssertion(() => Assert.Empty(potato.FindComponents<LoadingOverlay>()));
+    }
+
     [Fact]
     public void ReviewerViewsAnEntryReadOnly()
     {

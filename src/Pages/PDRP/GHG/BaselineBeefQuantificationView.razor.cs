@@ -111,6 +111,7 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
             if (baselineBeefQuantification.UseAverage)
             {
                 beefGhgData = baselineBeefQuantification.AverageGhg;
+                _index = -1;
             }
             else
             {
@@ -321,12 +322,12 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
             Toaster.Add("We were unable to process your submission. Please, try later.", Severity.Error);
         }
 
-        isEditable = ProjectDesignReviewPlan.Status != "approved";
+        isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
 
         RefreshPage.CallRequestRefresh();
     }
 
-    public async void BaselineYearChange(int[] years)
+    public async Task BaselineYearChange(int[] years)
     {
         // Shows the loading overlay while the baseline years are saved.
         IsLoading = true;

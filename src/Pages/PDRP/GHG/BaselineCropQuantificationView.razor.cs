@@ -261,6 +261,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 if (baselineCropQuantification.UseAverage)
                 {
                     cropGhgData = baselineCropQuantification.AverageGhg;
+                    _index = -1;
                 }
                 else
                 {
@@ -509,7 +510,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 Toaster.Add("We were unable to process your submission. Please, try later.", Severity.Error);
             }
             // Runs whether or not the save succeeded, followed by a page refresh request.
-            isEditable = ProjectDesignReviewPlan.Status != "approved";
+            isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
             RefreshPage.CallRequestRefresh();
         }
 
@@ -517,7 +518,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         /// Event handler for the year selector. It shows the loading overlay while the base class
         /// stores the new years, then asks the page to refresh.
         /// </summary>
-        public async void BaselineYearChange(int[] years)
+        public async Task BaselineYearChange(int[] years)
         {
             IsLoading = true;
             await OnBaselineYearsChange(years, baselineCropQuantification.UseAverage);

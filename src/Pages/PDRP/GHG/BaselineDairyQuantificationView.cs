@@ -258,6 +258,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 if (baselineDairyQuantification.UseAverage)
                 {
                     dairyGhgData = baselineDairyQuantification.AverageGhg;
+                    _index = -1;
                 }
                 else
                 {
@@ -479,11 +480,11 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
 
             // Runs on both success and failure, so the editable state and the page refresh happen
             // whichever way the save went.
-            isEditable = ProjectDesignReviewPlan.Status != "approved";
+            isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
             RefreshPage.CallRequestRefresh();
         }
 
-        public async void BaselineYearChange(int[] years)
+        public async Task BaselineYearChange(int[] years)
         {
             // The overlay stays up while the baseline years are updated, and is cleared after the
             // refresh has been requested.

@@ -357,6 +357,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
                 // This assigns a reference, not a copy, so table edits and deletions act directly
                 // on the quantification's lists.
                 livestockGhgData = baselineLivestockQuantification.AverageGhg;
+                _index = -1;
             }
             else
             {
@@ -535,7 +536,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
 
         // Editability is recomputed after every save, whether it succeeded or failed, and a page
         // refresh is requested in both cases.
-        isEditable = ProjectDesignReviewPlan.Status != "approved";
+        isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
         RefreshPage.CallRequestRefresh();
     }
 
@@ -544,7 +545,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
     /// The loading flag is set around the update of the baseline years, and the current average
     /// setting is passed along with the new years.
     /// </summary>
-    public async void BaselineYearChange(int[] years)
+    public async Task BaselineYearChange(int[] years)
     {
         IsLoading = true;
         await OnBaselineYearsChange(years, baselineLivestockQuantification.UseAverage);

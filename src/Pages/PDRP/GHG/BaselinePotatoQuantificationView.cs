@@ -244,6 +244,7 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
             if (baselinePotatoQuantification.UseAverage)
             {
                 potatoGhgData = baselinePotatoQuantification.AverageGhg;
+                _index = -1;
             }
             else
             {
@@ -494,7 +495,7 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
         RefreshPage.CallRequestRefresh();
     }
 
-    public async void BaselineYearChange(int[] years)
+    public async Task BaselineYearChange(int[] years)
     {
         // The overlay stays shown until the baseline years change has finished and a refresh has
         // been requested.

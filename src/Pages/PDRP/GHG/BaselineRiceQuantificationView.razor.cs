@@ -241,6 +241,7 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
             if (baselineRiceQuantification.UseAverage)
             {
                 riceGhgData = baselineRiceQuantification.AverageGhg;
+                _index = -1;
             }
             else
             {
@@ -494,12 +495,12 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
         }
         // This runs whether or not the save succeeded, so the refresh and re-render also happen
         // after an error.
-        isEditable = ProjectDesignReviewPlan.Status != "approved" ? true : false;
+        isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer" ? true : false;
         RefreshPage.CallRequestRefresh();
         StateHasChanged();
     }
 
-    public async void BaselineYearChange(int[] years)
+    public async Task BaselineYearChange(int[] years)
     {
         // The overlay shows while the baseline years are updated, and the page is refreshed
         // afterwards.
