@@ -134,6 +134,77 @@ public class GhgTests : PortalTest
         Assert.Contains("Net CO2e: 1 t", cards[1].TextContent);
     }
 
+    /// <summary>
+    /// Stores the entries of a project commodity, as its drawer does.
+    /// </summary>
+    private void StoreProject(string commodity, params Dictionary<string, object>[] ghg) => Task.Run(() => Services.GetRequiredService<IMediator>()
+        .Send(new EditPdrpRequestCommand { Id = "pdrp-1", PartitionId = "period-1", Section = "projectGhgQuantification/" + commodity, Data = new(commodity, new { ghg }) })).GetAwaiter().GetResult();
+
+    [Fact]
+    public void ProjectRowsFollowThePagesEditRights()
+    {
+        StoreProject("crop", Entry("c-1", "Field 1", 750, "cropResult"));
+        StoreProject("dairy", Entry("d-1", "Barn", 750, "dairyResult"));
+        StoreProject("rice", Entry("r-1", "Paddy", 750, "riceResult", "riceData"));
+
+        ReadOnlyRows<ProjectCropQuantificationView>("crop");
+        ReadOnlyRows<ProjectDairyQuantificationView>("dairy");
+        ReadOnlyRows<ProjectRiceQuantificationView>("rice");
+
+        void ReadOnlyRows<T>(string name) where T : IComponent
+        {
+            var page = RenderPage<T>("reviewer");
+            Assert.Empty(page.FindAll($"[zaldetor-id={name}_edit_1_btn]"));
+            Assert.Single(page.FindAll($"[zaldetor-id={name}_view_1_btn]"));
+        }
+    }
+
+    [Fact]
+    public void ProjectTableFollowsAReloadedPlan()
+    {
+        StoreProject("crop", Entry("c-1", "Field 1", 750, "cropResult"));
+        var crop = RenderPage<ProjectCropQuantificationView>();
+        StoreProject("crop", Entry("c-1", "Field 1", 750, "cropResult"), Entry("c-2", "Field 2", 750, "cropResult"));
+
+        crop.Render(p => p.Add(v => v.ProjectDesignReviewPlan, Plan()));
+
+        crop.WaitForAssertion(() => Assert.Contains("Field 2", crop.FindAll(".ghg-card")[1].TextContent));
+    }
+
+    [Fact]
+    public void RiceEditOfASecondEntryOfTheSameCropTypeStoresIt()
+    {
+        StoreProject("rice", Entry("r-1", "Paddy 1", 750, "riceResult", "riceData"), Entry("r-2", "Paddy 2", 750, "riceResult", "riceData"));
+        var rice = RenderPage<ProjectRiceQuantificationView>();
+
+        rice.Find("[zaldetor-id=rice_edit_2_btn]").Click();
+        rice.Find("#ghg_crop_type_input").Change("Basmati");
+        rice.Find("#ghg_save_btn").Click();
+
+        Eventually(() => Assert.Equal(["Russet", "Basmati"], Plan().ProjectGhgQuantification.Rice.Ghg.Select(g => g.RiceData.crop.type)));
+        Assert.Equal(["r-1", "r-2"], Plan().ProjectGhgQuantification.Rice.Ghg.Select(g => g.Id));
+    }
+
+    [Fact]
+    public void DeleteInACardsDrawerClosesItOnceTheSaveIsDone()
+    {
+        StoreProject("crop", Entry("c-1", "Field 1", 750, "cropResult"), Entry("c-2", "Field 2", 750, "cropResult"));
+        var crop = RenderPage<ProjectCropQuantificationView>();
+        crop.Find("[zaldetor-id=crop_edit_1_btn]").Click();
+        var closed = () => JSInterop.Invocations.Count(i => i.Identifier == "ChangeUrl" && (string)i.Arguments[0] == "/pdrp/period-1/pdrp-1/projectCropQuantification");
+
+        // The backend answers no command while its store is locked: the save takes its time.
+        lock (Backend.Services.GetRequiredService<Backend.Store>())
+        {
+            crop.Find("#ghg_delete_btn").Click();
+            Assert.Equal(0, closed());
+        }
+
+        Eventually(() => Assert.Equal(1, closed()));
+        Assert.Contains("Your changes were submitted.", Toasts);
+        Assert.Equal(["c-2"], Plan().ProjectGhgQuantification.Crop.Ghg.Select(g => g.Id));
+    }
+
     [Fact]
     public void ChangingTheBaselineOrProjectYearStoresIt()
     {

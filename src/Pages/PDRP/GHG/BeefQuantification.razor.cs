@@ -217,7 +217,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         /// This method is called when a Beef Ghg drawer is deleted in the Beef Quantification page.
         /// </summary>
         /// <param name="beefGhg">The Beef Ghg drawer to delete.</param>
-        private async void OnDeleteBeef(BeefGhg beefGhg)
+        private async Task OnDeleteBeef(BeefGhg beefGhg)
         {
             // The calculation from the drawer is stored before the parent is told to delete it, so
             // the parent receives the drawer's instance.

@@ -52,10 +52,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         }
 
         /// <summary>
-        /// Async void, because this is bound as a plain callback. The local crop is replaced before
-        /// the parent is told about the deletion.
+        /// Returns the parent's task, so the drawer waits for the deletion to finish. The local crop
+        /// is replaced before the parent is told about the deletion.
         /// </summary>
-        private async void OnDeleteCrop(CropGhg cropGhg)
+        private async Task OnDeleteCrop(CropGhg cropGhg)
         {
             CropGhg = cropGhg;
             await OnDelete.InvokeAsync(CropGhg);

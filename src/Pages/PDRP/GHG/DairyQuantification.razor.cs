@@ -55,10 +55,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         }
 
         /// <summary>
-        /// As async void, the caller does not await the parent's handler, and exceptions from it
-        /// are not returned to the drawer's callback.
+        /// The drawer awaits the parent's handler through this task, and exceptions from it are
+        /// returned to the drawer's callback.
         /// </summary>
-        private async void OnDeleteDairy(DairyGhg dairyGhg)
+        private async Task OnDeleteDairy(DairyGhg dairyGhg)
         {
             // The deleted dairy is kept as the current value, so the card keeps showing it until
             // the parent removes this component or passes another dairy.

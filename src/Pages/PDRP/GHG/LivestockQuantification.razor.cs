@@ -68,7 +68,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
 
         private Commons.Client.CFT.GHG.Livestock.LivestockGhgDrawer OtherLivestockViewEdit = new ();
 
-        private async void OnDeleteLivestock(OtherLivestockGhg cropGhg)
+        private async Task OnDeleteLivestock(OtherLivestockGhg cropGhg)
         {
             OtherLivestockGhg = cropGhg;
             await OnDelete.InvokeAsync(OtherLivestockGhg);

@@ -136,7 +136,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             await OnActiveChange.InvokeAsync((PotatoGhg, isValidated));
         }
 
-        private async void OnDeletePotato(PotatoGhg potatoGhg)
+        private async Task OnDeletePotato(PotatoGhg potatoGhg)
         {
             // Same order as a change: store the drawer's record, then pass it on to the parent.
             PotatoGhg = potatoGhg;

@@ -124,10 +124,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             }
         }
 
-        private async void OnDeleteBeef(BeefGhg ghg)
+        private async Task OnDeleteBeef(BeefGhg ghg)
         {
-            // First throws if no entry has this id; since the method is async void, that exception
-            // is not caught by the save handling.
+            // First throws if no entry has this id; that exception is not caught by the save
+            // handling but reaches the caller through the returned task.
             projectBeefQuantification.Ghg.Remove(projectBeefQuantification.Ghg.First(x => x.Id == ghg.Id));
             await OnSave();
             GetSelectedGHGField();

@@ -267,10 +267,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             }
         }
 
-        private async void OnDeleteCrop(CropGhg ghg)
+        private async Task OnDeleteCrop(CropGhg ghg)
         {
-            // First throws if no entry has the Id. Because the handler is async void, that
-            // exception is not caught by the caller.
+            // First throws if no entry has the Id. The caller gets that exception through the
+            // returned task.
             projectCropQuantification.Ghg.Remove(projectCropQuantification.Ghg.First(x => x.Id == ghg.Id));
             await OnSave();
             // The field list is recomputed after the save, so fields used only by the deleted

@@ -192,10 +192,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         }
 
         /// <summary>
-        /// This is async void, so an exception thrown before OnSave's own try, such as from First,
-        /// is not returned to the caller.
+        /// An exception thrown before OnSave's own try, such as from First, is returned to the
+        /// caller through the task.
         /// </summary>
-        private async void OnDeleteDairy(DairyGhg ghg)
+        private async Task OnDeleteDairy(DairyGhg ghg)
         {
             // First throws if no record has the id. The removal happens in place on the shared
             // list before the save.

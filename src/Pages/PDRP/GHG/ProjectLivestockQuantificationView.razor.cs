@@ -106,7 +106,7 @@ public partial class ProjectLivestockQuantificationView
         }
     }
 
-    private async void OnDeleteLivestock(OtherLivestockGhg ghg)
+    private async Task OnDeleteLivestock(OtherLivestockGhg ghg)
     {
         projectOtherLivestockQuantification.Ghg.Remove(ghg);
         await OnSave();

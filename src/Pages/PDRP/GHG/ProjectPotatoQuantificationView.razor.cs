@@ -140,8 +140,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                             row.AddAttribute(29, "BackTitle", $"{this.Project.TitleComponents.Entity} V{this.ProjectDesignReviewPlan.MajorVersion}.{this.ProjectDesignReviewPlan.MinorVersion} / GHG / Project / Potato");
                             row.AddAttribute(30, "OnDelete", EventCallback.Factory.Create<PotatoGhg>(this, OnDeletePotato));
                             row.AddAttribute(31, "GhgSelectedField", ghgSelectedField);
-                            // Rows are always passed IsEditable true. Only the year selector and
-                            // the drawer follow isEditable.
+                            // Rows follow isEditable, like the year selector and the drawer.
                             row.AddAttribute(32, "IsEditable", isEditable);
                             row.AddAttribute(33, "ProjectDesignReviewPlan", ProjectDesignReviewPlan);
                             row.AddAttribute(34, "OnDrawerClose", EventCallback.Factory.Create(this, OnDrawerClose));
@@ -320,7 +319,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         /// <summary>
         /// Function to delete a potato ghg
         /// </summary>
-        private async void OnDeletePotato(Zaldetor.Model.CFT.Potatos.PotatoGhg ghg)
+        private async Task OnDeletePotato(Zaldetor.Model.CFT.Potatos.PotatoGhg ghg)
         {
             // First requires an entry with this Id to exist. It throws when none is found.
             var item = projectPotatoQuantification.Ghg.First(x => x.Id == ghg.Id);

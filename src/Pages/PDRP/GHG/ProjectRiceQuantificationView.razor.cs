@@ -283,10 +283,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         /// <summary>
         /// Method to delete rice GHG
         /// </summary>
-        private async void OnDeleteRice(RiceGhg ghg)
+        private async Task OnDeleteRice(RiceGhg ghg)
         {
-            // First throws when no entry has this Id. With async void, that exception is not
-            // returned to the caller.
+            // First throws when no entry has this Id. The caller gets that exception through the
+            // returned task.
             var currentGhg = projectRiceQuantification.Ghg.First(x => x.Id == ghg.Id);
             projectRiceQuantification.Ghg.Remove(currentGhg);
             await OnSave();

@@ -70,7 +70,7 @@ public class RiceQuantification : ComponentBase
         await OnActiveChange.InvokeAsync((RiceGhg, isValidated));
     }
 
-    private async void OnDeleteRice(RiceGhg riceGhg)
+    private async Task OnDeleteRice(RiceGhg riceGhg)
     {
         // Store the deleted crop before handing it to the parent, which decides whether this card
         // is removed.
