@@ -221,7 +221,7 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
         }
     }
 
-    private async void OnDeleteBeef(BeefGhg ghg)
+    private async Task OnDeleteBeef(BeefGhg ghg)
     {
         if (baselineBeefQuantification.UseAverage)
         {

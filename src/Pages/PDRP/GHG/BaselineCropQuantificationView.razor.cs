@@ -389,10 +389,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
 
         /// <summary>
         /// Removes the entry with the same Id from the list for the current mode and year, then
-        /// saves immediately. First throws if no entry has that Id. Being async void, anything
-        /// thrown after the first await is not observed by the caller.
+        /// saves immediately. First throws if no entry has that Id. The returned task carries
+        /// anything thrown to the caller, which waits for the save.
         /// </summary>
-        private async void OnDeleteCrop(CropGhg ghg)
+        private async Task OnDeleteCrop(CropGhg ghg)
         {
             if (baselineCropQuantification.UseAverage)
             {

@@ -370,7 +370,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             }
         }
 
-        private async void OnDeleteDairy(DairyGhg ghg)
+        private async Task OnDeleteDairy(DairyGhg ghg)
         {
             
             if (baselineDairyQuantification.UseAverage)

@@ -400,7 +400,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
     /// straight away. If the entry is not in that list, nothing is removed, but the save still
     /// runs.
     /// </summary>
-    private async void OnDeleteLivestock(OtherLivestockGhg ghg)
+    private async Task OnDeleteLivestock(OtherLivestockGhg ghg)
     {
         if (baselineLivestockQuantification.UseAverage)
         {

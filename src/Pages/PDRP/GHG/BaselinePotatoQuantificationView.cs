@@ -385,7 +385,7 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
         }
     }
 
-    private async void OnDeletePotato(PotatoGhg ghg)
+    private async Task OnDeletePotato(PotatoGhg ghg)
     {
         if (baselinePotatoQuantification.UseAverage)
         {

@@ -386,7 +386,7 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
         }
     }
 
-    async void OnDeleteRice(RiceGhg ghg)
+    async Task OnDeleteRice(RiceGhg ghg)
     {
         if (baselineRiceQuantification.UseAverage)
         {
