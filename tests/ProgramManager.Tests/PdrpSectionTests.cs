@@ -1,7 +1,10 @@
+using System.Collections.Concurrent;
+using System.Net;
 using System.Text.Json.Nodes;
 using Backend;
 using Bunit;
 using BrideNex.Commons.Client.Commands;
+using BrideNex.Commons.Client.Services;
 using BrideNex.Commons.Client.Shared.Misc;
 using BrideNex.Program.Manager.Client.Pages.PDRP;
 using BrideNex.Program.Manager.Client.Shared;
@@ -24,7 +27,7 @@ public abstract class PdrpTest : PortalTest
     private static Dictionary<string, object> Data(string planStatus, string role) => new()
     {
         ["users"] = new[] { User("pm-1", "Paula Manager") },
-        ["projects"] = new[] { new { id = "p-2", partitionId = "own-2", title = "Pampas", titleComponents = new { entity = "Pampas", location = "Pergamino" } } },
+        ["projects"] = new[] { new { id = "p-2", partitionId = "own-2", title = "Pampas", description = "Cover crops.", titleComponents = new { entity = "Pampas", location = "Pergamino" } } },
         ["pmAccess"] = new[] { new { id = "a-1", pmId = "pm-1", projectId = "p-2", pmRole = role } },
         ["pdrpChangeRecords"] = Array.Empty<object>(),
         ["pdrps"] = new[]
@@ -91,6 +94,30 @@ public abstract class PdrpTest : PortalTest
         {
             ["ProjectDesignReviewPlan"] = plan, ["Project"] = project, ["PmRole"] = Role,
         }));
+    }
+}
+
+/// <summary>
+/// Passes the app's calls on to the backend and notes the command of each; answers the given call of one command
+/// as failed, without passing it on. Put it between them before the first render.
+/// </summary>
+public sealed class BackendCalls(string failing = null, int call = 1) : DelegatingHandler
+{
+    public ConcurrentQueue<string> Commands { get; } = new();
+
+    public BackendCalls Between(IServiceCollection services)
+    {
+        services.AddHttpClient(CommandHandlerExtensions.HttpClientName).AddHttpMessageHandler(() => this);
+        return this;
+    }
+
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        var command = request.RequestUri!.Segments[^1];
+        Commands.Enqueue(command);
+        return command == failing && Commands.Count(c => c == command) == call
+            ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.ServiceUnavailable))
+            : base.SendAsync(request, cancellationToken);
     }
 }
 
@@ -201,6 +228,20 @@ public class PdrpSharedSectionTests : PdrpTest
         Assert.Equal("approved", StoredPlan["projectDescription"].Str("status"));
         Assert.Equal(4, StoredPlan["minorVersion"]!.GetValue<int>());
         Assert.Equal("Cover crops on 1,200 ha.", Stored(s => s.Find("projects", p => p.Str("id") == "p-2").Str("description")));
+    }
+
+    [Fact]
+    public void AFailedProjectUpdatePutsThePlanAndTheProjectBack()
+    {
+        new BackendCalls("EditProjectRequestCommand").Between(Services);
+        var cut = RenderSection<ProjectDescriptionView>();
+
+        cut.Find("textarea").Change("Cover crops on 1,200 ha.");
+        cut.Find(Button).Click();
+
+        Eventually(() => Assert.Contains("The server was unable to process this request. Please, try later.", Toasts));
+        Assert.Equal(("pending", 3), (StoredPlan["projectDescription"].Str("status"), StoredPlan["minorVersion"]!.GetValue<int>()));
+        Assert.Equal("Cover crops.", Stored(s => s.Find("projects", p => p.Str("id") == "p-2").Str("description")));
     }
 
     [Fact]
@@ -332,6 +373,20 @@ public class PdrpLayoutTests : PdrpTest
         cut.WaitForAssertion(() => Open(cut, "Project Risk Assessment"), Wait);
 
         cut.WaitForAssertion(() => Assert.Contains("Drought.", cut.Find("textarea").TextContent), Wait);
+    }
+
+    [Fact]
+    public void ALayoutThatIsGoneNoLongerReloadsOnARefresh()
+    {
+        var calls = new BackendCalls().Between(Services);
+        var cut = RenderLayout("projectRiskAssessment");
+        cut.WaitForAssertion(() => Assert.Contains("Drought.", cut.Find("textarea").TextContent), Wait);
+
+        DisposeComponentsAsync().GetAwaiter().GetResult();
+        calls.Commands.Clear();
+        cut.InvokeAsync(() => Services.GetRequiredService<IRefreshRequestService>().CallRequestRefresh()).GetAwaiter().GetResult();
+
+        Assert.Empty(calls.Commands);
     }
 
     [Fact]

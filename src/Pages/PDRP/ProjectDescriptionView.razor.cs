@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Zaldetor.CosmosDB.Extensions;
 using Zaldetor.Model.Projects;
@@ -60,6 +61,9 @@ public partial class ProjectDescriptionView
             // Editing is locked while the save runs, and unlocked again further down.
             isEditable = false;
             await JsRuntime.InvokeVoidAsync("ScrollToTop");
+            // Recorded before the plan edits are sent, so a failure in any later step puts the
+            // section's status and the minor version back.
+            transactions.Add(new KeyValuePair<string, object>("ProjectDesignReviewPlanContainer.EditAsync", ProjectDesignReviewPlan.ProjectDescription.Status));
             // The minor version is raised locally before anything is sent, so 3 is saved as 4.
             ProjectDesignReviewPlan.MinorVersion += 1;
             // The section is replaced by the form's entity, and status and timestamp are set after
@@ -107,9 +111,9 @@ public partial class ProjectDescriptionView
                 }
 
                 Project project = projectResponse.Data.Project;
-                // Stored under the key the catch block matches, so a later failure re-sends this
-                // project.
-                transactions.Add(new KeyValuePair<string, object>("ProjectContainer.EditProjectAsync", project));
+                // A copy as fetched is stored under the key the catch block matches, so a later
+                // failure re-sends the project with its old description.
+                transactions.Add(new KeyValuePair<string, object>("ProjectContainer.EditProjectAsync", JsonSerializer.Deserialize<Project>(JsonSerializer.Serialize(project))));
                 project.Description = ProjectDesignReviewPlan.ProjectDescription.Description;
                 var editResponse = await Mediatr.Send(new EditProjectRequestCommand { Project = project });
                 if (!editResponse.Data.IsSuccess)
@@ -128,12 +132,20 @@ public partial class ProjectDescriptionView
                     if (transaction.Key == "ProjectDesignReviewPlanContainer.EditAsync")
                     {
                         ProjectDesignReviewPlan.ProjectDescription.Status = transaction.Value.ToString() ?? string.Empty;
+                        ProjectDesignReviewPlan.MinorVersion -= 1;
                         await Mediatr.Send(new EditPdrpRequestCommand
                         {
                             Id = ProjectDesignReviewPlan.Id,
                             PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
                             Data = new KeyValuePair<string, object>("ProjectDescription", ProjectDesignReviewPlan.ProjectDescription),
                             Section = "projectDescription"
+                        });
+                        await Mediatr.Send(new EditPdrpRequestCommand
+                        {
+                            Id = ProjectDesignReviewPlan.Id,
+                            PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
+                            Data = new KeyValuePair<string, object>("int", ProjectDesignReviewPlan.MinorVersion),
+                            Section = "minorVersion"
                         });
                     }
                     else if (transaction.Key == "ProjectContainer.EditProjectAsync")

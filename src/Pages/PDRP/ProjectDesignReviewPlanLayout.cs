@@ -37,7 +37,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP;
 [Route("/pdrp/{partitionId}/{pdrpId}/{pageType}/")]
 [Route("/pdrp/{partitionId}/{pdrpId}/{pageType}/{form}/{action}")]
 [Route("/pdrp/{partitionId}/{pdrpId}/{pageType}/{ghgId}/{form}/{action}")]
-public class ProjectDesignReviewPlanLayout : BaseScrollComponent
+public class ProjectDesignReviewPlanLayout : BaseScrollComponent, IDisposable
 {
     [Inject] private IRefreshRequestService RefreshPage { get; set; } = null!;
     [Inject] private ISnackbar Toaster { get; set; } = null!;
@@ -67,6 +67,7 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
     private List<TimelineModel> timelineModelList = new List<TimelineModel>();
     private List<TimelineWithSectionModel> timelineWithSectionModel = new List<TimelineWithSectionModel>();
     private Dictionary<int, bool> isPanelExpanded = new Dictionary<int, bool>();
+    private Action refreshRequested;
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
@@ -217,9 +218,15 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent
         // built.
         timelineModelList = await TimelineModelList();
         // Any part of the app that raises a refresh request makes this page reload its data and
-        // re-pick the form from the current address.
-        RefreshPage.RefreshRequested += async () => await RefreshList();
+        // re-pick the form from the current address, until the page is disposed.
+        refreshRequested = async () => await RefreshList();
+        RefreshPage.RefreshRequested += refreshRequested;
         await RefreshList();
+    }
+
+    public void Dispose()
+    {
+        RefreshPage.RefreshRequested -= refreshRequested;
     }
 
     private async Task GetTimelineModelList()
