@@ -230,6 +230,29 @@ public class AreaTests : PortalTest
         Eventually(() => Assert.Contains("North Field West", Store.All("pdrpChangeRecords").Single()["properties"]![0].Str("newValue")));
     }
 
+    [Theory]
+    [InlineData("Save field")]
+    [InlineData("Save")]
+    public void AFailedUploadOfAPdrpFieldPutsTheEarlierFilesBack(string save)
+    {
+        new BackendCalls("SaveWithSnapshotRequestCommand", 2).Between(Services);
+        var path = FilePathConstructor.GetPdrpProjectAreaBoundariesPath("p-1", "period-1", "pdrp-1", "0", "north.geojson");
+        Blob(path, "earlier north");
+        var cut = RenderView<Pdrp.ProjectAreaBoundariesView>();
+
+        Choose(cut, 0, "new north", "north.geojson");
+        Choose(cut, 1, "new pond", "pond.geojson");
+        Click(cut, save);
+
+        Eventually(() =>
+        {
+            Assert.Contains("Failed to save the boundaries file.", Toasts);
+            Assert.Equal("earlier north", ReadBlob(path));
+            Assert.Empty(Directory.EnumerateFiles(Store.BlobPath("snapshots")));
+        });
+        cut.WaitForAssertion(() => Assert.False(cut.FindAll("input")[0].HasAttribute("readonly")));
+    }
+
     [Fact]
     public void AFieldWithIncompleteAreaInformationIsRefused()
     {

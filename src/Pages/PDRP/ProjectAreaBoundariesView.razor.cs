@@ -202,7 +202,8 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
 
     /// <summary>
     /// Saves the whole form. Invalid forms save nothing. Files for every field are uploaded first,
-    /// one field at a time, and the first failed upload stops the save and leaves isEditable false.
+    /// one field at a time, and the first failed upload stops the save and puts back the files
+    /// uploaded before it.
     /// </summary>
     private async Task OnSave()
     {
@@ -214,12 +215,19 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
 
             await JsRuntime.InvokeVoidAsync("ScrollToTop");
 
+            // Snapshots of the uploaded blobs, restored if a later upload or a write fails and
+            // deleted at the end either way.
+            var snapshots = new List<BlobVersioned>();
+
             // index and i always hold the same value; index is the storage position handed to
             // SaveFieldFiles.
             for (int index = 0, i = 0; i < projectArea.Fields.Count; index++, i++)
             {
-                if (!await SaveFieldFiles(projectArea.Fields[i], index))
+                if (!await SaveFieldFiles(projectArea.Fields[i], index, snapshots))
                 {
+                    await Mediatr.Send(new RestoreSnapshotsRequestCommand() { Snapshots = snapshots });
+                    await Mediatr.Send(new DeleteSnapshotsRequestCommand() { Snapshots = snapshots });
+                    isEditable = ProjectDesignReviewPlan.Status != "approved";
                     return;
                 }
             }
@@ -274,6 +282,7 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
             }
             catch (Exception exception)
             {
+                await Mediatr.Send(new RestoreSnapshotsRequestCommand() { Snapshots = snapshots });
                 Console.WriteLine(exception);
                 Toaster.Add("The server was unable to process this request. Please, try later.", Severity.Error);
             }
@@ -281,6 +290,8 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
             // Only an approved plan stays read-only after saving; this also runs when the save
             // failed.
             isEditable = ProjectDesignReviewPlan.Status != "approved";
+
+            await Mediatr.Send(new DeleteSnapshotsRequestCommand() { Snapshots = snapshots });
 
             RefreshPage.CallRequestRefresh();
         }
@@ -362,12 +373,14 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
 
     private async Task OnPatchFieldAsync(ProjectAreaFieldFormModel projectAreaField, int index)
     {
-        // Snapshots of the uploaded blobs. They are restored if writing the field fails and
-        // deleted at the end either way, so a restore runs before the delete.
+        // Snapshots of the uploaded blobs. They are restored if a later upload or writing the
+        // field fails and deleted at the end either way, so a restore runs before the delete.
         var snapshots = new List<BlobVersioned>();
 
         if (!await SaveFieldFiles(projectAreaField, index, snapshots))
         {
+            await Mediatr.Send(new RestoreSnapshotsRequestCommand() { Snapshots = snapshots });
+            await Mediatr.Send(new DeleteSnapshotsRequestCommand() { Snapshots = snapshots });
             return;
         }
 
@@ -466,13 +479,15 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
         catch (Exception exception)
         {
             // Undoes the blob uploads when any section write fails, so stored files match the
-            // unchanged field data.
+            // unchanged field data, and reloads the plan the local field, status and time were
+            // already written into.
             await Mediatr.Send(new RestoreSnapshotsRequestCommand()
             {
                 Snapshots = snapshots
             });
             Console.WriteLine(exception);
             Toaster.Add("We were unable to process your submission. Please, try later.", Severity.Error);
+            RefreshPage.CallRequestRefresh();
         }
 
         isEditable = ProjectDesignReviewPlan.Status != "approved";
@@ -486,12 +501,13 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
     /// <summary>
     /// Uploads any newly picked boundary and excluded files for one field and records each upload
     /// in snapshots so a later failure can restore the stored blobs. Returns false after the first
-    /// failed upload and shows an error; uploads already made stay in place and stay in snapshots.
+    /// failed upload and shows an error; uploads already made stay in place and stay in snapshots,
+    /// for the caller to restore.
     /// </summary>
     private async Task<bool> SaveFieldFiles(ProjectAreaFieldFormModel field, int index, List<BlobVersioned> snapshots = null)
     {
-        // OnSave passes no list, so its snapshots are collected here and then dropped, and nothing
-        // restores them if the later save fails.
+        // Both callers pass their list. Without one, the snapshots are collected here and then
+        // dropped.
         snapshots ??= new List<BlobVersioned>();
 
         foreach (var boundaries in field.Boundaries)
