@@ -130,6 +130,18 @@ public class MeasurementTests : PortalTest
         Assert.Empty(download.Invocations["save"]);
     }
 
+    [Fact]
+    public void AnotherPlanWithoutMeasurementsShowsNoneOfTheEarlierOnes()
+    {
+        var cut = RenderMeasurements("m-1", "m-2");
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
+
+        cut.Render(p => p.Add(v => v.ProjectDesignReviewPlan, Plan()));
+
+        cut.WaitForAssertion(() => Assert.Contains("No Records Found!", cut.Markup));
+        Assert.Contains("Total project area (acres)0", cut.FindAll(".center-content-vertical").Select(r => r.TextContent));
+    }
+
     private IRenderedComponent<MeasurementView> OpenDrawer(IRenderedComponent<MeasurementView> cut, string field)
     {
         cut.WaitForAssertion(() => cut.FindAll("tbody tr").Single(r => r.TextContent.Contains(field)).QuerySelector("button").Click());

@@ -223,8 +223,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
 
         protected override async Task OnParametersSetAsync()
         {
-            // When the plan has no baseline measurements, no request is sent and the earlier list
-            // is kept. That means a plan change to an empty list leaves the previous fields on
+            // When the plan has no baseline measurements, no request is sent and the list is
+            // emptied, so a plan change to an empty list leaves none of the previous fields on
             // screen.
             if (ProjectDesignReviewPlan.BaselineMeasurements.Count > 0)
             {
@@ -233,10 +233,18 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                     MeasurementId = ProjectDesignReviewPlan.BaselineMeasurements.Select(c => c.Id).ToArray()
                 });
 
-                // On failure the current list is kept and no message is shown.
-                if (!msResponse.Data.IsSuccess) return;
+                // On failure the current list is kept and an error is shown.
+                if (!msResponse.Data.IsSuccess)
+                {
+                    Toaster.Add("Failed to get measurements. Please, try again later.", Severity.Error);
+                    return;
+                }
 
                 Measurements = msResponse.Data.Measurements;
+            }
+            else
+            {
+                Measurements = new();
             }
         }
 

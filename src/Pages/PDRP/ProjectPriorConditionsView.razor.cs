@@ -102,7 +102,7 @@ public partial class ProjectPriorConditionsView : ComponentBase
         if (response.Data.IsSuccess)
         {
             await DownloadFileService.DownloadFile(Project.TitleComponents.Entity + " - Proof Document.zip", response.Data.Content,
-                FileMaxSizes.MB40, "application/pdf");
+                FileMaxSizes.MB40, "application/zip");
         }
         else
         {
