@@ -188,18 +188,20 @@ public class AreaTests : PortalTest
         Assert.Equal("north.geojson", ReadBlob($"{Folder}/north.geojson"));
     }
 
-    [Fact]
-    public void AFieldSavedBesideAnIncompleteOneKeepsTheBoundariesStatus()
+    [Theory]
+    [InlineData("pins")]
+    [InlineData("pdrps")]
+    public void AFieldSavedBesideAnIncompleteOneKeepsTheBoundariesStatus(string collection)
     {
-        StoredArea("pins")["ownershipStatus"] = "approved";
-        var cut = RenderView<Pin.ProjectAreaBoundariesView>();
+        StoredArea(collection)["ownershipStatus"] = "approved";
+        var cut = collection == "pins" ? RenderView<Pin.ProjectAreaBoundariesView>() : RenderView<Pdrp.ProjectAreaBoundariesView>();
 
         cut.FindAll("input")[0].Change("North Field West");
         Click(cut, "Add field");
         Click(cut, "Save field");
 
         Eventually(() => Assert.Contains("You have successfully saved the \"North Field West\" field.", Toasts));
-        Assert.Equal(("North Field West", "pending"), (StoredArea("pins")["fields"]![0].Str("fieldName"), StoredArea("pins").Str("boundariesStatus")));
+        Assert.Equal(("North Field West", "pending"), (StoredArea(collection)["fields"]![0].Str("fieldName"), StoredArea(collection).Str("boundariesStatus")));
     }
 
     [Fact]

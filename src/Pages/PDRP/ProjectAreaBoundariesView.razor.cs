@@ -408,7 +408,7 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
         }
 
         // Validation runs after the field is merged so the status reflects the whole form. An
-        // invalid form saves the field anyway and keeps the ownership status instead of
+        // invalid form saves the field anyway and keeps the boundaries status instead of
         // "approved".
         await formApplicant.Validate();
 
@@ -422,7 +422,7 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
 
         ProjectDesignReviewPlan.ProjectArea.BoundariesStatus = formApplicant.IsValid
             ? "approved"
-            : ProjectDesignReviewPlan.ProjectArea.OwnershipStatus;
+            : ProjectDesignReviewPlan.ProjectArea.BoundariesStatus;
 
         ProjectDesignReviewPlan.ProjectArea.BoundariesUpdatedAt = DateTime.UtcNow.ToUnixTimestamp();
 
