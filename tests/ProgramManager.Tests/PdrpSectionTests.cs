@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-using System.Net;
 using System.Text.Json.Nodes;
 using Backend;
 using Bunit;
@@ -94,30 +92,6 @@ public abstract class PdrpTest : PortalTest
         {
             ["ProjectDesignReviewPlan"] = plan, ["Project"] = project, ["PmRole"] = Role,
         }));
-    }
-}
-
-/// <summary>
-/// Passes the app's calls on to the backend and notes the command of each; answers the given call of one command
-/// as failed, without passing it on. Put it between them before the first render.
-/// </summary>
-public sealed class BackendCalls(string failing = null, int call = 1) : DelegatingHandler
-{
-    public ConcurrentQueue<string> Commands { get; } = new();
-
-    public BackendCalls Between(IServiceCollection services)
-    {
-        services.AddHttpClient(CommandHandlerExtensions.HttpClientName).AddHttpMessageHandler(() => this);
-        return this;
-    }
-
-    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-    {
-        var command = request.RequestUri!.Segments[^1];
-        Commands.Enqueue(command);
-        return command == failing && Commands.Count(c => c == command) == call
-            ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.ServiceUnavailable))
-            : base.SendAsync(request, cancellationToken);
     }
 }
 

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
 using Backend;
@@ -54,7 +53,7 @@ public abstract class PinAgreementTest : PortalTest
     {
         if (failingCommand != null)
         {
-            Services.AddHttpClient(CommandHandlerExtensions.HttpClientName).AddHttpMessageHandler(() => new Unavailable(failingCommand));
+            new BackendCalls(failingCommand).Between(Services);
         }
 
         download = JSInterop.SetupModule("./_content/BlazorDownloadFile/download.js");
@@ -98,17 +97,6 @@ public abstract class PinAgreementTest : PortalTest
         Click(cut, "Approve PIN");
         popovers.WaitForAssertion(() => Assert.Contains("Are you sure you want to approve the PIN for Prairie Farms?", popovers.Markup));
         popovers.WaitForAssertion(() => popovers.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click());
-    }
-
-    /// <summary>
-    /// The backend, unavailable for one command.
-    /// </summary>
-    private sealed class Unavailable(string command) : DelegatingHandler
-    {
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
-            request.RequestUri!.AbsolutePath.EndsWith("/" + command)
-                ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.ServiceUnavailable))
-                : base.SendAsync(request, cancellationToken);
     }
 }
 
