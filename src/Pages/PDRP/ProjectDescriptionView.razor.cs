@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json;
 using System.Threading.Tasks;
 using Zaldetor.CosmosDB.Extensions;
 using Zaldetor.Model.Projects;
@@ -13,6 +12,7 @@ using BrideNex.Shared.Responses.Base;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using MudBlazor;
+using Newtonsoft.Json;
 
 namespace BrideNex.Program.Manager.Client.Pages.PDRP;
 
@@ -113,7 +113,7 @@ public partial class ProjectDescriptionView
                 Project project = projectResponse.Data.Project;
                 // A copy as fetched is stored under the key the catch block matches, so a later
                 // failure re-sends the project with its old description.
-                transactions.Add(new KeyValuePair<string, object>("ProjectContainer.EditProjectAsync", JsonSerializer.Deserialize<Project>(JsonSerializer.Serialize(project))));
+                transactions.Add(new KeyValuePair<string, object>("ProjectContainer.EditProjectAsync", JsonConvert.DeserializeObject<Project>(JsonConvert.SerializeObject(project))));
                 project.Description = ProjectDesignReviewPlan.ProjectDescription.Description;
                 var editResponse = await Mediatr.Send(new EditProjectRequestCommand { Project = project });
                 if (!editResponse.Data.IsSuccess)

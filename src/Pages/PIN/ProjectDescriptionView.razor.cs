@@ -7,6 +7,7 @@ using MediatR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using MudBlazor;
+using Newtonsoft.Json;
 using System;
 using BrideNex.Commons.Client.Commands;
 using BrideNex.Shared.Responses;
@@ -105,7 +106,7 @@ public partial class ProjectDescriptionView
             var project = resultGetProject.Data.Project;
             // A copy of the project as fetched is recorded before the edit is sent, so the catch
             // block can resend the unedited project if a later step fails.
-            transactions.Add(new KeyValuePair<string, object>("ProjectContainer.EditProjectAsync", System.Text.Json.JsonSerializer.Deserialize<Project>(System.Text.Json.JsonSerializer.Serialize(project))));
+            transactions.Add(new KeyValuePair<string, object>("ProjectContainer.EditProjectAsync", JsonConvert.DeserializeObject<Project>(JsonConvert.SerializeObject(project))));
             project.Description = ProjectInterestNote.ProjectDescription.Description;
 
             var resultProjectEdit = await Mediatr.Send(new EditProjectRequestCommand { Project = project });
