@@ -22,7 +22,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
 		[Parameter]
 		public string PmRole { get; set; } = string.Empty;
         [Inject] private IJSRuntime JsRuntime { get; set; }
-		private ProjectTimelineFormModel.PProjectTimelineImplementationValidator projectTimelineValidator = new ();
+		private ProjectTimelineFormModel.ProjectTimelineImplementationValidator projectTimelineValidator = new ();
 		private ProjectTimelineFormModel projectTimeline = new ();
         [Inject]
         private ISnackbar Toaster { get; set; }

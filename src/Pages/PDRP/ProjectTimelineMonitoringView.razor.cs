@@ -40,7 +40,7 @@ public class ProjectTimelineMonitoringView : BasePDRPChangeRecord
     public string PmRole { get; set; } = string.Empty;
     
     private MudForm formApplicant = new MudForm();
-    private ProjectTimelineFormModel.ProjectTimeMonitoringlineValidator projectTimelineValidator = new();
+    private ProjectTimelineFormModel.ProjectTimelineMonitoringValidator projectTimelineValidator = new();
     private ProjectTimelineFormModel projectTimeline = new();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

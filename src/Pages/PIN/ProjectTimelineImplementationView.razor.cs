@@ -33,7 +33,7 @@ public class ProjectTimelineImplementationView : ComponentBase
 
     [Parameter] public string PmRole { get; set; } = string.Empty;
     
-    private ProjectTimelineFormModel.PProjectTimelineImplementationValidator projectTimelineValidator = new();
+    private ProjectTimelineFormModel.ProjectTimelineImplementationValidator projectTimelineValidator = new();
     private ProjectTimelineFormModel projectTimeline = new();
     
     private bool isEditable;

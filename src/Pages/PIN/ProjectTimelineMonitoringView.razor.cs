@@ -37,7 +37,7 @@ public partial class ProjectTimelineMonitoringView : ComponentBase
     public string PmRole { get; set; } = string.Empty;
 
     private MudForm formApplicant = new();
-    private ProjectTimelineFormModel.ProjectTimeMonitoringlineValidator projectTimelineValidator = new();
+    private ProjectTimelineFormModel.ProjectTimelineMonitoringValidator projectTimelineValidator = new();
     private ProjectTimelineFormModel projectTimeline = new();
     private bool isEditable;
     private bool canSave;
