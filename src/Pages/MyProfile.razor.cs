@@ -55,9 +55,7 @@ namespace BrideNex.Program.Manager.Client.Pages
                     item.AddAttribute(10, "ChildContent", (RenderFragment)(text =>
                     {
                         text.OpenElement(11, "b");
-                        // The cast to User exposes Name; a ProgramManager must therefore be a
-                        // User, otherwise the cast throws during render.
-                        text.AddContent(12, ((User)UserProfile)?.Name);
+                        text.AddContent(12, UserProfile?.Name);
                         text.CloseElement();
                     }));
                     item.CloseComponent();
@@ -71,7 +69,7 @@ namespace BrideNex.Program.Manager.Client.Pages
                     // The profile card gets the same cascaded object, so edits it makes to that
                     // instance show in the name heading on the next render.
                     item.OpenComponent<UserProfileInteractable>(17);
-                    item.AddAttribute(18, "User", (User)UserProfile);
+                    item.AddAttribute(18, "User", UserProfile);
                     item.CloseComponent();
                 }));
                 grid.CloseComponent();

@@ -28,7 +28,7 @@ public class QueryView : AuditorCommunicationBase
         __builder.OpenComponent<global::MudBlazor.MudDrawer>(0);
         __builder.AddAttribute(1, "Style", "background: #FAFAFA;");
         __builder.AddAttribute(2, "Width", "650px");
-        __builder.AddAttribute(3, "Elevation", (int)1);
+        __builder.AddAttribute(3, "Elevation", 1);
         __builder.AddAttribute(4, "Anchor", global::MudBlazor.Anchor.End);
         // A temporary drawer closes when the user clicks outside it. That close arrives through
         // OpenChanged, so OnCloseDrawer sees every way the drawer is dismissed.
@@ -86,7 +86,7 @@ public class QueryView : AuditorCommunicationBase
                 __builder3.AddAttribute(34, "ExpandedChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<bool>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => isOpenSend = __value, isOpenSend))));
                 __builder3.AddAttribute(35, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.OpenComponent<global::MudBlazor.MudItem>(36);
-                    __builder4.AddAttribute(37, "lg", (int)(12));
+                    __builder4.AddAttribute(37, "lg", 12);
                     __builder4.AddAttribute(38, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                         __builder5.OpenElement(39, "div");
                         __builder5.AddAttribute(40, "class", "d-flex");
@@ -116,7 +116,7 @@ public class QueryView : AuditorCommunicationBase
                 ));
                 __builder3.AddAttribute(49, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                     __builder4.OpenComponent<global::MudBlazor.MudPaper>(50);
-                    __builder4.AddAttribute(51, "Elevation", (int)(0));
+                    __builder4.AddAttribute(51, "Elevation", 0);
                     __builder4.AddAttribute(52, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                         __builder5.OpenElement(53, "div");
                         __builder5.AddAttribute(54, "style", "margin: 8px");
@@ -143,7 +143,7 @@ public class QueryView : AuditorCommunicationBase
                         // receive the changed file lists, and the captured fileUpload reference
                         // gives the code-behind direct access to the control.
                         __builder5.OpenComponent<global::BrideNex.Commons.Client.Input.FileUpload>(74);
-                        __builder5.AddAttribute(75, "Required", (bool)(true));
+                        __builder5.AddAttribute(75, "Required", true);
                         // The size limit in these texts is only displayed here. Any enforcement
                         // happens inside FileUpload or the handlers.
                         __builder5.AddAttribute(76, "RequiredError", "For the files, please upload files that does not exceed 10MB.");
@@ -216,10 +216,10 @@ public class QueryView : AuditorCommunicationBase
                             __builder6.AddAttribute(110, "OverflowBehavior", global::MudBlazor.OverflowBehavior.FlipAlways);
                             __builder6.AddAttribute(111, "AnchorOrigin", global::MudBlazor.Origin.TopLeft);
                             __builder6.AddAttribute(112, "TransformOrigin", global::MudBlazor.Origin.TopLeft);
-                            __builder6.AddAttribute(113, "Paper", (bool)(false));
+                            __builder6.AddAttribute(113, "Paper", false);
                             __builder6.AddAttribute(114, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder7) => {
                                 __builder7.OpenComponent<global::MudBlazor.MudPaper>(115);
-                                __builder7.AddAttribute(116, "Outlined", (bool)(true));
+                                __builder7.AddAttribute(116, "Outlined", true);
                                 __builder7.AddAttribute(117, "Class", "px-4 py-8");
                                 __builder7.AddAttribute(118, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder8) => {
                                     __builder8.OpenComponent<global::MudBlazor.MudText>(119);

@@ -67,7 +67,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
             // renders. Gaps are allowed, but a number must never be reused.
             builder.OpenComponent<MudForm>(0);
             builder.AddAttribute(1, "Model", projectContract);
-            builder.AddAttribute(2, "Validation", (object)validation);
+            builder.AddAttribute(2, "Validation", validation);
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(form =>
             {
                 form.OpenComponent<MudGrid>(4);

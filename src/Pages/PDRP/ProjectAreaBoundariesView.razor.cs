@@ -68,14 +68,14 @@ public class ProjectAreaBoundariesView : BasePDRPChangeRecord
         builder.CloseComponent();
 
         builder.OpenComponent<MudForm>(11);
-        builder.AddAttribute(12, "Model", (object)projectArea);
-        builder.AddAttribute(13, "Validation", (object)(Func<object, string, Task<IEnumerable<string>>>)projectAreaValidator.ValidateValue);
+        builder.AddAttribute(12, "Model", projectArea);
+        builder.AddAttribute(13, "Validation", (Func<object, string, Task<IEnumerable<string>>>)projectAreaValidator.ValidateValue);
         builder.AddAttribute(14, "ChildContent", (RenderFragment)(formBuilder =>
         {
             formBuilder.OpenComponent<ProjectAreaBoundariesForm>(15);
-            formBuilder.AddAttribute(16, "ProjectAreaFormModelInput", (object)projectArea);
-            formBuilder.AddAttribute(17, "OnRevertField", (object)new Func<ProjectAreaFieldFormModel, int, Task>(OnRevertField));
-            formBuilder.AddAttribute(18, "OnPatchField", (object)new Func<ProjectAreaFieldFormModel, int, Task>(OnPatchFieldAsync));
+            formBuilder.AddAttribute(16, "ProjectAreaFormModelInput", projectArea);
+            formBuilder.AddAttribute(17, "OnRevertField", new Func<ProjectAreaFieldFormModel, int, Task>(OnRevertField));
+            formBuilder.AddAttribute(18, "OnPatchField", new Func<ProjectAreaFieldFormModel, int, Task>(OnPatchFieldAsync));
             formBuilder.AddAttribute(19, "IsEditable", isEditable);
             formBuilder.AddAttribute(20, "IsEditableBoundaries", true);
             formBuilder.AddAttribute(21, "OnDeleteProjectAreaField",

@@ -69,14 +69,14 @@ public class ProjectAreaOwnershipView : ComponentBase {
         builder.AddMarkupContent(9, "\r\n\r\n");
 
         builder.OpenComponent<MudForm>(10);
-        builder.AddAttribute(11, "Model", (object)projectArea);
-        builder.AddAttribute(12, "Validation", (object)(Func<object, string, Task<IEnumerable<string>>>)projectAreaValidator.ValidateValue);
+        builder.AddAttribute(11, "Model", projectArea);
+        builder.AddAttribute(12, "Validation", (Func<object, string, Task<IEnumerable<string>>>)projectAreaValidator.ValidateValue);
         builder.AddAttribute(13, "ChildContent", (RenderFragment)(formBuilder => {
             formBuilder.OpenComponent<ProjectAreaOwnershipForm>(14);
-            formBuilder.AddAttribute(15, "ProjectAreaFormModelInput", (object)projectArea);
+            formBuilder.AddAttribute(15, "ProjectAreaFormModelInput", projectArea);
             // The form is rendered read-only, and this page approves the section without editing
             // it.
-            formBuilder.AddAttribute(16, "IsEditable", (object)false);
+            formBuilder.AddAttribute(16, "IsEditable", false);
             formBuilder.AddAttribute(17, "Status", ProjectDesignReviewPlan.ProjectArea.OwnershipStatus);
             formBuilder.AddAttribute(18, "OnDownloadProjectAreaOwnershipDocument", EventCallback.Factory.Create<string>(this, OnDownloadProjectAreaOwnershipDocument));
             formBuilder.AddAttribute(19, "OnDownloadProjectAreaPermissionDocument", EventCallback.Factory.Create<string>(this, OnDownloadProjectAreaPermissionDocument));
@@ -89,9 +89,9 @@ public class ProjectAreaOwnershipView : ComponentBase {
         builder.AddAttribute(22, "class", "mt-10");
         if (canApprove) {
             builder.OpenComponent<LoadingButton>(23);
-            builder.AddAttribute(24, "ButtonType", (object)ButtonType.Button);
-            builder.AddAttribute(25, "Variant", (object)Variant.Filled);
-            builder.AddAttribute(26, "Color", (object)Color.Primary);
+            builder.AddAttribute(24, "ButtonType", ButtonType.Button);
+            builder.AddAttribute(25, "Variant", Variant.Filled);
+            builder.AddAttribute(26, "Color", Color.Primary);
             builder.AddAttribute(27, "OnClick", EventCallback.Factory.Create<string>(this, async () => await OnSave()));
             builder.AddAttribute(28, "Text", "Save / Approve");
             builder.AddAttribute(29, "LoadingText", "Saving");

@@ -71,10 +71,10 @@ public class ProjectLocationView : ComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<MudForm>(8);
-        builder.AddAttribute(9, "Model", (object)projectLocation);
+        builder.AddAttribute(9, "Model", projectLocation);
         // The form checks its fields with the same validator that decides canApprove in
         // OnParametersSetAsync.
-        builder.AddAttribute(10, "Validation", (object)(Func<object, string, Task<IEnumerable<string>>>)projectLocationValidator.ValidateValue);
+        builder.AddAttribute(10, "Validation", (Func<object, string, Task<IEnumerable<string>>>)projectLocationValidator.ValidateValue);
         builder.AddAttribute(11, "ChildContent", (RenderFragment)(formContent =>
         {
             formContent.OpenComponent<ProjectLocationForm>(12);

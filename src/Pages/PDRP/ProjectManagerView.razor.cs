@@ -75,8 +75,8 @@ public class ProjectManagerView : ComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<MudForm>(8);
-        builder.AddAttribute(9, "Model", (object)projectManager);
-        builder.AddAttribute(10, "Validation", (object)(Func<object, string, Task<IEnumerable<string>>>)projectPartyInformationFluentValidator.ValidateValue);
+        builder.AddAttribute(9, "Model", projectManager);
+        builder.AddAttribute(10, "Validation", (Func<object, string, Task<IEnumerable<string>>>)projectPartyInformationFluentValidator.ValidateValue);
         builder.AddAttribute(11, "ChildContent", (RenderFragment)(formContent =>
         {
             formContent.OpenComponent<ProjectPartyInformationForm>(12);

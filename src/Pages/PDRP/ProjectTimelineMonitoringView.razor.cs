@@ -62,10 +62,10 @@ public class ProjectTimelineMonitoringView : BasePDRPChangeRecord
         builder.CloseComponent();
 
         builder.OpenComponent<MudForm>(11);
-        builder.AddAttribute(12, "Model", (object)projectTimeline);
+        builder.AddAttribute(12, "Model", projectTimeline);
         // Field-level validation is delegated to the validator. IsValid reflects it only after
         // Validate() has completed.
-        builder.AddAttribute(13, "Validation", (object)(Func<object, string, Task<IEnumerable<string>>>)projectTimelineValidator.ValidateValue);
+        builder.AddAttribute(13, "Validation", (Func<object, string, Task<IEnumerable<string>>>)projectTimelineValidator.ValidateValue);
         builder.AddAttribute(14, "ChildContent", (RenderFragment)(formContent =>
         {
             formContent.OpenComponent<ProjectTimelineMonitoringForm>(15);

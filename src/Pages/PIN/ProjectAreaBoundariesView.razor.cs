@@ -61,8 +61,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<MudBlazor.MudItem>(0);
-            __builder.AddAttribute(1, "lg", (object)12);
-            __builder.AddAttribute(2, "Class", (object)"updatedate-tr-sticky mb-5");
+            __builder.AddAttribute(1, "lg", 12);
+            __builder.AddAttribute(2, "Class", "updatedate-tr-sticky mb-5");
             __builder.AddAttribute(3, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<BrideNex.Commons.Client.Input.LastUpdatedTime>(4);
@@ -78,8 +78,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
             __builder.CloseComponent();
             __builder.AddMarkupContent(10, "\r\n\r\n");
             __builder.OpenComponent<MudBlazor.MudForm>(11);
-            __builder.AddAttribute(12, "Model", (object)projectArea);
-            __builder.AddAttribute(13, "Validation", (object)(Func<object, string, Task<IEnumerable<string>>>)projectAreaValidator.ValidateValue);
+            __builder.AddAttribute(12, "Model", projectArea);
+            __builder.AddAttribute(13, "Validation", (Func<object, string, Task<IEnumerable<string>>>)projectAreaValidator.ValidateValue);
             __builder.AddAttribute(14, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<BrideNex.Commons.Client.Forms.Projects.PIN.ProjectAreaBoundariesForm>(15);
@@ -87,19 +87,19 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 __builder2.AddAttribute(17, "IsEditable", isEditable);
                 __builder2.AddAttribute(18, "OnRevertField", (Func<BrideNex.Commons.Client.Forms.Projects.PIN.Model.ProjectAreaFieldFormModel, int, Task>)OnRevertField);
                 __builder2.AddAttribute(19, "OnPatchField", (Func<BrideNex.Commons.Client.Forms.Projects.PIN.Model.ProjectAreaFieldFormModel, int, Task>)OnPatchFieldAsync);
-                __builder2.AddAttribute(20, "OnDeleteProjectAreaField", EventCallback.Factory.Create<(BrideNex.Commons.Client.Forms.Projects.PIN.Model.ProjectAreaFormModel, string)>((object)this, (Func<(BrideNex.Commons.Client.Forms.Projects.PIN.Model.ProjectAreaFormModel, string), Task>)((e) => OnDeleteProjectAreaField(e.Item1, e.Item2))));
-                __builder2.AddAttribute(21, "OnDownloadBoundariesFile", EventCallback.Factory.Create((object)this, async () =>
+                __builder2.AddAttribute(20, "OnDeleteProjectAreaField", EventCallback.Factory.Create<(BrideNex.Commons.Client.Forms.Projects.PIN.Model.ProjectAreaFormModel, string)>(this, (Func<(BrideNex.Commons.Client.Forms.Projects.PIN.Model.ProjectAreaFormModel, string), Task>)((e) => OnDeleteProjectAreaField(e.Item1, e.Item2))));
+                __builder2.AddAttribute(21, "OnDownloadBoundariesFile", EventCallback.Factory.Create(this, async () =>
                 {
                     await OnDownloadBoundariesFile();
                 }
                 ));
                 // Both the excluded and the boundaries download callbacks call the same handler,
                 // which fetches both kinds of file in one archive.
-                __builder2.AddAttribute(22, "OnDownloadProjectAreaExludedBoundariesDocument", EventCallback.Factory.Create<ProjectAreaFieldFormModel>((object)this, (System.Func<ProjectAreaFieldFormModel, Task>)(async (e) =>
+                __builder2.AddAttribute(22, "OnDownloadProjectAreaExludedBoundariesDocument", EventCallback.Factory.Create<ProjectAreaFieldFormModel>(this, (System.Func<ProjectAreaFieldFormModel, Task>)(async (e) =>
                 {
                     await OnDownloadProjectAreaBoundariesDocument(e);
                 })));
-                __builder2.AddAttribute(23, "OnDownloadProjectAreaBoundariesDocument", EventCallback.Factory.Create<ProjectAreaFieldFormModel>((object)this, (System.Func<ProjectAreaFieldFormModel, Task>)(async (e) =>
+                __builder2.AddAttribute(23, "OnDownloadProjectAreaBoundariesDocument", EventCallback.Factory.Create<ProjectAreaFieldFormModel>(this, (System.Func<ProjectAreaFieldFormModel, Task>)(async (e) =>
                 {
                     await OnDownloadProjectAreaBoundariesDocument(e);
                 })));
@@ -118,7 +118,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 __builder.AddAttribute(29, "ButtonType", MudBlazor.ButtonType.Button);
                 __builder.AddAttribute(30, "Variant", MudBlazor.Variant.Filled);
                 __builder.AddAttribute(31, "Color", MudBlazor.Color.Primary);
-                __builder.AddAttribute(32, "OnClick", EventCallback.Factory.Create<string>((object)this, async () =>
+                __builder.AddAttribute(32, "OnClick", EventCallback.Factory.Create<string>(this, async () =>
                 {
                     await OnSave();
                 }

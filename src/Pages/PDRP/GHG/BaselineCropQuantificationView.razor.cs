@@ -158,7 +158,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                     {
                         itemBuilder.OpenComponent<MudTable<CropGhg>>(50);
                         itemBuilder.AddAttribute(51, "Class", "mt-5 ghg-table");
-                        itemBuilder.AddAttribute(52, "Items", (IEnumerable<CropGhg>)cropGhgData);
+                        itemBuilder.AddAttribute(52, "Items", cropGhgData);
                         itemBuilder.AddAttribute(53, "Hover", true);
                         itemBuilder.AddAttribute(54, "Elevation", 0);
                         itemBuilder.AddAttribute(55, "RowTemplate", (RenderFragment<CropGhg>)(context => rowBuilder =>

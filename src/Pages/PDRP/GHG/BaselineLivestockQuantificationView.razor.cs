@@ -513,7 +513,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
                     Id = ProjectDesignReviewPlan.Id,
                     PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
                     Data = new KeyValuePair<string, object?>("BaselineOtherLivestockQuantification",
-                        (object)ProjectDesignReviewPlan.BaselineGhgQuantification.OtherLivestock),
+                        ProjectDesignReviewPlan.BaselineGhgQuantification.OtherLivestock),
                     Section = "baselineGhgQuantification/otherLivestock"
                 });
             // An unsuccessful result is turned into an exception, so the history record and the

@@ -102,7 +102,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                     {
                         itemBuilder.OpenComponent<MudTable<CropGhg>>(22);
                         itemBuilder.AddAttribute(23, "Class", "mt-5 ghg-table");
-                        itemBuilder.AddAttribute(24, "Items", (IEnumerable<CropGhg>)cropGhgData);
+                        itemBuilder.AddAttribute(24, "Items", cropGhgData);
                         itemBuilder.AddAttribute(25, "Hover", true);
                         itemBuilder.AddAttribute(26, "Elevation", 0);
                         itemBuilder.AddAttribute(27, "RowTemplate", (RenderFragment<CropGhg>)(context => rowBuilder =>
