@@ -150,8 +150,8 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
 
         // Flattens the fields of all entries in the current list. Contains removes duplicates, so
         // each field appears once however many entries use it.
-        var result = beefGhg.Select(c => c.Fields).ToList().SelectMany(d => d).ToList();
-        foreach (var item in result)
+        var allFields = beefGhg.Select(c => c.Fields).ToList().SelectMany(d => d).ToList();
+        foreach (var item in allFields)
         {
             if (!ghgSelectedField.Contains(item))
             {
@@ -259,7 +259,7 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
             // edited lists.
             BaselineBeefQuantification savedData = JsonConvert.DeserializeObject<BaselineBeefQuantification>(quantification);
             List<BeefGhg> oldBeefGHGList = new();
-            string beefStr = string.Empty;
+            string pathSegment = string.Empty;
 
             if (baselineBeefQuantification.UseAverage)
             {
@@ -267,7 +267,7 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
                 // year, before the whole Beef object is sent.
                 baselineBeefQuantification.AverageGhg = beefGhg;
                 oldBeefGHGList = savedData.AverageGhg;
-                beefStr = "averageGhg";
+                pathSegment = "averageGhg";
             }
             else
             {
@@ -276,24 +276,24 @@ public partial class BaselineBeefQuantificationView : Commons.Client.Shared.Proj
                     case "Year 1":
                         baselineBeefQuantification.Year1 = beefGhg;
                         oldBeefGHGList = savedData.Year1;
-                        beefStr = "year1";
+                        pathSegment = "year1";
                         break;
                     case "Year 2":
                         baselineBeefQuantification.Year2 = beefGhg;
                         oldBeefGHGList = savedData.Year2;
-                        beefStr = "year2";
+                        pathSegment = "year2";
                         break;
                     case "Year 3":
                         baselineBeefQuantification.Year3 = beefGhg;
                         oldBeefGHGList = savedData.Year3;
-                        beefStr = "year3";
+                        pathSegment = "year3";
                         break;
                 }
             }
 
             // The path prefix names the edited slot, e.g. "baselineBeefQuantification.year2" when
             // the Year 2 tab is active.
-            var properties = BeefGHGChangeHistory.GetChangedPropertyBeefGhg($"baselineBeefQuantification.{beefStr}", beefGhg, oldBeefGHGList);
+            var properties = BeefGHGChangeHistory.GetChangedPropertyBeefGhg($"baselineBeefQuantification.{pathSegment}", beefGhg, oldBeefGHGList);
 
             ProjectDesignReviewPlan.BaselineGhgQuantification.Beef = baselineBeefQuantification;
             var response = await Mediatr.Send(new EditPdrpRequestCommand

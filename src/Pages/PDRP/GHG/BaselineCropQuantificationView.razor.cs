@@ -361,10 +361,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 StateHasChanged();
                 if (!string.IsNullOrEmpty(GhgId))
                 {
-                    var uuid = cropGhg.Where(c => c.Id == GhgId).FirstOrDefault();
+                    var crop = cropGhg.Where(c => c.Id == GhgId).FirstOrDefault();
                     // Position in the working list, shown 1-based in the drawer title.
                     var index = cropGhg.FindIndex(c => c.Id == GhgId);
-                    CropViewEdit.Prepare(uuid, $"{Project.TitleComponents.Entity} V{ProjectDesignReviewPlan.MajorVersion}.{ProjectDesignReviewPlan.MinorVersion} / GHG / Baseline / Crop / {(baselineCropQuantification.UseAverage ? "Annual Average" : year)} / Crop Quantification {index + 1}", "baselineCropQuantification", GhgId);
+                    CropViewEdit.Prepare(crop, $"{Project.TitleComponents.Entity} V{ProjectDesignReviewPlan.MajorVersion}.{ProjectDesignReviewPlan.MinorVersion} / GHG / Baseline / Crop / {(baselineCropQuantification.UseAverage ? "Annual Average" : year)} / Crop Quantification {index + 1}", "baselineCropQuantification", GhgId);
                 }
                 else
                 {
@@ -450,14 +450,14 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             try
             {
                 var oldData = JsonConvert.DeserializeObject<BaselineCropQuantification>(quantification);
-                List<CropGhg> changes = new List<CropGhg>();
+                List<CropGhg> oldCropGhg = new List<CropGhg>();
                 string field = string.Empty;
                 if (baselineCropQuantification.UseAverage)
                 {
                     // The lowercase field name becomes the path prefix in the change history, for
                     // example "baselineCropQuantification.year2".
                     baselineCropQuantification.AverageGhg = cropGhg;
-                    changes = oldData.AverageGhg;
+                    oldCropGhg = oldData.AverageGhg;
                     field = "averageGhg";
                 }
                 else
@@ -466,27 +466,27 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                     {
                         case "Year 1":
                             baselineCropQuantification.Year1 = cropGhg;
-                            changes = oldData.Year1;
+                            oldCropGhg = oldData.Year1;
                             field = "year1";
                             break;
 
                         case "Year 2":
                             baselineCropQuantification.Year2 = cropGhg;
-                            changes = oldData.Year2;
+                            oldCropGhg = oldData.Year2;
                             field = "year2";
                             break;
 
                         case "Year 3":
                             baselineCropQuantification.Year3 = cropGhg;
-                            changes = oldData.Year3;
+                            oldCropGhg = oldData.Year3;
                             field = "year3";
                             break;
                     }
                 }
                 // The diff is computed before sending, against the lists from the snapshot.
-                List<PDRPChangedProperty> properties = CropGHGChangeHistory.GetChangedPropertyCropGhg("baselineCropQuantification." + field, cropGhg, changes);
+                List<PDRPChangedProperty> properties = CropGHGChangeHistory.GetChangedPropertyCropGhg("baselineCropQuantification." + field, cropGhg, oldCropGhg);
                 ProjectDesignReviewPlan.BaselineGhgQuantification.Crop = baselineCropQuantification;
-                var request = await Mediatr.Send(new EditPdrpRequestCommand
+                var response = await Mediatr.Send(new EditPdrpRequestCommand
                 {
                     Id = ProjectDesignReviewPlan.Id,
                     PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
@@ -496,7 +496,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 });
                 // A failed response is turned into an exception so that it reaches the catch
                 // below. This skips the change record and shows the error toast instead.
-                if (!request.Data.IsSuccess)
+                if (!response.Data.IsSuccess)
                 {
                     throw new Exception("The server was unable to process this request. Please, try later.");
                 }

@@ -228,8 +228,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             // Flattens the fields of all entries in the current list and drops duplicates using
             // GhgField equality. For example, entries with fields [A, B] and [B, C] give [A, B,
             // C].
-            var existingFieldSet = dairyGhg.Select(c=>c.Fields).ToList().SelectMany(d => d).ToList().ToList();
-            foreach (var item in existingFieldSet)
+            var allFields = dairyGhg.Select(c=>c.Fields).ToList().SelectMany(d => d).ToList().ToList();
+            foreach (var item in allFields)
             {
                 if (!ghgSelectedField.Contains(item))
                 {
@@ -327,11 +327,11 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 StateHasChanged();
                 if (!string.IsNullOrEmpty(GhgId))
                 {
-                    var models = dairyGhg.Where(c => c.Id == GhgId).FirstOrDefault();
+                    var dairy = dairyGhg.Where(c => c.Id == GhgId).FirstOrDefault();
                     var idx = dairyGhg.FindIndex(c => c.Id == GhgId);
                     // The title uses a 1-based position. An entry at index 0 is shown as "Dairy
                     // Quantification 1".
-                    DairyViewEdit.Prepare(models, $"{Project.TitleComponents.Entity} V{ProjectDesignReviewPlan.MajorVersion}.{ProjectDesignReviewPlan.MinorVersion} / GHG / Baseline / Dairy / {(baselineDairyQuantification.UseAverage ? "Annual Average" : year)} / Dairy Quantification {idx+1}", "baselineDairyQuantification", GhgId, false);
+                    DairyViewEdit.Prepare(dairy, $"{Project.TitleComponents.Entity} V{ProjectDesignReviewPlan.MajorVersion}.{ProjectDesignReviewPlan.MinorVersion} / GHG / Baseline / Dairy / {(baselineDairyQuantification.UseAverage ? "Annual Average" : year)} / Dairy Quantification {idx+1}", "baselineDairyQuantification", GhgId, false);
                 }
                 else
                 {
@@ -406,17 +406,17 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 // Rebuilds the pre-edit copy from the snapshot. Without it, the list compared
                 // against the edits would be the same object as the edited list, and no changes
                 // would show up.
-                var diff = JsonConvert.DeserializeObject<BaselineDairyQuantification>(quantification)!;
+                var oldQuantification = JsonConvert.DeserializeObject<BaselineDairyQuantification>(quantification)!;
 
-                var ghgList = new List<DairyGhg>();
-                string selectionString = string.Empty;
+                var oldDairyGhg = new List<DairyGhg>();
+                string pathSegment = string.Empty;
                 if (baselineDairyQuantification.UseAverage)
                 {
                     // The working list is written back to the matching slot on the quantification
                     // before sending. The average list and each year list are stored separately.
                     baselineDairyQuantification.AverageGhg = dairyGhg;
-                    ghgList = diff!.AverageGhg;
-                    selectionString = "averageGhg";
+                    oldDairyGhg = oldQuantification!.AverageGhg;
+                    pathSegment = "averageGhg";
                 }
                 else
                 {
@@ -424,18 +424,18 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                     {
                         case "Year 1":
                             baselineDairyQuantification.Year1 = dairyGhg;
-                            ghgList = diff!.Year1;
-                            selectionString = "year1";
+                            oldDairyGhg = oldQuantification!.Year1;
+                            pathSegment = "year1";
                             break;
                         case "Year 2":
                             baselineDairyQuantification.Year2 = dairyGhg;
-                            ghgList = diff!.Year2;
-                            selectionString = "year2";
+                            oldDairyGhg = oldQuantification!.Year2;
+                            pathSegment = "year2";
                             break;
                         case "Year 3":
                             baselineDairyQuantification.Year3 = dairyGhg;
-                            ghgList = diff!.Year3; 
-                            selectionString = "year3";
+                            oldDairyGhg = oldQuantification!.Year3; 
+                            pathSegment = "year3";
                             break;
                     }
                 }
@@ -444,7 +444,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 // The changed properties are computed before the edited list is put back on the
                 // plan and sent. The path prefix (for example "baselineDairyQuantification.year2")
                 // names the list that was edited.
-                var properties = DairyGHGChangeHistory.GetChangedPropertyDairyGhg("baselineDairyQuantification."+ selectionString, dairyGhg, ghgList);
+                var properties = DairyGHGChangeHistory.GetChangedPropertyDairyGhg("baselineDairyQuantification."+ pathSegment, dairyGhg, oldDairyGhg);
 
                 // The plan object the parent holds is updated before the request, so the page
                 // shows the edit even if the server then rejects it.
@@ -462,11 +462,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                                 ),
                         Section = "baselineGhgQuantification/dairy"
                     });
-                var result = response.Data;
 
                 // A failed result is turned into an exception so it goes through the same error
                 // toast, and the change record below is only written after a successful save.
-                if (!result.IsSuccess) throw new Exception($"The server was unable to process this request. Please, try later.");
+                if (!response.Data.IsSuccess) throw new Exception($"The server was unable to process this request. Please, try later.");
                 // The change record is created only after the server has accepted the edit, using
                 // the properties computed before the save.
                 CreatePDRPChangeRecord(properties, "GHG", true);

@@ -260,8 +260,8 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
     {
         ghgSelectedField = new List<GhgField>();
 
-        var field = livestockGhg.Select(c => c.Fields).ToList().SelectMany(d => d).ToList();
-        foreach (var f in field)
+        var allFields = livestockGhg.Select(c => c.Fields).ToList().SelectMany(d => d).ToList();
+        foreach (var f in allFields)
         {
             if (!ghgSelectedField.Contains(f))
             {
@@ -454,10 +454,9 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
     /// </summary>
     private async Task OnSave()
     {
-        // This local shadows the year field. It holds the history path segment ("year1",
-        // "averageGhg"), while this.year still holds the tab label ("Year 1") used by the switch
-        // below.
-        string? year = string.Empty;
+        // This local holds the history path segment ("year1", "averageGhg"), while the year field
+        // still holds the tab label ("Year 1") used by the switch below.
+        string? pathSegment = string.Empty;
         try
         {
             var quantificationClone =
@@ -472,7 +471,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
             {
                 baselineLivestockQuantification.AverageGhg = livestockGhg;
                 ghgClone = quantificationClone.AverageGhg;
-                year = "averageGhg";
+                pathSegment = "averageGhg";
             }
             else
             {
@@ -481,17 +480,17 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
                     case "Year 1":
                         baselineLivestockQuantification.Year1 = livestockGhg;
                         ghgClone = quantificationClone.Year1;
-                        year = "year1";
+                        pathSegment = "year1";
                         break;
                     case "Year 2":
                         baselineLivestockQuantification.Year2 = livestockGhg;
                         ghgClone = quantificationClone.Year2;
-                        year = "year2";
+                        pathSegment = "year2";
                         break;
                     case "Year 3":
                         baselineLivestockQuantification.Year3 = livestockGhg;
                         ghgClone = quantificationClone.Year3;
-                        year = "year3";
+                        pathSegment = "year3";
                         break;
                 }
             }
@@ -500,7 +499,7 @@ public class BaselineLivestockQuantificationView : BasePDRPChangeRecord
             // "baselineOtherLivestockQuantification.year2".
             var properties =
                 LivestockGHGChangeHistory.GetChangedPropertyLivestockGhg(
-                    "baselineOtherLivestockQuantification." + year, livestockGhg,
+                    "baselineOtherLivestockQuantification." + pathSegment, livestockGhg,
                     ghgClone);
 
             // The plan must point at the updated quantification before the command is built,

@@ -424,12 +424,12 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
             // Because of that, the old values are still there after potatoGhg was modified.
             var oldBaselinePotatoQuantification = JsonConvert.DeserializeObject<BaselinePotatoQuantification>(quantification);
             List<PotatoGhg> oldPotatoGhg = new List<PotatoGhg>();
-            var sectionOption = string.Empty;
+            var pathSegment = string.Empty;
             if (baselinePotatoQuantification.UseAverage)
             {
                 baselinePotatoQuantification.AverageGhg = potatoGhg;
                 oldPotatoGhg = oldBaselinePotatoQuantification.AverageGhg;
-                sectionOption = "averageGhg";
+                pathSegment = "averageGhg";
             }
             else
             {
@@ -438,19 +438,19 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
                     case "Year 1":
                         baselinePotatoQuantification.Year1 = potatoGhg;
                         oldPotatoGhg = oldBaselinePotatoQuantification.Year1;
-                        sectionOption = "year1";
+                        pathSegment = "year1";
                         break;
 
                     case "Year 2":
                         baselinePotatoQuantification.Year2 = potatoGhg;
                         oldPotatoGhg = oldBaselinePotatoQuantification.Year2;
-                        sectionOption = "year2";
+                        pathSegment = "year2";
                         break;
 
                     case "Year 3":
                         baselinePotatoQuantification.Year3 = potatoGhg;
                         oldPotatoGhg = oldBaselinePotatoQuantification.Year3;
-                        sectionOption = "year3";
+                        pathSegment = "year3";
                         break;
 
                     default:
@@ -462,7 +462,7 @@ public class BaselinePotatoQuantificationView : BasePDRPChangeRecord
             // The diff is taken before the plan is overwritten, under a path such as
             // "baselinePotatoQuantification.year2". An unmatched year gives the path
             // "baselinePotatoQuantification." with an empty old list.
-            var properties = PotatoGHGChangeHistory.GetChangedPropertyPotatoGhg($"baselinePotatoQuantification.{sectionOption}", potatoGhg, oldPotatoGhg);
+            var properties = PotatoGHGChangeHistory.GetChangedPropertyPotatoGhg($"baselinePotatoQuantification.{pathSegment}", potatoGhg, oldPotatoGhg);
             // The whole potato quantification is sent, not only the edited year, so the other
             // years go back to the server unchanged.
             ProjectDesignReviewPlan.BaselineGhgQuantification.Potato = baselinePotatoQuantification;

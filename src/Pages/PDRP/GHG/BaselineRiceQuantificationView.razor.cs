@@ -429,14 +429,14 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
             // against.
             var deserializePreviousValue = JsonConvert.DeserializeObject<BaselineRiceQuantification>(quantification);
             List<RiceGhg> previousData = new List<RiceGhg>();
-            string activeYear = string.Empty;
+            string pathSegment = string.Empty;
             if (baselineRiceQuantification.UseAverage)
             {
                 // Writes the working list back into the active slot before the whole rice object
-                // is sent. activeYear becomes the property path used in the change history.
+                // is sent. pathSegment becomes the property path used in the change history.
                 baselineRiceQuantification.AverageGhg = riceGhg;
                 previousData = deserializePreviousValue.AverageGhg;
-                activeYear = "averageGhg";
+                pathSegment = "averageGhg";
             }
             else
             {
@@ -445,19 +445,19 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
                     case "Year 1":
                         baselineRiceQuantification.Year1 = riceGhg;
                         previousData = deserializePreviousValue.Year1;
-                        activeYear = "year1";
+                        pathSegment = "year1";
                         break;
 
                     case "Year 2":
                         baselineRiceQuantification.Year2 = riceGhg;
                         previousData = deserializePreviousValue.Year2;
-                        activeYear = "year2";
+                        pathSegment = "year2";
                         break;
 
                     case "Year 3":
                         baselineRiceQuantification.Year3 = riceGhg;
                         previousData = deserializePreviousValue.Year3;
-                        activeYear = "year3";
+                        pathSegment = "year3";
                         break;
 
                     default:
@@ -467,7 +467,7 @@ public class BaselineRiceQuantificationView : BrideNex.Commons.Client.Shared.Pro
 
             // The change set is computed before the request so it reflects exactly what is sent.
             // It is only recorded once the server reports success.
-            List<PDRPChangedProperty> properties = RiceGHGChangeHistory.GetChangedPropertyRiceGhg($"baselineRiceQuantification.{activeYear}", riceGhg, previousData);
+            List<PDRPChangedProperty> properties = RiceGHGChangeHistory.GetChangedPropertyRiceGhg($"baselineRiceQuantification.{pathSegment}", riceGhg, previousData);
             ProjectDesignReviewPlan.BaselineGhgQuantification.Rice = baselineRiceQuantification;
             // The whole rice quantification is sent, not just the active year, so all three years
             // and the average are overwritten on the server.

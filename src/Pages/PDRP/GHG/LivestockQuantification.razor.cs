@@ -68,9 +68,9 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
 
         private Commons.Client.CFT.GHG.Livestock.LivestockGhgDrawer OtherLivestockViewEdit = new ();
 
-        private async Task OnDeleteLivestock(OtherLivestockGhg cropGhg)
+        private async Task OnDeleteLivestock(OtherLivestockGhg livestockGhg)
         {
-            OtherLivestockGhg = cropGhg;
+            OtherLivestockGhg = livestockGhg;
             await OnDelete.InvokeAsync(OtherLivestockGhg);
         }
 

@@ -141,8 +141,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 // The baseline is the JSON snapshot taken in OnParametersSet, so the change
                 // history compares the current entries against the state before any edit since the
                 // last parameter set.
-                ProjectBeefQuantification history = JsonConvert.DeserializeObject<ProjectBeefQuantification>(quantification);
-                List<PDRPChangedProperty> properties = BeefGHGChangeHistory.GetChangedPropertyBeefGhg("projectBeefQuantification", projectBeefQuantification.Ghg, history.Ghg);
+                ProjectBeefQuantification oldData = JsonConvert.DeserializeObject<ProjectBeefQuantification>(quantification);
+                List<PDRPChangedProperty> properties = BeefGHGChangeHistory.GetChangedPropertyBeefGhg("projectBeefQuantification", projectBeefQuantification.Ghg, oldData.Ghg);
                 ProjectDesignReviewPlan.ProjectGhgQuantification.Beef = projectBeefQuantification;
 
                 var response = await Mediatr.Send(new EditPdrpRequestCommand

@@ -135,8 +135,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             ghgSelectedField = new List<GhgField>();
             // This flattens the Fields lists of every record into one sequence, in record order,
             // and may contain repeats.
-            var distinctGhgFields = projectDairyQuantification.Ghg.Select(c => c.Fields).ToList().SelectMany(d => d).ToList().ToList();
-            foreach (var ghgField in distinctGhgFields)
+            foreach (var ghgField in projectDairyQuantification.Ghg.Select(c => c.Fields).ToList().SelectMany(d => d).ToList().ToList())
             {
                 // Contains uses the type's equality, so duplicate removal depends on how GhgField
                 // defines equality. Order of first appearance is kept.
@@ -213,15 +212,15 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 // The snapshot taken in OnParametersSet is deserialized into a separate object.
                 // This gives the pre-edit state to diff against, because
                 // projectDairyQuantification has been changed in place by the time this runs.
-                var UpdatedProjectDairyQuantification = JsonConvert.DeserializeObject<ProjectDairyQuantification>(quantification) as ProjectDairyQuantification;
+                var oldData = JsonConvert.DeserializeObject<ProjectDairyQuantification>(quantification);
                 // The diff must be computed before the request is sent. It compares the live list
                 // against the snapshot. The resulting properties are only logged as a change
                 // record once the server reports success.
-                var properties = ChangeHistory.DairyGHGChangeHistory.GetChangedPropertyDairyGhg("projectDairyQuantification", projectDairyQuantification.Ghg, UpdatedProjectDairyQuantification.Ghg);
+                var properties = ChangeHistory.DairyGHGChangeHistory.GetChangedPropertyDairyGhg("projectDairyQuantification", projectDairyQuantification.Ghg, oldData.Ghg);
                 // Assigning back to the plan means the object sent below is the edited one. It
                 // also keeps the plan the page holds in step with what was saved.
                 ProjectDesignReviewPlan.ProjectGhgQuantification.Dairy = projectDairyQuantification;
-                var request = await Mediatr.Send(new EditPdrpRequestCommand()
+                var response = await Mediatr.Send(new EditPdrpRequestCommand()
                 {
                     Id = ProjectDesignReviewPlan.Id,
                     PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
@@ -230,7 +229,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
                 });
                 // A failed result is turned into an exception so it reaches the same catch path as
                 // transport errors. That path shows one error toast and skips the change record.
-                if (!request.Data.IsSuccess)
+                if (!response.Data.IsSuccess)
                 {
                     throw new Exception("The server was unable to process this request. Please, try later.");
                 }

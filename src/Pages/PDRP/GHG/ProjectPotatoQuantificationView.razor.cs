@@ -214,7 +214,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (!isPotatoGhgDataInitialized)
             {
                 // This holds the same list object as projectPotatoQuantification.Ghg, not a copy.
-                // Row indexes found in potatoGhgData are therefore valid in Ghg (line 144), and
+                // Row indexes found in potatoGhgData are therefore valid in Ghg (the row's PotatoGhg), and
                 // removals from Ghg show up in the table.
                 potatoGhgData = projectPotatoQuantification.Ghg;
                 isPotatoGhgDataInitialized = true;
@@ -241,7 +241,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             if (firstRender)
             {
                 // Deferred until after the first render because PotatoViewEdit only holds the
-                // rendered drawer once the reference capture on line 173 has run.
+                // rendered drawer once the reference capture in BuildRenderTree has run.
                 NavigateToFormAction();
             }
         }
@@ -322,8 +322,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         private async Task OnDeletePotato(Zaldetor.Model.CFT.Potatos.PotatoGhg ghg)
         {
             // First requires an entry with this Id to exist. It throws when none is found.
-            var item = projectPotatoQuantification.Ghg.First(x => x.Id == ghg.Id);
-            projectPotatoQuantification.Ghg.Remove(item!);
+            projectPotatoQuantification.Ghg.Remove(projectPotatoQuantification.Ghg.First(x => x.Id == ghg.Id));
             await OnSave();
             // Rebuilt after removal so that fields used only by the deleted entry drop out of the
             // selected list.

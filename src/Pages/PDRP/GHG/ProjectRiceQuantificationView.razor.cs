@@ -219,8 +219,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
             ghgSelectedField = new List<GhgField>();
             // Flattens the fields of every entry; the loop below keeps each field once, using
             // GhgField's equality, in first-seen order.
-            var ghgFields = projectRiceQuantification.Ghg.Select(c => c.Fields).ToList().SelectMany(d => d).ToList();
-            foreach (var field in ghgFields)
+            foreach (var field in projectRiceQuantification.Ghg.Select(c => c.Fields).ToList().SelectMany(d => d).ToList())
             {
                 if (!ghgSelectedField.Contains(field))
                 {
@@ -287,8 +286,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP.GHG
         {
             // First throws when no entry has this Id. The caller gets that exception through the
             // returned task.
-            var currentGhg = projectRiceQuantification.Ghg.First(x => x.Id == ghg.Id);
-            projectRiceQuantification.Ghg.Remove(currentGhg);
+            projectRiceQuantification.Ghg.Remove(projectRiceQuantification.Ghg.First(x => x.Id == ghg.Id));
             await OnSave();
             // Rebuilt after the save so fields used only by the removed entry no longer appear.
             GetSelectedGHGField();

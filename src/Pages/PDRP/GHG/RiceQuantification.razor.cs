@@ -34,7 +34,7 @@ public class RiceQuantification : ComponentBase
     public EventCallback OnDrawerClose { get; set; }
 
     [Parameter]
-    public EventCallback<(RiceGhg riceGhg, bool yearOption)> OnActiveChange { get; set; }
+    public EventCallback<(RiceGhg riceGhg, bool isValidated)> OnActiveChange { get; set; }
 
     [Parameter]
     public bool UseDefaultBaseUri { get; set; }
