@@ -138,9 +138,9 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
         /// A false argument means the drawer is closing, and only then are the zone and excluded
         /// polygons, scan paths and sample points detached and their lists reset.
         /// </summary>
-        protected virtual async Task OnCloseDrawer(bool close)
+        protected virtual async Task OnCloseDrawer(bool open)
         {
-            if (!close)
+            if (!open)
             {
                 foreach (GoogleMapsComponents.Maps.Polygon polygon in partPolygons)
                 {
@@ -167,7 +167,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                 partPolylines = new List<GoogleMapsComponents.Maps.Polyline>();
                 partMarker = new List<GoogleMapsComponents.Maps.Marker>();
             }
-            Open = close;
+            Open = open;
             // OpenChanged reports the new state to the parent, so two-way binding on Open stays in
             // step.
             await OpenChanged.InvokeAsync(Open);
@@ -245,8 +245,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                 if (responseMeasurementBoundaries.Data.IsSuccess && responseMeasurementBoundaries.Data.Content != null)
                 {
                     List<GoogleMapsComponents.Maps.LatLngLiteral> cordinates = await PathImporter.ParsePathToCoordinates(responseMeasurementBoundaries.Data.Content);
-                    GoogleMapsComponents.Maps.Polyline pathPolygon = await CreatePolyline(cordinates);
-                    partPolylines.Add(pathPolygon);
+                    GoogleMapsComponents.Maps.Polyline pathPolyline = await CreatePolyline(cordinates);
+                    partPolylines.Add(pathPolyline);
                 }
             }
 
@@ -312,8 +312,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                 if (responseMeasurementBoundaries.Data.IsSuccess && responseMeasurementBoundaries.Data.Content != null)
                 {
                     List<GoogleMapsComponents.Maps.LatLngLiteral> cordinates = await PathImporter.ParsePathToCoordinates(responseMeasurementBoundaries.Data.Content);
-                    GoogleMapsComponents.Maps.Polyline pathPolygon = await CreatePolyline(cordinates, mapPart);
-                    partPolylines.Add(pathPolygon);
+                    GoogleMapsComponents.Maps.Polyline pathPolyline = await CreatePolyline(cordinates, mapPart);
+                    partPolylines.Add(pathPolyline);
                 }
             }
 

@@ -110,7 +110,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
             {
                 // Scrolls up before saving so the toast and status box are in view.
                 await JsRuntime.InvokeVoidAsync("ScrollToTop");
-                // History must be computed before line 106 replaces ProjectActivityMonitoring,
+                // History must be computed before the assignment below replaces ProjectActivityMonitoring,
                 // since the stored section is what the form values are compared against.
                 var properties = ProjectActivityMonitoringFormModel.GetChangerHistory(nameof(ProjectDesignReviewPlan.ProjectActivityMonitoring), projectActivityMonitoring, ProjectDesignReviewPlan.ProjectActivityMonitoring);
 

@@ -160,13 +160,13 @@ public class ProjectAreaOwnershipView : ComponentBase {
         RefreshPage.CallRequestRefresh();
     }
 
-    private async Task OnDownloadProjectAreaOwnershipDocument(string fileName) {
+    private async Task OnDownloadProjectAreaOwnershipDocument(string filePath) {
         // An Entity of "North Field" gives "North Field - Project Area Ownership Documents.pdf".
-        await DownloadFile(fileName, $"{((Zaldetor.Model.Projects.ProjectShortWithStats)Project).TitleComponents.Entity} - Project Area Ownership Documents.pdf");
+        await DownloadFile(filePath, $"{Project.TitleComponents.Entity} - Project Area Ownership Documents.pdf");
     }
 
-    private async Task OnDownloadProjectAreaPermissionDocument(string fileName) {
-        await DownloadFile(fileName, $"{((Zaldetor.Model.Projects.ProjectShortWithStats)Project).TitleComponents.Entity} - Project Area Usage Permission Documents.pdf");
+    private async Task OnDownloadProjectAreaPermissionDocument(string filePath) {
+        await DownloadFile(filePath, $"{Project.TitleComponents.Entity} - Project Area Usage Permission Documents.pdf");
     }
     
     /// <summary>

@@ -73,7 +73,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
             {
                 // IsSuccess is read from the response's Data. A false flag becomes an exception,
                 // so it takes the same error path as a request that throws.
-                ApiResponseDto weirdDto = (await Mediatr.Send(new EditPdrpRequestCommand
+                ApiResponseDto editResponse = (await Mediatr.Send(new EditPdrpRequestCommand
                 {
                     Id = ProjectDesignReviewPlan.Id,
                     PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
@@ -81,7 +81,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                     Section = "projectBaselineDetermination"
                 })).Data;
 
-                if (!weirdDto.IsSuccess)
+                if (!editResponse.IsSuccess)
                 {
                     throw new Exception("The server was unable to process this request. Please, try later.");
                 }

@@ -245,30 +245,30 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent, IDisposable
 						timelineWithSectionModel = new List<TimelineWithSectionModel>();
 				}
 
-        var getPdrpRequest = await Mediatr.Send(new GetPdrpRequestCommand() { Id = PdrpId, PartitionId = PartitionId });
+        var pdrpResponse = await Mediatr.Send(new GetPdrpRequestCommand() { Id = PdrpId, PartitionId = PartitionId });
         // If either lookup fails, an empty list comes back. The parameters and sections then stay
         // as they were.
-        if (!getPdrpRequest.Data.IsSuccess)
+        if (!pdrpResponse.Data.IsSuccess)
             return new List<TimelineModel>();
 
-        projectDesignReviewPlan = getPdrpRequest.Data.Pdrp;
+        projectDesignReviewPlan = pdrpResponse.Data.Pdrp;
 
-        var getProjectRequest = await Mediatr.Send(new GetProjectRequestCommand()
+        var projectResponse = await Mediatr.Send(new GetProjectRequestCommand()
         {
             ProjectId = projectDesignReviewPlan.ProjectId,
             ProjectOwnerId = projectDesignReviewPlan.ProjectOwnerId
         });
 
-        if (!getProjectRequest.Data.IsSuccess)
+        if (!projectResponse.Data.IsSuccess)
             return new List<TimelineModel>();
 
-        project = getProjectRequest.Data.Project;
+        project = projectResponse.Data.Project;
 
-        var getPmAccessRequest =
+        var pmAccessResponse =
             await Mediatr.Send(new GetProjectPMAccessRequestCommand()
                 { PmId = UserProfile.Id, ProjectId = project.Id ?? string.Empty });
         // A missing PM access record only raises a toast. Loading carries on.
-        if (!getPmAccessRequest.Data.IsSuccess)
+        if (!pmAccessResponse.Data.IsSuccess)
             Toaster.Add("Failed to get pm access record. Please, try again later.", Severity.Error);
 
         // Dictionary.Add throws on a duplicate key. These entries are removed first so that the
@@ -757,7 +757,7 @@ public class ProjectDesignReviewPlanLayout : BaseScrollComponent, IDisposable
             parameters.Add("Project", project);
             // The forms receive the plan, the project and the PM role through DynamicComponent
             // parameters. These keys must match the forms' parameter names.
-            parameters.Add("PmRole", getPmAccessRequest.Data.ProjectPMAccess.PmRole);
+            parameters.Add("PmRole", pmAccessResponse.Data.ProjectPMAccess.PmRole);
         }
         
         // This re-renders so the side menu shows the newly built sections before the caller

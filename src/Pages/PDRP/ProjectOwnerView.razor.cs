@@ -95,13 +95,13 @@ public partial class ProjectOwnerView
 
     private async Task OnDownloadGovernmentalId()
     {
-        var record = await this.Mediatr.Send(new GetFileContentRequestCommand { Path = this.projectOwner.GovernmentIdPath });
+        var response = await this.Mediatr.Send(new GetFileContentRequestCommand { Path = this.projectOwner.GovernmentIdPath });
 
-        if (record.Data.IsSuccess)
+        if (response.Data.IsSuccess)
         {
             // The file name is built from the project's entity title. It is always saved as a PDF
             // with a 40 MB limit.
-            await this.DownloadFileService.DownloadFile($"{this.Project.TitleComponents.Entity} - Project Owner Id.pdf", record.Data.Content, FileMaxSizes.MB40, "application/pdf", null);
+            await this.DownloadFileService.DownloadFile($"{this.Project.TitleComponents.Entity} - Project Owner Id.pdf", response.Data.Content, FileMaxSizes.MB40, "application/pdf", null);
         }
         else
         {

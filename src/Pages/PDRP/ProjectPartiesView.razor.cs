@@ -90,13 +90,13 @@ public partial class ProjectPartiesView : ComponentBase
     }
     
     /// <summary>
-    /// fileName is used as the storage path. The saved name is built from the project entity:
+    /// filePath is used as the storage path. The saved name is built from the project entity:
     /// "North Dam" becomes "North Dam - Project Party Id.pdf". The download is capped at
     /// FileMaxSizes.MB40.
     /// </summary>
-    private async Task OnDownloadGovernmentalId(string fileName)
+    private async Task OnDownloadGovernmentalId(string filePath)
     {
-        DataCommandClientResponse<FileApiResponseDto> response = await Mediatr.Send(new GetFileContentRequestCommand { Path = fileName });
+        DataCommandClientResponse<FileApiResponseDto> response = await Mediatr.Send(new GetFileContentRequestCommand { Path = filePath });
         
         if (response.Data.IsSuccess)
         {

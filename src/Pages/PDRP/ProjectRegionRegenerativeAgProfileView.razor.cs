@@ -25,7 +25,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
 
         private MudForm formApplicant = new MudForm();
         private ProjectRegionRegenerativeAgProfileFormModel.ProjectRegionRegenerativeAgProfileFluentValidator projectRegionRegenerativeAgProfileFluentValidator = new ProjectRegionRegenerativeAgProfileFormModel.ProjectRegionRegenerativeAgProfileFluentValidator();
-        private ProjectRegionRegenerativeAgProfileFormModel profiles = new ProjectRegionRegenerativeAgProfileFormModel();
+        private ProjectRegionRegenerativeAgProfileFormModel projectRegionRegenerativeAgProfile = new ProjectRegionRegenerativeAgProfileFormModel();
 
         private bool isEditable;
         private bool canSave;
@@ -37,7 +37,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
         /// </summary>
         protected override void OnParametersSet()
         {
-            profiles = new ProjectRegionRegenerativeAgProfileFormModel(ProjectDesignReviewPlan.RegionRegenerativeAgProfile);
+            projectRegionRegenerativeAgProfile = new ProjectRegionRegenerativeAgProfileFormModel(ProjectDesignReviewPlan.RegionRegenerativeAgProfile);
 
             isEditable = ProjectDesignReviewPlan.Status != "approved" && PmRole != "reviewer";
             canSave = isEditable;
@@ -58,14 +58,14 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
                 // compares the form values with the stored section.
                 var properties = ProjectRegionRegenerativeAgProfileFormModel.GetChangerHistory(
                     "RegionRegenerativeAgProfile",
-                    profiles,
+                    projectRegionRegenerativeAgProfile,
                     ProjectDesignReviewPlan.RegionRegenerativeAgProfile
                 );
                 // Bumps the minor version, e.g. 3 becomes 4. It is persisted by its own request
                 // below.
                 ProjectDesignReviewPlan.MinorVersion += 1;
 
-                ProjectDesignReviewPlan.RegionRegenerativeAgProfile = profiles.ToDbEntity();
+                ProjectDesignReviewPlan.RegionRegenerativeAgProfile = projectRegionRegenerativeAgProfile.ToDbEntity();
                 ProjectDesignReviewPlan.RegionRegenerativeAgProfile.Status = "approved";
                 ProjectDesignReviewPlan.RegionRegenerativeAgProfile.UpdatedAt = DateTime.UtcNow.ToUnixTimestamp();
 

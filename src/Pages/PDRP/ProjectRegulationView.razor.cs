@@ -62,14 +62,13 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
             ProjectDesignReviewPlan.ProjectRegulation.UpdatedAt = DateTime.UtcNow.ToUnixTimestamp();
             try
             {
-                var serverRequest = new EditPdrpRequestCommand
+                var serverResult = await Mediatr.Send(new EditPdrpRequestCommand
                 {
                     Id = ProjectDesignReviewPlan.Id,
                     PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
                     Data = new KeyValuePair<string, object>("ProjectRegulation", ProjectDesignReviewPlan.ProjectRegulation),
                     Section = "projectRegulation",
-                };
-                var serverResult = await Mediatr.Send(serverRequest);
+                });
 
                 // A completed request that reports failure is turned into an exception, so the
                 // user sees the same error message as for a thrown error.
@@ -90,13 +89,13 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
 
         private async Task OnDownloadRegulationSummary()
         {
-            var file = await Mediatr.Send(new GetFileContentRequestCommand { Path = projectRegulation.SummaryFilePath });
+            var response = await Mediatr.Send(new GetFileContentRequestCommand { Path = projectRegulation.SummaryFilePath });
 
-            if (file.Data.IsSuccess)
+            if (response.Data.IsSuccess)
             {
                 // The download name comes from the project entity title, e.g. "North Farm -
                 // Regulations Document.pdf". The file size is capped at FileMaxSizes.MB40.
-                await DownloadFileService.DownloadFile(Project.TitleComponents.Entity + " - Regulations Document.pdf", file.Data.Content, FileMaxSizes.MB40,
+                await DownloadFileService.DownloadFile(Project.TitleComponents.Entity + " - Regulations Document.pdf", response.Data.Content, FileMaxSizes.MB40,
                 "application/pdf");
             }
             else

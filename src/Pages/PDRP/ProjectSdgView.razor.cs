@@ -50,7 +50,7 @@ public partial class ProjectSdgView : BasePDRPChangeRecord
 
             try
             {
-                var payload = await Mediatr.Send(new EditPdrpRequestCommand
+                var response = await Mediatr.Send(new EditPdrpRequestCommand
                 {
                     Id = ProjectDesignReviewPlan.Id,
                     PartitionId = ProjectDesignReviewPlan.ProjectPeriodId,
@@ -60,7 +60,7 @@ public partial class ProjectSdgView : BasePDRPChangeRecord
 
                 // Throwing sends a failed save to the single error toast and skips the change
                 // record.
-                if (!payload.Data.IsSuccess)
+                if (!response.Data.IsSuccess)
                 {
                     throw new Exception("The server was unable to process this request. Please, try later.");
                 }

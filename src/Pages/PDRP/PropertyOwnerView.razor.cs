@@ -44,7 +44,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
 
         #region Private properties
 
-        private PropertyOwnerListFormModel.PropertyOwnerListFluentValidator projectPartyValidator = new();
+        private PropertyOwnerListFormModel.PropertyOwnerListFluentValidator propertyOwnerValidator = new();
         private PropertyOwnerListFormModel propertyOwner = new();
         private bool canApprove;
 
@@ -57,7 +57,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
         protected override async Task OnParametersSetAsync()
         {
             propertyOwner = new PropertyOwnerListFormModel(ProjectDesignReviewPlan.PropertyOwner);
-            var validation = await projectPartyValidator.ValidateAsync(propertyOwner);
+            var validation = await propertyOwnerValidator.ValidateAsync(propertyOwner);
             // Approval is offered only when the owner list validates and is still "pending", and
             // never to the "reviewer" role.
             canApprove = validation.IsValid && ProjectDesignReviewPlan.PropertyOwner.Status == "pending" && PmRole != "reviewer";
@@ -100,11 +100,11 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
             RefreshPage.CallRequestRefresh();
         }
 
-        private async Task OnDownloadGovernmentalId(string fileName)
+        private async Task OnDownloadGovernmentalId(string filePath)
         {
             var resp = await Mediatr.Send(new GetFileContentRequestCommand()
             {
-                Path = fileName
+                Path = filePath
             });
 
             if (resp.Data.IsSuccess)

@@ -54,12 +54,12 @@ namespace BrideNex.Program.Manager.Client.Pages.PDRP
             creditClaim.Id = Guid.NewGuid().ToString();
             
             // The readable Id comes from the counter request and is separate from the Guid above.
-            var creditResp = await Mediatr.Send(new GenerateClaimCounterRequestCommand());
-            if (!creditResp.Data.IsSuccess)
+            var counterResp = await Mediatr.Send(new GenerateClaimCounterRequestCommand());
+            if (!counterResp.Data.IsSuccess)
             {
-                throw new Exception(creditResp.Data.Message);
+                throw new Exception(counterResp.Data.Message);
             }
-            creditClaim.ReadableId = creditResp.Data.Content;
+            creditClaim.ReadableId = counterResp.Data.Content;
 
             var projectResp = await Mediatr.Send(new GetProjectRequestCommand()
             { 
