@@ -710,8 +710,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
 
                    try
                   {
-                      var tasksProjectPeriod = Mediatr.Send(new CreateProjectPeriodRequestCommand() { ProjectPeriod = projectPeriod });
-                      var projectPeriodResponse = await tasksProjectPeriod;
+                      var projectPeriodResponse = await Mediatr.Send(new CreateProjectPeriodRequestCommand() { ProjectPeriod = projectPeriod });
 
                       if (!projectPeriodResponse.Data.IsSuccess) throw new Exception(projectPeriodResponse.Data.Message);
                       
@@ -733,14 +732,14 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                   
                   try
                   {
-                      // If the response at 682 held no period, projectPeriod is null here and this
+                      // If the period response held no period, projectPeriod is null here and this
                       // line throws, which undoes the earlier steps.
                       projectDesignReviewPlan.ProjectPeriodId = projectPeriod.Id;
 
                       // The server copies the note's documents for the new plan and period. It
                       // returns a map from each old path to its new path. This map is what
                       // GetFilePath reads.
-                      var saveSnapshotsRequestCommand = new CopyPinToPdrpRequestCommand()
+                      var copyPinToPdrpCommand = new CopyPinToPdrpRequestCommand()
                       {
                           ProjectId = projectDesignReviewPlan.ProjectId,
                           ProjectPeriodId = projectDesignReviewPlan.ProjectPeriodId,
@@ -748,9 +747,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                           PinId = ProjectInterestNote.Id
                       };
 
-                      var tasks = Mediatr.Send(saveSnapshotsRequestCommand);
-
-                      var response = await tasks;
+                      var response = await Mediatr.Send(copyPinToPdrpCommand);
 
                       if (!response.Data.IsSuccess) throw new Exception(response.Data.Message);
 
@@ -776,13 +773,13 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                           }
                       }
                       
-                      foreach (var parties in ProjectInterestNote.ProjectParties.Parties)
+                      foreach (var party in ProjectInterestNote.ProjectParties.Parties)
                       {
-                          var pdrpParty = projectDesignReviewPlan.ProjectParties.Parties.Find(item => item == parties);
+                          var pdrpParty = projectDesignReviewPlan.ProjectParties.Parties.Find(item => item == party);
                           
                           // Party
                           if (pdrpParty != null)
-                              pdrpParty.GovernmentId = GetFilePath(parties.GovernmentId);
+                              pdrpParty.GovernmentId = GetFilePath(party.GovernmentId);
                       }
                       
                       foreach (var field in ProjectInterestNote.ProjectArea.Fields)

@@ -355,11 +355,11 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
             // With a stored field at this index, the form field is rebuilt from it in the area's
             // display unit. Without one the field has never been saved, and the form is told to
             // reset its change state instead.
-            var revert = ProjectInterestNote.ProjectArea.Fields.ElementAtOrDefault(index);
+            var prevProjectAreaField = ProjectInterestNote.ProjectArea.Fields.ElementAtOrDefault(index);
             
-            if (revert != null)
+            if (prevProjectAreaField != null)
             {
-                projectAreaField = new ProjectAreaFieldFormModel(revert, ProjectInterestNote.ProjectArea.DisplayUnit);
+                projectAreaField = new ProjectAreaFieldFormModel(prevProjectAreaField, ProjectInterestNote.ProjectArea.DisplayUnit);
                 projectArea.Fields[index] = projectAreaField;
             }
             else 

@@ -167,12 +167,9 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
 
             // Runs for a valid and an invalid form alike; when the form is invalid the list is
             // empty.
-            DeleteSnapshotsRequestCommand deleteSnapshotsRequest = new()
-            {
+            await Mediatr.Send(new DeleteSnapshotsRequestCommand() {
                 Snapshots = snapshots
-            };
-
-            await Mediatr.Send(deleteSnapshotsRequest);
+            });
         }
 
         private async Task OnDownloadProjectAreaOwnershipDocument(string filePath)
@@ -225,7 +222,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
 
             // Converted only after SaveFieldFiles, so the new file paths and upload times are part
             // of the stored field.
-            ProjectAreaField fieldToAdd = projectAreaField.ToDbEntity();
+            ProjectAreaField fieldToChange = projectAreaField.ToDbEntity();
             var isNew = false;
             // An index past the end of the stored list means this row has never been saved, so it
             // is appended and sent with a null Index.
@@ -233,11 +230,11 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
 
             if (prevProjectAreaField != null)
             {
-                ProjectInterestNote.ProjectArea.Fields[index] = fieldToAdd;
+                ProjectInterestNote.ProjectArea.Fields[index] = fieldToChange;
             }
             else
             {
-                ProjectInterestNote.ProjectArea.Fields.Add(fieldToAdd);
+                ProjectInterestNote.ProjectArea.Fields.Add(fieldToChange);
                 isNew=true;
             }
 
@@ -264,7 +261,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 tasks.Add(Mediatr.Send(new EditPinRequestCommand() {
                         Id=ProjectInterestNote.Id,
                         PartitionId=ProjectInterestNote.ProjectId,
-                        Data = new KeyValuePair<string, object>("ProjectAreaField", fieldToAdd),
+                        Data = new KeyValuePair<string, object>("ProjectAreaField", fieldToChange),
                         Section = $"projectArea/fields",
                         Index=isNew?null:index
                     }));
@@ -313,7 +310,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
                 });
                 if (isNew)
                 {
-                    ProjectInterestNote.ProjectArea.Fields.Remove(fieldToAdd);
+                    ProjectInterestNote.ProjectArea.Fields.Remove(fieldToChange);
                 }
                 else
                 {
@@ -579,10 +576,10 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
             {
                 try
                 {
-                    var userAgreementDestination = FilePathConstructor.GetProjectAreaPermissionDocumentsPath(ProjectInterestNote.ProjectId, ProjectInterestNote.Id, field.Id);
+                    var permissionFileDestination = FilePathConstructor.GetProjectAreaPermissionDocumentsPath(ProjectInterestNote.ProjectId, ProjectInterestNote.Id, field.Id);
                     var response = await Mediatr.Send(new SaveWithSnapshotRequestCommand() {
                         File = field.PermissionDocumentsFile,
-                        Path = userAgreementDestination
+                        Path = permissionFileDestination
                     });
 
                     if (!response.Data.IsSuccess)

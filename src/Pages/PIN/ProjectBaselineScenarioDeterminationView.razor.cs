@@ -73,8 +73,8 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
 					Data = new KeyValuePair<string, object>("ProjectBaselineDetermination", ProjectInterestNote.ProjectBaselineDetermination),
 					Section = "projectBaselineDetermination",
 				};
-				DataCommandClientResponse<ApiResponseDto> queryResult = await this.Mediatr.Send(request);
-				if (queryResult.Data.IsSuccess == false)
+				DataCommandClientResponse<ApiResponseDto> response = await this.Mediatr.Send(request);
+				if (response.Data.IsSuccess == false)
 				{
 					// A response reporting failure is turned into an exception so it takes the
 					// same error path as a transport failure, showing one message for both.

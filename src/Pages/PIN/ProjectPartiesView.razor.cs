@@ -36,11 +36,11 @@ public partial class ProjectPartiesView
         // The form model is rebuilt from the current parties each time the parameters are set.
         parties = new ProjectPartiesListFormModel(ProjectInterestNote.ProjectParties);
 
-        var validated = await projectPartyValidator.ValidateAsync(parties);
+        var validation = await projectPartyValidator.ValidateAsync(parties);
 
         // Approval needs a valid list, a status of exactly "pending" and a role other than
         // "reviewer".
-        canApprove = validated.IsValid && ProjectInterestNote.ProjectParties.Status == "pending" && PmRole != "reviewer";
+        canApprove = validation.IsValid && ProjectInterestNote.ProjectParties.Status == "pending" && PmRole != "reviewer";
     }
 
     private async Task OnApprove()
@@ -61,9 +61,9 @@ public partial class ProjectPartiesView
                 Section = "projectParties"
             };
 
-            var update = await Mediatr.Send(command);
+            var response = await Mediatr.Send(command);
 
-            if (update.Data.IsSuccess is false)
+            if (response.Data.IsSuccess is false)
             {
                 // Throwing here sends control to the catch below, so the user sees the catch's
                 // generic error toast, not this message.

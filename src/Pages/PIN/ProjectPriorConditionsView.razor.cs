@@ -40,10 +40,10 @@ public partial class ProjectPriorConditionsView
         // Rebuilt on every parameter change so the form and canApprove follow the current note.
         projectPriorConditions = new ProjectPriorConditionsFormModel(ProjectInterestNote.ProjectPriorConditions);
 
-        var validator = await projectPriorConditionsValidator.ValidateAsync(projectPriorConditions);
+        var validation = await projectPriorConditionsValidator.ValidateAsync(projectPriorConditions);
         // Approval needs all three: a valid form, a "pending" status and a role other than
         // "reviewer"; otherwise the markup shows the status info box instead of the button.
-        canApprove = validator.IsValid && ProjectInterestNote.ProjectPriorConditions.Status == "pending" &&
+        canApprove = validation.IsValid && ProjectInterestNote.ProjectPriorConditions.Status == "pending" &&
                      PmRole != "reviewer";
     }
 

@@ -46,10 +46,10 @@ public partial class ProjectRegulationView
         // The form model is rebuilt whenever parameters change, so validation and canApprove
         // reflect the current section.
         projectRegulation = new ProjectRegulationFormModel(ProjectInterestNote.ProjectRegulation);
-        var valid = await projectRegulationValidator.ValidateAsync(projectRegulation);
+        var validation = await projectRegulationValidator.ValidateAsync(projectRegulation);
         // Approval needs a valid form, the exact lowercase status "pending", and any role other
         // than "reviewer".
-        canApprove = valid.IsValid && ProjectInterestNote.ProjectRegulation.Status == "pending" && PmRole != "reviewer";
+        canApprove = validation.IsValid && ProjectInterestNote.ProjectRegulation.Status == "pending" && PmRole != "reviewer";
     }
     private async Task OnApprove()
     {

@@ -98,9 +98,7 @@ public partial class ProjectSdgView
                     IsResetProjectContract = true
                 });
 
-                var responseData = response.Data;
-
-                if (!responseData.IsSuccess)
+                if (!response.Data.IsSuccess)
                 {
                     // A failed response is thrown so it reaches the same error message as an
                     // exception from the send.

@@ -43,7 +43,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
         [Parameter]
         public string PmRole { get; set; } = string.Empty;
 
-        PropertyOwnerListFormModel.PropertyOwnerListFluentValidator projectPartyValidator = new PropertyOwnerListFormModel.PropertyOwnerListFluentValidator();
+        PropertyOwnerListFormModel.PropertyOwnerListFluentValidator propertyOwnerValidator = new PropertyOwnerListFormModel.PropertyOwnerListFluentValidator();
         PropertyOwnerListFormModel propertyOwner = new PropertyOwnerListFormModel();
         bool canApprove;
         
@@ -53,7 +53,7 @@ namespace BrideNex.Program.Manager.Client.Pages.PIN
             // list and the approve check follow the latest note.
             this.propertyOwner = new PropertyOwnerListFormModel(this.ProjectInterestNote.PropertyOwner);
             FluentValidation.Results.ValidationResult result =
-                await this.projectPartyValidator.ValidateAsync(this.propertyOwner);
+                await this.propertyOwnerValidator.ValidateAsync(this.propertyOwner);
             // Approval is offered only when the rebuilt model passes the validator, the status is
             // exactly "pending" (case-sensitive), and the role is anything other than "reviewer".
             this.canApprove = result.IsValid &&

@@ -132,9 +132,9 @@ public partial class SuggestedAuditorDrawer
     /// <summary>
     /// On close drawer action.
     /// </summary>
-    private async Task OnCloseDrawer(bool close)
+    private async Task OnCloseDrawer(bool open)
     {
-        Open = close;
+        Open = open;
         await OpenChanged.InvokeAsync(Open);
     }
 }
