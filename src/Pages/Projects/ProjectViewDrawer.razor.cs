@@ -43,11 +43,11 @@ public partial class ProjectViewDrawer : BaseDrawerComponent
 
     bool isLoading = false;
 
-    private async Task OnCloseDrawer(bool close)
+    private async Task OnCloseDrawer(bool open)
     {
         // Passing false closes the drawer; raising OpenChanged keeps the parent's bound value in
         // step.
-        Open = close;
+        Open = open;
         await OpenChanged.InvokeAsync(Open);
     }
 
@@ -187,20 +187,20 @@ public partial class ProjectViewDrawer : BaseDrawerComponent
 
     private async Task DownloadRejectedPDRP(string projectPeriodId)
     {
-        var projectPeriodCommand = new GetCreditClaimByProjectPeriodRequstCommand
+        var creditClaimCommand = new GetCreditClaimByProjectPeriodRequstCommand
         {
             ProjectPeriodId = projectPeriodId
         };
 
-        var periodResp = await Mediatr.Send(projectPeriodCommand);
+        var creditClaimResp = await Mediatr.Send(creditClaimCommand);
 
-        if (!periodResp.Data.IsSuccess)
+        if (!creditClaimResp.Data.IsSuccess)
         {
             Toaster.Add($"Failed to get Rejected PDPR. Please, try again later.", Severity.Error);
             return;
         }
 
-        var creditClaim = periodResp.Data.CreditClaim;
+        var creditClaim = creditClaimResp.Data.CreditClaim;
 
         var command = new GetFileContentRequestCommand
         {
